@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 
 using PlatformCommon;
-using PlatformCommon.Filter;
+using static PlatformCommon.Filter;
 
 namespace ATTRACT
 {

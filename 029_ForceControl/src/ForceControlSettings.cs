@@ -1,0 +1,19 @@
+using PlatformCommon;
+
+namespace ForceControl
+{
+    /// <summary>
+    /// Settings of the host program, kept in ForceControl.xml.
+    /// </summary>
+    public enum ForceControlSettings
+    {
+        [SettingsAttributes]
+        TelemetryWindowPosition,
+        [SettingsAttributes]
+        TelemetryWindowState,
+        [SettingsAttributes]
+        InputManagerWindowPosition,
+        [SettingsAttributes]
+        InputManagerWindowState,
+    }
+}

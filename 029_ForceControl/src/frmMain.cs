@@ -1,0 +1,163 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+using PlatformCommon;
+using PlatformCommon.Interface;
+
+namespace ForceControl
+{
+    /// <summary>
+    /// Main window: the game modules, the picked module's options, the tool windows and the hot keys.
+    /// </summary>
+    public class frmMain : Form
+    {
+        private MenuStrip menuMain;
+        private ToolStripMenuItem menuWindow;
+        private SplitContainer splitMain;
+        private ListBox listModules;
+        private TextBox textDescription;
+        private Panel panelOptions;
+        private StatusStrip statusMain;
+        private ToolStripStatusLabel labelStatus;
+        private Timer timerGameDetect;
+        private frmPageWindow mTelemetryWindow;
+        private frmPageWindow mInputWindow;
+        private bool mIgnoreSelection;
+
+        public frmMain()
+        {
+            InitializeComponent();
+        }
+
+        private void InitializeComponent()
+        {
+            menuMain = new MenuStrip();
+            var menuFile = new ToolStripMenuItem("&File");
+            menuFile.DropDownItems.Add("E&xit", null, (s, e) => Close());
+            menuWindow = new ToolStripMenuItem("&Window");
+            menuWindow.DropDownItems.Add("&Telemetry", Resource1.BrowseDefinition_5577, (s, e) => ShowPageWindow(PageWindowType.Telemetry));
+            menuWindow.DropDownItems.Add("&Input Manager", Resource1.SingleOutput_8170_16x, (s, e) => ShowPageWindow(PageWindowType.Input));
+            menuMain.Items.AddRange(new ToolStripItem[] { menuFile, menuWindow });
+
+            listModules = new ListBox { Dock = DockStyle.Fill, DisplayMember = "Name", IntegralHeight = false };
+            listModules.SelectedIndexChanged += listModules_SelectedIndexChanged;
+
+            textDescription = new TextBox { Dock = DockStyle.Top, Height = 150, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
+            panelOptions = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
+
+            splitMain = new SplitContainer { Dock = DockStyle.Fill };
+            splitMain.Panel1.Controls.Add(listModules);
+            splitMain.Panel2.Controls.Add(panelOptions);
+            splitMain.Panel2.Controls.Add(textDescription);
+
+            statusMain = new StatusStrip();
+            labelStatus = new ToolStripStatusLabel();
+            statusMain.Items.Add(labelStatus);
+
+            timerGameDetect = new Timer { Interval = 2000 };
+            timerGameDetect.Tick += timerGameDetect_Tick;
+
+            ClientSize = new Size(1024, 700);
+            Controls.Add(splitMain);
+            Controls.Add(statusMain);
+            Controls.Add(menuMain);
+            MainMenuStrip = menuMain;
+            KeyPreview = true;
+            Text = "ForceControl";
+            Name = "frmMain";
+            Load += frmMain_Load;
+            KeyDown += frmMain_KeyDown;
+            FormClosing += frmMain_FormClosing;
+        }
+
+        private void frmMain_Load(object sender, EventArgs e)
+        {
+            splitMain.SplitterDistance = 260;
+            ModuleManager.ModuleChanged += ModuleManager_ModuleChanged;
+            ModuleManager.Start(Handle, typeof(frmMain).Assembly);
+            listModules.Items.AddRange(ModuleManager.Modules.ToArray());
+            ShowModule(ModuleManager.Telemetry);
+            timerGameDetect.Start();
+        }
+
+        private void listModules_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (!mIgnoreSelection && listModules.SelectedItem is IModule module)
+                ModuleManager.Select(module.Key);
+        }
+
+        private void ModuleManager_ModuleChanged(string moduleKey)
+        {
+            if (InvokeRequired)
+                BeginInvoke((MethodInvoker)(() => ShowModule(ModuleManager.Telemetry)));
+            else
+                ShowModule(ModuleManager.Telemetry);
+        }
+
+        /// <summary>
+        /// Shows the picked module: its place in the list, its description and its options control.
+        /// </summary>
+        private void ShowModule(IModule module)
+        {
+            if (module == null)
+                return;
+            mIgnoreSelection = true;
+            listModules.SelectedItem = module;
+            mIgnoreSelection = false;
+            textDescription.Text = module.Description;
+            panelOptions.Controls.Clear();
+            if (module.GetObject("OPTIONS") is Control options)
+            {
+                options.Location = new Point(0, 0);
+                panelOptions.Controls.Add(options);
+            }
+            labelStatus.Text = "Module: " + module.Name;
+        }
+
+        private void timerGameDetect_Tick(object sender, EventArgs e)
+        {
+            IModule running = ModuleManager.FindRunningGame();
+            if (running != null && running != ModuleManager.Telemetry)
+                ModuleManager.Select(running.Key);
+        }
+
+        /// <summary>
+        /// Opens (or brings back) a tool window.
+        /// </summary>
+        public frmPageWindow ShowPageWindow(PageWindowType type)
+        {
+            frmPageWindow window = type == PageWindowType.Telemetry ? mTelemetryWindow : mInputWindow;
+            if (window == null || window.IsDisposed)
+            {
+                window = new frmPageWindow(this, type);
+                if (type == PageWindowType.Telemetry)
+                    mTelemetryWindow = window;
+                else
+                    mInputWindow = window;
+            }
+            window.Show(this);
+            window.Activate();
+            return window;
+        }
+
+        private void frmMain_KeyDown(object sender, KeyEventArgs e)
+        {
+            HotKeyItem item = HotKeyManager.Match(e.KeyData);
+            if (item != null)
+            {
+                labelStatus.Text = "Hot key: " + item.Name;
+                ForceControl.RunAction(item.ActionKey);
+                e.Handled = true;
+            }
+        }
+
+        private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            //the tool windows cancel their own close when their owner closes: the program still closes
+            e.Cancel = false;
+            timerGameDetect.Stop();
+            ModuleManager.Stop();
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+
+namespace PlatformCommon
+{
+    /// <summary>
+    /// Scaling curves and filters used on telemetry and cueing signals.
+    /// </summary>
+    public class Filter
+    {
+        /// <summary>
+        /// Maps value (0..range) onto an exponential curve over the same range; a negative curve bends it up
+        /// early, a positive one late. The deadband is taken off the input and the offset added to the output.
+        /// </summary>
+        public static double NonLinearScale(double value, double range, double curve, double deadband, double offset)
+        {
+            if (range == 0)
+                return offset;
+            double t = Math.Max(0.0, Math.Abs(value) - deadband) / range;
+            double k = curve / 10.0;
+            double scaled = k == 0 ? t : (Math.Exp(k * t) - 1.0) / (Math.Exp(k) - 1.0);
+            return Math.Sign(value) * scaled * range + offset;
+        }
+    
+        /// <summary>
+        /// Moves its output toward a target with a velocity limit and acceleration and deceleration limits,
+        /// one step each sample.
+        /// </summary>
+        public class TrapezoidalTrajectory
+        {
+            private double mPeriod = 0.001;
+            private double mVelocityMax = double.MaxValue, mAcceleration = double.MaxValue, mDeceleration = double.MaxValue;
+            private double mPosition, mVelocity;
+
+            /// <summary>
+            /// The sample period in ms.
+            /// </summary>
+            public void SetSampleRate(double periodMs)
+            {
+                mPeriod = periodMs * 0.001;
+            }
+
+            /// <summary>
+            /// Limits in units per second and units per second squared; the axis flags say which axes it serves.
+            /// </summary>
+            public void Configure(double velocity, double acceleration, double deceleration, bool pitch, bool roll, bool heave)
+            {
+                mVelocityMax = Math.Abs(velocity);
+                mAcceleration = Math.Abs(acceleration);
+                mDeceleration = Math.Abs(deceleration);
+            }
+
+            /// <summary>
+            /// The present velocity in units per second.
+            /// </summary>
+            public double GetVelocity()
+            {
+                return mVelocity;
+            }
+
+            public void Reset()
+            {
+                mPosition = 0;
+                mVelocity = 0;
+            }
+
+            public double Update(double target)
+            {
+                double error = target - mPosition;
+                double wanted = Math.Sign(error) * Math.Min(mVelocityMax, Math.Sqrt(2.0 * mDeceleration * Math.Abs(error)));
+                bool speedingUp = Math.Abs(wanted) > Math.Abs(mVelocity) && Math.Sign(wanted) * Math.Sign(mVelocity) >= 0;
+                double step = (speedingUp ? mAcceleration : mDeceleration) * mPeriod;
+                mVelocity += Math.Max(-step, Math.Min(step, wanted - mVelocity));
+                double move = mVelocity * mPeriod;
+                if (Math.Abs(move) >= Math.Abs(error) && Math.Sign(move) == Math.Sign(error))
+                {
+                    mPosition = target;
+                    mVelocity = 0;
+                }
+                else
+                {
+                    mPosition += move;
+                }
+                return mPosition;
+            }
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+
+namespace PlatformCommon
+{
+    /// <summary>
+    /// Unit conversions and angle helpers shared by the telemetry modules and platforms.
+    /// </summary>
+    public static class TelemetryUtilities
+    {
+        public const double Gravity = 9.80665;
+
+        public static double MS2ToGee(double value) { return value / Gravity; }
+        public static double GeeToMS2(double value) { return value * Gravity; }
+        public static double DegToRad(double value) { return value * Math.PI / 180.0; }
+        public static double RadToDeg(double value) { return value * 180.0 / Math.PI; }
+        /// <summary>km/h to m/s.</summary>
+        public static double KMHToMS2(double value) { return value / 3.6; }
+        public static double MToIn(double value) { return value / 0.0254; }
+
+        /// <summary>a - b, wrapped into -PI..PI.</summary>
+        public static double SubractRadian(double a, double b)
+        {
+            double d = Math.IEEERemainder(a - b, 2.0 * Math.PI);
+            return d;
+        }
+
+        /// <summary>a - b, wrapped into -180..180.</summary>
+        public static double SubtractDegree(double a, double b)
+        {
+            return Math.IEEERemainder(a - b, 360.0);
+        }
+
+        /// <summary>An angle wrapped into 0..360.</summary>
+        public static double FloorDegree(double value)
+        {
+            return value - 360.0 * Math.Floor(value / 360.0);
+        }
+    }
+}
