@@ -83,5 +83,77 @@ namespace PlatformCommon
                 return mPosition;
             }
         }
+
+        /// <summary>
+        /// Weighted average of the last samples: each older sample counts weight times the one after it.
+        /// </summary>
+        public class WeightedAverage
+        {
+            private readonly double[] mSamples;
+            private double mWeight;
+            private int mCount, mNext;
+
+            public WeightedAverage(int size, double weight)
+            {
+                mSamples = new double[Math.Max(1, size)];
+                mWeight = weight;
+            }
+
+            public void SetWeight(double weight)
+            {
+                mWeight = weight;
+            }
+
+            /// <summary>
+            /// Forgets the samples: the next one added fills the whole window.
+            /// </summary>
+            public void SetInitial()
+            {
+                mCount = 0;
+            }
+
+            public double Add(double value)
+            {
+                if (mCount == 0)
+                {
+                    for (int i = 0; i < mSamples.Length; i++)
+                        mSamples[i] = value;
+                    mCount = mSamples.Length;
+                }
+                mSamples[mNext] = value;
+                double sum = 0, total = 0, w = 1;
+                for (int i = 0; i < mSamples.Length; i++, w *= mWeight)
+                {
+                    sum += w * mSamples[(mNext - i + mSamples.Length) % mSamples.Length];
+                    total += w;
+                }
+                mNext = (mNext + 1) % mSamples.Length;
+                return total == 0 ? value : sum / total;
+            }
+        }
+
+        /// <summary>
+        /// The largest of the last samples.
+        /// </summary>
+        public class MaxNative
+        {
+            private readonly double[] mSamples;
+            private int mNext;
+
+            public MaxNative(double size)
+            {
+                mSamples = new double[Math.Max(1, (int)size)];
+            }
+
+            public double Add(double value)
+            {
+                mSamples[mNext] = value;
+                mNext = (mNext + 1) % mSamples.Length;
+                double max = double.MinValue;
+                foreach (double sample in mSamples)
+                    max = Math.Max(max, sample);
+                return max;
+            }
+        }
     }
 }
