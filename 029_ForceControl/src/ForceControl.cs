@@ -39,6 +39,7 @@ namespace ForceControl
             Settings.GenerateSettings(typeof(ForceControlSettings));
             Settings.AddExtraType(typeof(Rectangle));
             Settings.AddExtraType(typeof(FormWindowState));
+            Settings.AddExtraType(typeof(PlatformItem[]));
             Settings.LoadFromFile("", "ForceControl");
             Settings.VerifySettings();
         }

@@ -15,5 +15,7 @@ namespace ForceControl
         InputManagerWindowPosition,
         [SettingsAttributes]
         InputManagerWindowState,
+        [SettingsAttributes]
+        Platforms,
     }
 }

@@ -13,6 +13,7 @@ namespace ForceControl
     public class frmMain : Form
     {
         private MenuStrip menuMain;
+        private TabControl tabMain;
         private ToolStripMenuItem menuWindow;
         private SplitContainer splitMain;
         private ListBox listModules;
@@ -38,7 +39,10 @@ namespace ForceControl
             menuWindow = new ToolStripMenuItem("&Window");
             menuWindow.DropDownItems.Add("&Telemetry", Resource1.BrowseDefinition_5577, (s, e) => ShowPageWindow(PageWindowType.Telemetry));
             menuWindow.DropDownItems.Add("&Input Manager", Resource1.SingleOutput_8170_16x, (s, e) => ShowPageWindow(PageWindowType.Input));
-            menuMain.Items.AddRange(new ToolStripItem[] { menuFile, menuWindow });
+            var menuPlatform = new ToolStripMenuItem("&Platform");
+            menuPlatform.DropDownItems.Add("&Add Platform...", null, (s, e) => AddPlatform());
+            menuPlatform.DropDownItems.Add("&Remove Platform", null, (s, e) => RemovePlatform());
+            menuMain.Items.AddRange(new ToolStripItem[] { menuFile, menuPlatform, menuWindow });
 
             listModules = new ListBox { Dock = DockStyle.Fill, DisplayMember = "Name", IntegralHeight = false };
             listModules.SelectedIndexChanged += listModules_SelectedIndexChanged;
@@ -59,7 +63,12 @@ namespace ForceControl
             timerGameDetect.Tick += timerGameDetect_Tick;
 
             ClientSize = new Size(1024, 700);
-            Controls.Add(splitMain);
+            tabMain = new TabControl { Dock = DockStyle.Fill };
+            var tabModules = new TabPage("Modules");
+            tabModules.Controls.Add(splitMain);
+            tabMain.TabPages.Add(tabModules);
+
+            Controls.Add(tabMain);
             Controls.Add(statusMain);
             Controls.Add(menuMain);
             MainMenuStrip = menuMain;
@@ -79,6 +88,62 @@ namespace ForceControl
             listModules.Items.AddRange(ModuleManager.Modules.ToArray());
             ShowModule(ModuleManager.Telemetry);
             timerGameDetect.Start();
+
+            foreach (PlatformItem item in (PlatformItem[])ForceControl.Settings.GetValue(ForceControlSettings.Platforms) ?? new PlatformItem[0])
+                ShowPlatform(PlatformManager.Add(item, Handle));
+        }
+
+        private void AddPlatform()
+        {
+            using (var dialog = new frmAddPlatform())
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK && dialog.Item != null)
+                {
+                    IPlatform platform = PlatformManager.Add(dialog.Item, Handle);
+                    if (platform == null)
+                        MessageBox.Show(this, "A platform named " + dialog.Item.Name + " exists already.", Text);
+                    ShowPlatform(platform);
+                    ForceControl.Settings.SetValue(ForceControlSettings.Platforms, PlatformManager.Items, false);
+                    ForceControl.SaveSettings();
+                }
+            }
+        }
+
+        private void RemovePlatform()
+        {
+            if (tabMain.SelectedTab?.Tag is IPlatform platform)
+            {
+                PlatformManager.Remove(platform);
+                tabMain.TabPages.Remove(tabMain.SelectedTab);
+                ForceControl.Settings.SetValue(ForceControlSettings.Platforms, PlatformManager.Items, false);
+                ForceControl.SaveSettings();
+            }
+        }
+
+        /// <summary>
+        /// A tab for the platform: its tree panel beside its control panel.
+        /// </summary>
+        private void ShowPlatform(IPlatform platform)
+        {
+            if (platform == null)
+                return;
+            var split = new SplitContainer { Dock = DockStyle.Fill };
+            if (platform.TreePanel != null)
+                split.Panel1.Controls.Add(new Panel { Dock = DockStyle.Fill, Controls = { CreatePanel(platform.TreePanel, platform) } });
+            if (platform.ControlPanel != null)
+                split.Panel2.Controls.Add(CreatePanel(platform.ControlPanel, platform));
+            var tab = new TabPage(platform.Name) { Tag = platform };
+            tab.Controls.Add(split);
+            tabMain.TabPages.Add(tab);
+            tabMain.SelectedTab = tab;
+            split.SplitterDistance = 260;
+        }
+
+        private static Control CreatePanel(Type panelType, IPlatform platform)
+        {
+            var panel = (Control)Activator.CreateInstance(panelType, platform);
+            panel.Dock = DockStyle.Fill;
+            return panel;
         }
 
         private void listModules_SelectedIndexChanged(object sender, EventArgs e)
@@ -157,6 +222,7 @@ namespace ForceControl
             //the tool windows cancel their own close when their owner closes: the program still closes
             e.Cancel = false;
             timerGameDetect.Stop();
+            PlatformManager.Stop();
             ModuleManager.Stop();
         }
     }

@@ -132,7 +132,7 @@ namespace ForceControl
         /// <param name="e">EventArgs.</param>
         private void frmPageWindow_Resize(object sender, EventArgs e)
         {
-            if (this.Visible)
+            if (this.Visible && this.Created)  //Mono moves the window before Load: keep the saved place until then
             {
                 ForceControl.Settings.SetValue(windowPositionSetting, this.DesktopBounds, false);
             }
@@ -145,7 +145,7 @@ namespace ForceControl
         /// <param name="e">EventArgs.</param>
         private void frmPageWindow_LocationChanged(object sender, EventArgs e)
         {
-            if (this.Visible)
+            if (this.Visible && this.Created)  //Mono moves the window before Load: keep the saved place until then
             {
                 ForceControl.Settings.SetValue(windowPositionSetting, this.DesktopBounds, false);
             }

@@ -20,8 +20,8 @@ namespace PlatformCommon.Pages
 
             labelModule = new Label { Dock = DockStyle.Top, Height = 24, Font = new System.Drawing.Font(Font.FontFamily, 10F) };
             listValues = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, GridLines = true };
+            listValues.Columns.Add("Name", 200);
             listValues.Columns.Add("Value", 200);
-            listValues.Columns.Add("", 200);
             foreach (FieldInfo field in typeof(TelemetryInfo).GetFields())
             {
                 if (field.Name != "Key")

@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+using PlatformCommon.Interface;
+
+namespace ForceControl
+{
+    /// <summary>
+    /// A platform the user added, as kept in the settings.
+    /// </summary>
+    public class PlatformItem
+    {
+        public string Key;
+        public string Name;
+        public bool Virtual;
+    }
+
+    /// <summary>
+    /// Finds the platform variants, creates the added platforms and polls each in its own thread.
+    /// </summary>
+    public static class PlatformManager
+    {
+        private static readonly Dictionary<IPlatform, Thread> mThreads = new Dictionary<IPlatform, Thread>();
+        private static volatile bool mRunning = true;
+
+        private static List<IPlatform> mVariants;
+
+        /// <summary>
+        /// One instance of every platform class of the program, to show its Key, Description and Image.
+        /// </summary>
+        public static List<IPlatform> Variants
+        {
+            get
+            {
+                return mVariants ?? (mVariants = typeof(PlatformManager).Assembly.GetTypes()
+                    .Where(t => typeof(IPlatform).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)
+                    .Select(t => (IPlatform)Activator.CreateInstance(t, true)).OrderBy(p => p.Key).ToList());
+            }
+        }
+
+        public static List<IPlatform> Platforms { get; } = new List<IPlatform>();
+
+        /// <summary>
+        /// Creates a platform of the variant with this key under a name, and starts polling it.
+        /// </summary>
+        public static IPlatform Add(PlatformItem item, IntPtr mainWindowHandle)
+        {
+            IPlatform variant = Variants.FirstOrDefault(v => v.Key == item.Key);
+            if (variant == null || string.IsNullOrEmpty(item.Name) || Platforms.Any(p => p.Name == item.Name))
+                return null;
+            IPlatform platform = (IPlatform)Activator.CreateInstance(variant.GetType(), true);
+            platform.Name = item.Name;
+            platform.MainWindowHandle = mainWindowHandle;
+            platform.Virtual = item.Virtual;
+            Platforms.Add(platform);
+
+            var thread = new Thread(() => PollLoop(platform)) { IsBackground = true, Priority = platform.PollPriority, Name = "Platform " + item.Name };
+            mThreads[platform] = thread;
+            thread.Start();
+            return platform;
+        }
+
+        public static void Remove(IPlatform platform)
+        {
+            Platforms.Remove(platform);
+            mThreads.Remove(platform);
+        }
+
+        public static PlatformItem[] Items
+        {
+            get { return Platforms.Select(p => new PlatformItem { Key = p.Key, Name = p.Name, Virtual = p.Virtual }).ToArray(); }
+        }
+
+        public static void Stop()
+        {
+            mRunning = false;
+            foreach (Thread thread in mThreads.Values)
+                thread.Join(1000);
+        }
+
+        private static void PollLoop(IPlatform platform)
+        {
+            while (mRunning && Platforms.Contains(platform))
+            {
+                try
+                {
+                    platform.Poll();
+                }
+                catch (Exception)
+                {
+                    //the platform logs its own faults; polling goes on
+                }
+                Thread.Sleep(Math.Max(1, platform.PollRate));
+            }
+        }
+    }
+}
