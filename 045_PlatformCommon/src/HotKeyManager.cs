@@ -59,6 +59,16 @@ namespace PlatformCommon
             }
         }
 
+        /// <summary>
+        /// Adds a hot key made elsewhere (e.g. a profile's), with its custom keys from the registry.
+        /// </summary>
+        public static void Add(HotKeyItem item)
+        {
+            Items.RemoveAll(i => i.Key == item.Key);
+            Items.Add(item);
+            Load(item);
+        }
+
         private static void Load(HotKeyItem item)
         {
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryPath))
