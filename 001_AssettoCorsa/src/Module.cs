@@ -1,5 +1,5 @@
 using PlatformCommon.Interface;
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 
 namespace AssettoCorsa
 {
@@ -29,6 +29,7 @@ namespace AssettoCorsa
 
         private Telemetry mTelemetry;
 
+        public TelemetryInfo NewInfo { get { return Info; } }
         public TelemetryInfo Info { get { return mTelemetry.Info; } }
         public bool IsInitialized { get { return mTelemetry.IsInitialized; } }
 
@@ -37,7 +38,7 @@ namespace AssettoCorsa
             mTelemetry = new Telemetry(Key);
         }
         
-        public void Init()
+        public void Init(System.IntPtr hWnd)
         {
             mTelemetry.StartUp();
         }

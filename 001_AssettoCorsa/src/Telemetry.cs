@@ -14,7 +14,7 @@ namespace AssettoCorsa
         private string mKey;
         private bool mIsInitialized;
 
-        private PlatformCommon.Telemetry.TelemetryInfo mInfo;
+        private PlatformCommon.TelemetryInfo mInfo;
 
         private double mPitch;
         private double mRoll;
@@ -29,7 +29,7 @@ namespace AssettoCorsa
 
         #region Properties
         public bool IsInitialized { get { return mIsInitialized; } }
-        public PlatformCommon.Telemetry.TelemetryInfo Info { get { return mInfo; } }
+        public PlatformCommon.TelemetryInfo Info { get { return mInfo; } }
         #endregion
 
         #region SM Vars
@@ -112,7 +112,7 @@ namespace AssettoCorsa
         public Telemetry(string key)
         {
             mIsInitialized = false;
-            mInfo = new PlatformCommon.Telemetry.TelemetryInfo(key);
+            mInfo = new PlatformCommon.TelemetryInfo(key);
             mWatch = new System.Diagnostics.Stopwatch();
             mWatch.Start();
         }
@@ -198,8 +198,8 @@ namespace AssettoCorsa
 
                     // Elapsed time since the previous poll. The stopwatch starts in the
                     // constructor, so the first step also counts the idle time before the first
-                    // poll, and a zero elapsed time makes the turn rates infinite or NaN.
-                    double dT = mWatch.ElapsedMilliseconds / 1000.0;
+                    // poll.
+                    double dT = mWatch.Elapsed.TotalSeconds;
 
                     // Turn rate is the wrapped change in angle divided by the time step, for
                     // example 0.02 rad over 0.01 s gives 2 rad/s. The previous angles start at

@@ -44,7 +44,8 @@ namespace DCS
 
         Telemetry mTelemetry;
 
-         public PlatformCommon.Telemetry.TelemetryInfo Info { get { return mTelemetry.Info; } }
+         public PlatformCommon.TelemetryInfo NewInfo { get { return Info; } }
+         public PlatformCommon.TelemetryInfo Info { get { return mTelemetry.Info; } }
 
         public bool IsInitialized { get { return mTelemetry.IsInitialized; } }
 
@@ -55,7 +56,7 @@ namespace DCS
             mTelemetry = new Telemetry(Key);
         }
 
-        public void Init()
+        public void Init(IntPtr hWnd)
         {
             mTelemetry.StartUp();
         }

@@ -27,9 +27,9 @@ namespace DCS
             get { return mIsInitialized; }
         }
 
-        PlatformCommon.Telemetry.TelemetryInfo mInfo;
+        PlatformCommon.TelemetryInfo mInfo;
 
-        public PlatformCommon.Telemetry.TelemetryInfo Info
+        public PlatformCommon.TelemetryInfo Info
         {
             get { return mInfo; }
         }
@@ -81,7 +81,7 @@ namespace DCS
         {
             mIsInitialized = false;
 
-            mInfo = new PlatformCommon.Telemetry.TelemetryInfo(key);
+            mInfo = new PlatformCommon.TelemetryInfo(key);
 
             // Setup a watch so we can detect when the game has crashed/exited
             mWatch = new Stopwatch();
@@ -218,9 +218,9 @@ namespace DCS
                             System.Windows.Media.Media3D.Transform3DGroup m_ridingDevice = new System.Windows.Media.Media3D.Transform3DGroup();
                             // The angles go through ToDegrees because AxisAngleRotation3D takes
                             // degrees. Bank turns about X, yaw about Y and pitch about Z.
-                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dYaw = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(1, 0, 0), PlatformCommon.Telemetry.TelemetryUtilities.ToDegrees(mCarInfo.bank));
-                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dPitch = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(0, 1, 0), PlatformCommon.Telemetry.TelemetryUtilities.ToDegrees(mCarInfo.yaw));
-                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dRoll = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(0, 0, 1), PlatformCommon.Telemetry.TelemetryUtilities.ToDegrees(mCarInfo.pitch));
+                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dYaw = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(1, 0, 0), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.bank));
+                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dPitch = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(0, 1, 0), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.yaw));
+                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dRoll = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(0, 0, 1), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.pitch));
                             System.Windows.Media.Media3D.Vector3D backLeftPosition = new System.Windows.Media.Media3D.Vector3D(0, -1, 0);
                             m_ridingDevice.Children.Clear();
                             // Children apply in order, so the composed matrix's offset is the

@@ -1,5 +1,5 @@
 using PlatformCommon.Interface;
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 using Microsoft.Win32;
 
 namespace LFS
@@ -88,6 +88,7 @@ Install supplied script files (outgauge.lua, outsim.lua, main.lua) into '[gamepa
 			get { return null; }
 		}
 
+		public TelemetryInfo NewInfo { get { return Info; } }
 		public TelemetryInfo Info
 		{
 			get { return mTelemetry.Info; }
@@ -103,7 +104,7 @@ Install supplied script files (outgauge.lua, outsim.lua, main.lua) into '[gamepa
 			this.mTelemetry = new Telemetry(this.Key);
 		}
 
-		public void Init()
+		public void Init(System.IntPtr hWnd)
 		{
 			this.mTelemetry.StartUp();
 		}

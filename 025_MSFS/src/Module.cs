@@ -61,7 +61,8 @@ Start Game Normally, a dialog box should appear, press Yes.
         /// <summary>
         /// mTelemetry is set in the constructor, so these forwards never see null.
         /// </summary>
-        public PlatformCommon.Telemetry.TelemetryInfo Info { get { return mTelemetry.Info; } }
+        public PlatformCommon.TelemetryInfo NewInfo { get { return Info; } }
+        public PlatformCommon.TelemetryInfo Info { get { return mTelemetry.Info; } }
         public bool IsInitialized { get { return mTelemetry.IsInitialized; } }
 
 
@@ -75,7 +76,7 @@ Start Game Normally, a dialog box should appear, press Yes.
         }
 
 
-        public void Init()
+        public void Init(System.IntPtr hWnd)
         {
             mTelemetry.StartUp();
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
 
@@ -97,9 +97,9 @@ namespace MSFS
                     mInfo.Pitch = -mVehInfo.Pitch;
                     mInfo.Roll = -mVehInfo.Roll;
                     mInfo.Yaw = -mVehInfo.Yaw + Math.PI;
-                    mInfo.Lateral = TelemetryUtilities.ToGee(mVehInfo.AccelX);
-                    mInfo.Vertical = TelemetryUtilities.ToGee(mVehInfo.AccelY);
-                    mInfo.Longitudinal = TelemetryUtilities.ToGee(mVehInfo.AccelZ);
+                    mInfo.Lateral = TelemetryUtilities.MS2ToGee(mVehInfo.AccelX);
+                    mInfo.Vertical = TelemetryUtilities.MS2ToGee(mVehInfo.AccelY);
+                    mInfo.Longitudinal = TelemetryUtilities.MS2ToGee(mVehInfo.AccelZ);
                     mInfo.VelocityX = mVehInfo.VelX;
                     // Y and Z are swapped between source and target for velocity and spin, and
                     // spin is also negated.

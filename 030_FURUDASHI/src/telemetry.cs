@@ -128,10 +128,10 @@ namespace FURUDASHI
                     newInfo.Pitch       = carInfo.pitch;
                     newInfo.Roll        = -carInfo.roll;
                     newInfo.Yaw         = -carInfo.headings;
-                    newInfo.Lateral     = -carInfo.acc_latitude;
-                    newInfo.Longitudinal = carInfo.acc_longitude;
-                    newInfo.Vertical    = carInfo.acc_vertical;
-                    newInfo.VelocityY   = carInfo.speed;
+                    newInfo.Lateral     = -PlatformCommon.TelemetryUtilities.MS2ToGee(carInfo.acc_latitude);
+                    newInfo.Longitudinal = PlatformCommon.TelemetryUtilities.MS2ToGee(carInfo.acc_longitude);
+                    newInfo.Vertical    = PlatformCommon.TelemetryUtilities.MS2ToGee(carInfo.acc_vertical);
+                    newInfo.VelocityY   = PlatformCommon.TelemetryUtilities.KMHToMS2(carInfo.speed);
                     newInfo.RPM         = carInfo.RPM * 10000.0;
                     newInfo.Gear        = carInfo.gear + 1;
                     newInfo.Speed       = carInfo.speed;
@@ -148,7 +148,7 @@ namespace FURUDASHI
             }
             catch (Exception e)
             {
-                info.IsOnTrack = 0;
+                newInfo.IsOnTrack = 0;
                 isInitialized = false;
             }
         }

@@ -58,7 +58,7 @@ namespace NoLimits {
 
         //variables
         private bool mIsInitialized;
-        private PlatformCommon.Telemetry.TelemetryInfo mInfo;
+        private PlatformCommon.TelemetryInfo mInfo;
         private Stopwatch mWatch;
 
         public TcpClient mTCPClient;
@@ -75,12 +75,12 @@ namespace NoLimits {
         private int tsize;
 
         public bool IsInitialized { get { return mIsInitialized; } }
-        public PlatformCommon.Telemetry.TelemetryInfo Info { get { return mInfo; } }
+        public PlatformCommon.TelemetryInfo Info { get { return mInfo; } }
         
         public Telemetry(string key)
         {
             mIsInitialized = false;
-            mInfo = new PlatformCommon.Telemetry.TelemetryInfo(key);
+            mInfo = new PlatformCommon.TelemetryInfo(key);
             mWatch = new Stopwatch ();
             mWatch.Start ();
         }
@@ -187,9 +187,9 @@ namespace NoLimits {
                                         // pitch change yields SpinX = 0.5 rad/s. On the first
                                         // frame dt covers time since construction.
                                         double dt = mWatch.ElapsedMilliseconds/1000.0;
-                                        mInfo.SpinX = PlatformCommon.Telemetry.TelemetryUtilities.RadianDelta(mPitch,mInfo.Pitch) / dt;
-                                        mInfo.SpinY = PlatformCommon.Telemetry.TelemetryUtilities.RadianDelta(mRoll,mInfo.Roll) / dt;
-                                        mInfo.SpinZ = PlatformCommon.Telemetry.TelemetryUtilities.RadianDelta(mYaw,mInfo.Yaw) / dt;
+                                        mInfo.SpinX = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Pitch,mPitch) / dt;
+                                        mInfo.SpinY = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Roll,mRoll) / dt;
+                                        mInfo.SpinZ = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Yaw,mYaw) / dt;
                                         mPitch = mInfo.Pitch;
                                         mRoll = mInfo.Roll;
                                         mYaw = mInfo.Yaw;
@@ -311,7 +311,8 @@ namespace NoLimits {
             get { return null; }
         }
 
-        public PlatformCommon.Telemetry.TelemetryInfo Info { get { return mTelemetry.Info; } }
+        public PlatformCommon.TelemetryInfo NewInfo { get { return Info; } }
+        public PlatformCommon.TelemetryInfo Info { get { return mTelemetry.Info; } }
         public bool IsInitialized { get { return mTelemetry.IsInitialized; } }
 
         public Module()
@@ -319,7 +320,7 @@ namespace NoLimits {
             mTelemetry = new Telemetry(this.Key);
         }
 
-        public void Init()
+        public void Init(IntPtr hWnd)
         {
             mTelemetry.StartUp();
         }

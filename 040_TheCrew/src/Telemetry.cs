@@ -181,15 +181,15 @@ namespace TheCrew
                 {
                     if (timeoutWatch.Elapsed > TimeSpan.FromSeconds(1))
                     {
-                        this.info.Reset();
+                        this.newInfo.Reset();
                         this.newInfo.IsOnTrack = 0;
                     }
                 }
             }
             catch (Exception ex)
             {
-                this.info.Reset();
-                this.info.IsOnTrack = 0;
+                this.newInfo.Reset();
+                this.newInfo.IsOnTrack = 0;
                 isInitialized = false;
             }
         }

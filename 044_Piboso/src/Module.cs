@@ -1,6 +1,6 @@
 using System;
 using PlatformCommon.Interface;
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 using System.Windows.Forms;
 
 namespace Piboso
@@ -61,6 +61,7 @@ namespace Piboso
                 return null;
             }
         }
+        public TelemetryInfo NewInfo { get { return Info; } }
         public TelemetryInfo Info
         {
             get
@@ -84,7 +85,7 @@ namespace Piboso
         }
 
 
-        public void Init()
+        public void Init(IntPtr hWnd)
         {
             // A failure to open the shared memory is not thrown here. It shows up as IsInitialized
             // being false.

@@ -1,4 +1,4 @@
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 
 using System;
 using System.Diagnostics;
@@ -97,8 +97,7 @@ namespace Piboso
 
 
                     // Seconds since the previous poll, or since construction on the first poll.
-                    // Only whole milliseconds count, so 16 ms gives 0.016.
-                    double dT = (double)mWatch.ElapsedMilliseconds / 1000;
+                    double dT = mWatch.Elapsed.TotalSeconds;
 
                     mInfo.PositionX += mInfo.VelocityX * dT;
                     mInfo.PositionY += mInfo.VelocityY * dT;
@@ -106,9 +105,9 @@ namespace Piboso
 
                     // This must run before the stored angles are overwritten below. The watch
                     // restarts only after both position and spin have used dT.
-                    mInfo.SpinX = TelemetryUtilities.RadianDelta(mPitch, Info.Pitch) / dT;
-                    mInfo.SpinY = TelemetryUtilities.RadianDelta(mRoll, Info.Roll) / dT;
-                    mInfo.SpinZ = TelemetryUtilities.RadianDelta(mYaw, Info.Yaw) / dT;
+                    mInfo.SpinX = TelemetryUtilities.SubractRadian(Info.Pitch, mPitch) / dT;
+                    mInfo.SpinY = TelemetryUtilities.SubractRadian(Info.Roll, mRoll) / dT;
+                    mInfo.SpinZ = TelemetryUtilities.SubractRadian(Info.Yaw, mYaw) / dT;
                     mPitch = mInfo.Pitch;
                     mRoll = mInfo.Roll;
                     mYaw = mInfo.Yaw;
@@ -132,7 +131,7 @@ namespace Piboso
                         // Slip ramps in over the first 10 units of speed, so a speed of 4 scales
                         // it by 0.4.
                         double normelizeSlipFactor = System.Math.Min(1, speedXZ * 0.1);
-                        double angleOffset = TelemetryUtilities.RadianDelta(mInfo.Yaw, Math.Atan2(vectorXnorm, vectorZnorm));
+                        double angleOffset = TelemetryUtilities.SubractRadian(Math.Atan2(vectorXnorm, vectorZnorm), mInfo.Yaw);
 
                         // Slip is reported only above speed 1 and when travel is within 90 degrees
                         // of heading, so reversing gives 0.

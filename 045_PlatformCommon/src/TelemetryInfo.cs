@@ -20,6 +20,7 @@ namespace PlatformCommon
         public double SlipAngle;
         public double WheelSpeedFL, WheelSpeedFR, WheelSpeedRL, WheelSpeedRR;
         public double SuspensionFL, SuspensionFR, SuspensionRL, SuspensionRR;
+        public double Clutch;
 
         public TelemetryInfo(string key)
         {

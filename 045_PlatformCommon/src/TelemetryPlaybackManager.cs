@@ -19,6 +19,7 @@ namespace PlatformCommon
         private static TimeSpan mStartTime = TimeSpan.Zero;
 
         public static TelemetryInfo Info { get; private set; } = new TelemetryInfo("PLAYBACK");
+        public static LegacyTelemetryInfo[] Frames { get { return mFrames; } }
         public static bool IsLoaded { get; private set; }
         public static bool IsPlaying { get; private set; }
         public static bool IsPaused { get; private set; }

@@ -1,5 +1,5 @@
 using PlatformCommon.Interface;
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 
 #pragma warning disable CS0067
 
@@ -46,6 +46,7 @@ namespace RBR
             get { return null; }
         }
 
+        public TelemetryInfo NewInfo { get { return Info; } }
         public TelemetryInfo Info
         {
             get { return mTelemetry.Info; }
@@ -64,7 +65,7 @@ namespace RBR
             mTelemetry = new Telemetry(Key);
         }
 
-        public void Init()
+        public void Init(System.IntPtr hWnd)
         {
             mTelemetry.StartUp();
         }

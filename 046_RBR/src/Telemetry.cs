@@ -1,7 +1,7 @@
 using System;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 
 namespace RBR
 {
@@ -119,7 +119,7 @@ namespace RBR
 
                     // Fades slip in linearly up to speed 10. At speed 5 the angle is halved.
                     double multi = Math.Min(1, r4 * 0.1);
-                    double d = TelemetryUtilities.RadianDelta(-mInfo.Yaw, Math.Atan2(r, r2));
+                    double d = TelemetryUtilities.SubractRadian(Math.Atan2(r, r2), -mInfo.Yaw);
                     // At or below speed 1 the slip is zero. This also covers r4 = 0, where the
                     // divisions above give NaN. Angles beyond ±90°, as when reversing, also report
                     // zero.

@@ -1,6 +1,6 @@
 using System;
 
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 using PlatformCommon.Interface;
 
 namespace SCS
@@ -21,6 +21,7 @@ namespace SCS
         public string[] WindowClass { get { return new string[] { "prism3d" }; } }
         public string[] WindowTitle { get { return null; } }
 		
+        public TelemetryInfo NewInfo { get { return Info; } }
         public TelemetryInfo Info { get { return mTelemetry.Info; } }
 
 		        private Telemetry mTelemetry;
@@ -35,7 +36,7 @@ namespace SCS
         /// <summary>
         /// Whether the mapping opened is reported through IsInitialized.
         /// </summary>
-        public void Init()
+        public void Init(IntPtr hWnd)
         {
             mTelemetry.StartUp();
         }

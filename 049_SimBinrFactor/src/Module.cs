@@ -1,7 +1,6 @@
 namespace SimBin_rFactor
 {
   using PlatformCommon;
-  using PlatformCommon.Telemetry;
 
   /// <summary>
   /// Platform entry point. Every call is passed to a single Telemetry built with this module's Key.
@@ -57,6 +56,7 @@ namespace SimBin_rFactor
       get { return null; }
     }
 
+    public TelemetryInfo NewInfo { get { return Info; } }
     public TelemetryInfo Info
     {
       get { return this.mTelemetry.Info; }
@@ -72,7 +72,7 @@ namespace SimBin_rFactor
       this.mTelemetry = new Telemetry(this.Key);
     }
 
-    public void Init()
+    public void Init(System.IntPtr hWnd)
     {
       this.mTelemetry.StartUp();
     }

@@ -6,7 +6,6 @@ namespace SimBin_rFactor
   using System.Runtime.InteropServices;
 
   using PlatformCommon;
-  using PlatformCommon.Telemetry;
 
   public class Telemetry
   {
@@ -212,8 +211,8 @@ namespace SimBin_rFactor
               // Slip is faded in linearly up to speed 10. Example: speed 4 gives scale 0.4.
               double scale = Math.Min(1.0, speed * 0.10);
 
-              double deltaRadian = TelemetryUtilities.RadianDelta(this.mInfo.Yaw,
-                                                                  Math.Atan2(normVelocityX, normVelocityY));
+              double deltaRadian = TelemetryUtilities.SubractRadian(Math.Atan2(normVelocityX, normVelocityY),
+                                                                  this.mInfo.Yaw);
 
               // Slip is zeroed when nearly stopped, or when travel is 90° or more off the heading,
               // as when reversing.
@@ -261,12 +260,11 @@ namespace SimBin_rFactor
             this.mInfo.PositionX = this.mSBCarInfo.carCGLoc[0];
             this.mInfo.PositionY = this.mSBCarInfo.carCGLoc[2];
             this.mInfo.PositionZ = this.mSBCarInfo.carCGLoc[1];
-            // Velocity is the previous position minus the current one, divided by seconds since
-            // the last poll. Example: 10 to 12 in 50 ms gives (10 - 12) / 0.05 = -40. If no whole
-            // millisecond has elapsed, the result is Infinity or NaN with no exception.
-            this.mInfo.VelocityX = (this.mPositionX - this.mInfo.PositionX) / (this.mWatch.ElapsedMilliseconds / 1000.0);
-            this.mInfo.VelocityY = (this.mPositionY - this.mInfo.PositionY) / (this.mWatch.ElapsedMilliseconds / 1000.0);
-            this.mInfo.VelocityZ = (this.mPositionZ - this.mInfo.PositionZ) / (this.mWatch.ElapsedMilliseconds / 1000.0);
+            // Velocity is the change of position divided by seconds since the last poll. Example:
+            // 10 to 12 in 50 ms gives (12 - 10) / 0.05 = 40.
+            this.mInfo.VelocityX = (this.mInfo.PositionX - this.mPositionX) / this.mWatch.Elapsed.TotalSeconds;
+            this.mInfo.VelocityY = (this.mInfo.PositionY - this.mPositionY) / this.mWatch.Elapsed.TotalSeconds;
+            this.mInfo.VelocityZ = (this.mInfo.PositionZ - this.mPositionZ) / this.mWatch.Elapsed.TotalSeconds;
 
             // This must come after the velocity lines and before the restart, so the next poll
             // differences against this frame over exactly one interval.
@@ -286,8 +284,8 @@ namespace SimBin_rFactor
 
               double scale = Math.Min(1.0, speed * 0.10);
 
-              double deltaRadian = TelemetryUtilities.RadianDelta(this.mInfo.Yaw,
-                                                                  Math.Atan2(normVelocityX, normVelocityY));
+              double deltaRadian = TelemetryUtilities.SubractRadian(Math.Atan2(normVelocityX, normVelocityY),
+                                                                  this.mInfo.Yaw);
 
               if (speed > 1.0 && Math.Abs(deltaRadian) < Math.PI / 2)
               {
@@ -342,9 +340,9 @@ namespace SimBin_rFactor
             this.mInfo.PositionX = this.mSBCarInfoLegacy.carCGLoc[0];
             this.mInfo.PositionY = this.mSBCarInfoLegacy.carCGLoc[2];
             this.mInfo.PositionZ = this.mSBCarInfoLegacy.carCGLoc[1];
-            this.mInfo.VelocityX = (this.mPositionX - this.mInfo.PositionX) / (this.mWatch.ElapsedMilliseconds / 1000.0);
-            this.mInfo.VelocityY = (this.mPositionY - this.mInfo.PositionY) / (this.mWatch.ElapsedMilliseconds / 1000.0);
-            this.mInfo.VelocityZ = (this.mPositionZ - this.mInfo.PositionZ) / (this.mWatch.ElapsedMilliseconds / 1000.0);
+            this.mInfo.VelocityX = (this.mInfo.PositionX - this.mPositionX) / this.mWatch.Elapsed.TotalSeconds;
+            this.mInfo.VelocityY = (this.mInfo.PositionY - this.mPositionY) / this.mWatch.Elapsed.TotalSeconds;
+            this.mInfo.VelocityZ = (this.mInfo.PositionZ - this.mPositionZ) / this.mWatch.Elapsed.TotalSeconds;
 
             this.mPositionX = this.mInfo.PositionX;
             this.mPositionY = this.mInfo.PositionY;
@@ -361,8 +359,8 @@ namespace SimBin_rFactor
 
               double scale = Math.Min(1.0, speed * 0.10);
 
-              double deltaRadian = TelemetryUtilities.RadianDelta(this.mInfo.Yaw,
-                                                                  Math.Atan2(normVelocityX, normVelocityY));
+              double deltaRadian = TelemetryUtilities.SubractRadian(Math.Atan2(normVelocityX, normVelocityY),
+                                                                  this.mInfo.Yaw);
 
               if (speed > 1.0 && Math.Abs(deltaRadian) < Math.PI / 2)
               {

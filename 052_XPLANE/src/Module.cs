@@ -1,5 +1,5 @@
 using PlatformCommon.Interface;
-using PlatformCommon.Telemetry;
+using PlatformCommon;
 
 namespace XPLANE
 {
@@ -36,6 +36,7 @@ namespace XPLANE
         public string[] WindowTitle { get { return new string[] { }; } }
 
         private Telemetry mTelemetry;
+        public TelemetryInfo NewInfo { get { return Info; } }
         public TelemetryInfo Info { get { return mTelemetry.Info; } }
         public bool IsInitialized { get { return mTelemetry.IsInitialized; } }
 
@@ -47,7 +48,7 @@ namespace XPLANE
             mTelemetry = new Telemetry(Key);
         }
 
-        public void Init()
+        public void Init(System.IntPtr hWnd)
         {
             mTelemetry.StartUp();
         }

@@ -33,9 +33,9 @@ namespace XPLANE
 
         private DATAPACKET mDataPacket = new DATAPACKET();
 
-        private PlatformCommon.Telemetry.TelemetryInfo mInfo;
+        private PlatformCommon.TelemetryInfo mInfo;
         public bool IsInitialized { get { return mIsInitialized; } }
-        public PlatformCommon.Telemetry.TelemetryInfo Info { get { return mInfo; } }
+        public PlatformCommon.TelemetryInfo Info { get { return mInfo; } }
 
         private Stopwatch mWatch;
 
@@ -64,7 +64,7 @@ namespace XPLANE
         public Telemetry(string key)
         {
             mIsInitialized = false;
-            mInfo = new PlatformCommon.Telemetry.TelemetryInfo(key);
+            mInfo = new PlatformCommon.TelemetryInfo(key);
             mWatch = new Stopwatch();
             mWatch.Start();
 
@@ -139,11 +139,11 @@ namespace XPLANE
                                 mInfo.SpinZ = mDataPacket.data3;
                                 break;
                             case 17:
-                                mInfo.Pitch = PlatformCommon.Telemetry.TelemetryUtilities.ToRadian(mDataPacket.data1);
-                                mInfo.Roll = PlatformCommon.Telemetry.TelemetryUtilities.ToRadian(mDataPacket.data2);
+                                mInfo.Pitch = PlatformCommon.TelemetryUtilities.DegToRad(mDataPacket.data1);
+                                mInfo.Roll = PlatformCommon.TelemetryUtilities.DegToRad(mDataPacket.data2);
                                 // Heading is negated and shifted by pi, so a heading of 0 degrees
                                 // gives a yaw of pi and 90 degrees gives pi/2.
-                                mInfo.Yaw = Math.PI + (-PlatformCommon.Telemetry.TelemetryUtilities.ToRadian(mDataPacket.data3));
+                                mInfo.Yaw = Math.PI + (-PlatformCommon.TelemetryUtilities.DegToRad(mDataPacket.data3));
                                 break;
                             case 20:
                                 mInfo.PositionX = mDataPacket.data1;
@@ -167,9 +167,9 @@ namespace XPLANE
                     // component to give a gravity-like cue.
                     Transform3DGroup transform = new Transform3DGroup();
                     transform.Children.Add(new TranslateTransform3D(new Vector3D(-(double)1, (double)0, (double)0)));
-                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D((double)1, (double)0, (double)0), Angle = PlatformCommon.Telemetry.TelemetryUtilities.ToDegrees(mInfo.Yaw) }));
-                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(0, (double)1, 0), Angle = PlatformCommon.Telemetry.TelemetryUtilities.ToDegrees(mInfo.Roll) }));
-                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(0, 0, (double)1), Angle = PlatformCommon.Telemetry.TelemetryUtilities.ToDegrees(mInfo.Pitch) }));
+                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D((double)1, (double)0, (double)0), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Yaw) }));
+                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(0, (double)1, 0), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Roll) }));
+                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(0, 0, (double)1), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Pitch) }));
                     // The lateral cue uses negated gload.Z, while longitudinal uses Y and vertical
                     // uses X unchanged.
                     mInfo.Lateral = -gload.Z + transform.Value.OffsetZ;
