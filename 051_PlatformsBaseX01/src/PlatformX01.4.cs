@@ -627,10 +627,7 @@ namespace Platforms.Base.X01
                     {
                         Log.Add("Motion Timeout Warning", LogType.Warning);
                         AudioManager.PlaySessionEnd();
-                        // The warning flag is cleared here after the warning plays, while the
-                        // session timeout below sets its flag to true instead; keep the two in
-                        // step with how Parameter reads these flags before changing either.
-                        Parameter.MotionTimeoutOffTrackWarning = false;
+                        Parameter.MotionTimeoutOffTrackWarning = true;
                     }
 
                     if (Parameter.IsMotionTimeoutOffTrackExpired)

@@ -8,8 +8,6 @@ using System.Threading;
 using PlatformCommon.Interface;
 using PlatformCommon;
 using PlatformCommon.Galil;
-using Platforms.Base.Settings;
-using PlatformCommon.Attribute;
 using PlatformCommon.Profile;
 
 namespace Platforms.Base.X01

@@ -626,13 +626,20 @@ namespace Platforms.Base.X01
 
         /// <summary>
         /// Called repeatedly. Each call advances the active init or close sequence by at most one
-        /// step, and does nothing when neither state is set.
+        /// step; the first call asks for the init.
         /// </summary>
         public void PollInitClose()
         {
             // Waiting for action
             switch (InitClose.State)
             {
+                case InitCloseState.None:
+                    // The host only polls: the first poll asks for the init
+                    if (!InitClose.IsInitRequested)
+                    {
+                        InitClose.Init();
+                    }
+                    break;
                 case InitCloseState.Init:
                     // Initialize
                     LogicINIT();

@@ -1,11 +1,9 @@
-using GlobalExtensions;
 using PlatformCommon;
 using PlatformCommon.Controls;
 using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using static Platforms.Base.X01.AppX01;
 
 namespace Platforms.Base.X01.Pages
 {
