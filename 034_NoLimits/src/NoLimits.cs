@@ -17,13 +17,13 @@ namespace NoLimits {
         public double toPitchFromYUp(){
             // Pitch is asin of 2(wx - yz), computed via Atan2 against the magnitude of the yaw
             // terms to stay in range near ±90 degrees.
-            double sinp=2*(x*y+w*y);
+            double sinp=2*(x*z+w*y);
             double pitch=2*(w*x-y*z);
             double cosp=1-2*(x*x+y*y);
             return Math.Atan2(pitch,Math.Sqrt(sinp*sinp+cosp*cosp));
         }
         public double toYawFromYUp(){
-            return Math.Atan2(2*(x*y+w*y),1-2*(x*x+y*y));
+            return Math.Atan2(2*(x*z+w*y),1-2*(x*x+y*y));
         }
         public double toRollFromYUp(){
             return Math.Atan2(2*(x*y+w*z),1-2*(x*x+z*z));
@@ -186,19 +186,18 @@ namespace NoLimits {
                                         // last poll; e.g. 20 ms gives dt = 0.02, so a 0.01 rad
                                         // pitch change yields SpinX = 0.5 rad/s. On the first
                                         // frame dt covers time since construction.
-                                        double dt = mWatch.ElapsedMilliseconds/1000.0;
+                                        double dt = mWatch.Elapsed.TotalSeconds;
                                         mInfo.SpinX = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Pitch,mPitch) / dt;
                                         mInfo.SpinY = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Roll,mRoll) / dt;
                                         mInfo.SpinZ = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Yaw,mYaw) / dt;
                                         mPitch = mInfo.Pitch;
                                         mRoll = mInfo.Roll;
                                         mYaw = mInfo.Yaw;
-                                        // Velocity is previous minus current position, so it
-                                        // points opposite to the motion; e.g. moving from 10 to 12
-                                        // in 0.5 s gives -4.
-                                        mInfo.VelocityX = (mPositionX-mInfo.PositionX)/dt;
-                                        mInfo.VelocityY = (mPositionY-mInfo.PositionY)/dt;
-                                        mInfo.VelocityZ = (mPositionZ-mInfo.PositionZ)/dt;
+                                        // Velocity is the change of position over dt; e.g. moving
+                                        // from 10 to 12 in 0.5 s gives 4.
+                                        mInfo.VelocityX = (mInfo.PositionX-mPositionX)/dt;
+                                        mInfo.VelocityY = (mInfo.PositionY-mPositionY)/dt;
+                                        mInfo.VelocityZ = (mInfo.PositionZ-mPositionZ)/dt;
                                         mPositionX = mInfo.PositionX;
                                         mPositionY = mInfo.PositionY;
                                         mPositionZ = mInfo.PositionZ;

@@ -50,6 +50,15 @@ namespace PlatformCommon
             }
 
             /// <summary>
+            /// The sample period in ms and the limits in one call.
+            /// </summary>
+            public void Configure(double periodMs, double velocity, double acceleration, double deceleration, bool pitch, bool roll, bool heave)
+            {
+                SetSampleRate(periodMs);
+                Configure(velocity, acceleration, deceleration, pitch, roll, heave);
+            }
+
+            /// <summary>
             /// The present velocity in units per second.
             /// </summary>
             public double GetVelocity()

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -185,6 +187,112 @@ namespace ForceControl.Tests
             {
                 module.Close();
                 File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void DcsTurnsTheExportScriptsLineIntoValuesWithGravityCarriedThroughTheAttitude()
+        {
+            IModule module = Start("DCS.Module");
+            try
+            {
+                Send(8080, Encoding.ASCII.GetBytes("1,10,20,1,2,3,0.1,0.2," + Math.PI.ToString("R", CultureInfo.InvariantCulture) + ",0,0,0,4,5,6,0.1,0.2,0.3,0,100"));
+                TelemetryInfo info = PollUntil(module, i => i.IsOnTrack == 1);
+
+                Assert.Equal(0.1, info.Pitch);
+                Assert.Equal(0.2, info.Roll);
+                Assert.Equal(0, info.Yaw);
+                Assert.Equal(3, info.PositionX);
+                Assert.Equal(6, info.VelocityX);
+                Assert.Equal(0.3, info.SpinX);
+                Assert.Equal(100, info.Speed);
+                Assert.Equal(-Math.Sin(0.2), info.Lateral, 6);
+                Assert.Equal(Math.Cos(0.2) * Math.Sin(0.1), info.Longitudinal, 6);
+                Assert.Equal(-Math.Cos(0.2) * Math.Cos(0.1), info.Vertical, 6);
+            }
+            finally { module.Close(); }
+        }
+
+        [Fact]
+        public void XPlaneTurnsDataGroupsIntoValuesWithGravityCarriedThroughTheAttitude()
+        {
+            IModule module = Start("XPLANE.Module");
+            try
+            {
+                Send(49001, Bytes(w =>
+                {
+                    w.Write(Encoding.ASCII.GetBytes("DATA*"));
+                    w.Write(4); Floats(w, 0, 0, 0, 0, 1, 0.1f, 0.2f, 0);
+                    w.Write(16); Floats(w, 0.1f, 0.2f, 0.3f, 0, 0, 0, 0, 0);
+                    w.Write(17); Floats(w, 10, 20, 90, 0, 0, 0, 0, 0);
+                    w.Write(20); Floats(w, 45, 7, 1000, 0, 0, 0, 0, 0);
+                    w.Write(21); Floats(w, 0, 0, 0, 1, 2, 3, 0, 0);
+                }));
+                TelemetryInfo info = PollUntil(module, i => i.IsOnTrack == 1);
+
+                double pitch = 10 * Math.PI / 180, roll = 20 * Math.PI / 180;
+                Assert.Equal(pitch, info.Pitch, 6);
+                Assert.Equal(Math.PI / 2, info.Yaw, 6);
+                Assert.Equal(0.3, info.SpinZ, 6);
+                Assert.Equal(1000, info.PositionZ);
+                Assert.Equal(3, info.VelocityY);
+                Assert.Equal(-0.2 + Math.Sin(roll), info.Lateral, 6);
+                Assert.Equal(0.1 - Math.Cos(roll) * Math.Sin(pitch), info.Longitudinal, 6);
+                Assert.Equal(1 - Math.Cos(roll) * Math.Cos(pitch), info.Vertical, 6);
+            }
+            finally { module.Close(); }
+        }
+
+        [Fact]
+        public void NoLimitsAsksTheCoasterForTelemetryAndTurnsItsRepliesIntoValues()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 15151);
+            listener.Start();
+            IModule module = Start("NoLimits.Module");
+            Socket coaster = listener.AcceptSocket();
+            var server = new Thread(() =>
+            {
+                var request = new byte[10];
+                foreach (float x in new[] { 10f, 12f })
+                {
+                    coaster.Receive(request);
+                    Thread.Sleep(20);
+                    // Every field big-endian: state, frame, view, coaster, style, train, car, seat, speed, position, rotation quaternion, g forces.
+                    double yaw = Math.PI / 8, pitch = Math.PI / 12;
+                    byte[] payload = Bytes(w =>
+                    {
+                        foreach (int n in new[] { 1, 7, 0, 2, 5, 0, 0, 0 }) w.Write(n);
+                        Floats(w, 20, x, 2, 3, (float)(Math.Cos(yaw) * Math.Sin(pitch)), (float)(Math.Sin(yaw) * Math.Cos(pitch)), (float)(-Math.Sin(yaw) * Math.Sin(pitch)), (float)(Math.Cos(yaw) * Math.Cos(pitch)), 0.5f, 1.5f, -0.25f);
+                    });
+                    for (int i = 0; i < payload.Length; i += 4)
+                        Array.Reverse(payload, i, 4);
+                    coaster.Send(Bytes(w =>
+                    {
+                        w.Write((byte)'N'); w.Write(new byte[] { 0, 6, 0, 0, 0, 0, 0, 76 }); w.Write(payload); w.Write((byte)'L');
+                    }));
+                }
+            }) { IsBackground = true };
+            server.Start();
+            try
+            {
+                TelemetryInfo info = PollUntil(module, i => i.PositionX == 12);
+
+                Assert.Equal(1, info.IsOnTrack);
+                Assert.Equal(5, info.Steering);
+                Assert.Equal(0.5, info.Lateral);
+                Assert.Equal(1.5, info.Vertical);
+                Assert.Equal(3, info.PositionY);
+                Assert.Equal(Math.PI / 4, info.Yaw, 5);
+                Assert.Equal(Math.PI / 6, info.Pitch, 5);
+                Assert.Equal(0, info.Roll, 5);
+                Assert.Equal(20, info.Speed);
+                Assert.True(info.VelocityX > 0);
+            }
+            finally
+            {
+                module.Close();
+                coaster.Close();
+                listener.Stop();
             }
         }
     }
