@@ -22,6 +22,43 @@ namespace PlatformCommon
         }
     
         /// <summary>
+        /// Below the cutoff the value passes unchanged; beyond it only `linear` percent of the excess passes
+        /// (100 keeps it linear, 0 holds it at the cutoff). A cutoff of zero or less leaves the value linear.
+        /// </summary>
+        public static double NonLinearScale(double value, double cutoff, long linear)
+        {
+            if (cutoff <= 0 || Math.Abs(value) <= cutoff)
+                return value;
+            return Math.Sign(value) * (cutoff + (Math.Abs(value) - cutoff) * linear * 0.01);
+        }
+
+        /// <summary>
+        /// Shapes a 0..1 value: a negative offset (percent) holds the output at 0 until the value passes it,
+        /// then the rest is bent by the curve `linear` (negative rises early, positive late, 0 straight). The
+        /// deadband (percent) is held at 0 as well. The output stays within 0..1.
+        /// </summary>
+        public static double NonLinearFilter(double value, long linear, long offset, long deadband = 0)
+        {
+            double start = -offset * 0.01 + deadband * 0.01;
+            double t = start >= 1.0 ? 0.0 : Math.Max(0.0, Math.Min(1.0, (value - start) / (1.0 - start)));
+            return NonLinearScale(t, 1.0, linear, 0.0, 0.0);
+        }
+
+        /// <summary>
+        /// An angle in degrees folded into -90..90, so that a car on its roof (near 180) reads as a small
+        /// angle again and not as a full turn.
+        /// </summary>
+        public static double DegreeInversion(double degrees)
+        {
+            double a = Math.IEEERemainder(degrees, 360.0);
+            if (a > 90.0)
+                return 180.0 - a;
+            if (a < -90.0)
+                return -180.0 - a;
+            return a;
+        }
+
+        /// <summary>
         /// Moves its output toward a target with a velocity limit and acceleration and deceleration limits,
         /// one step each sample.
         /// </summary>
@@ -69,6 +106,15 @@ namespace PlatformCommon
             public void Reset()
             {
                 mPosition = 0;
+                mVelocity = 0;
+            }
+
+            /// <summary>
+            /// Puts the output at this position, at rest.
+            /// </summary>
+            public void SetPosition(double position)
+            {
+                mPosition = position;
                 mVelocity = 0;
             }
 

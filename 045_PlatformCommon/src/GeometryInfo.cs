@@ -15,10 +15,13 @@ namespace PlatformCommon
 
       public double PitchDegrees;
       public double RollDegrees;    
-      public double YawAngle;  // direction of platform (degrees)     
+      public double YawDegrees;  // direction of platform (degrees)     
       public double HeaveInches;    // up/down motion (inches)
+      public double SurgeInches;
+      public double SwayInches;
       public double PitchCenterInches;
       public double RollCenterInches;
+      public double UpdateTime;     // seconds
      
       public GeometryInfo() { }
 
@@ -30,10 +33,13 @@ namespace PlatformCommon
       {           
         PitchDegrees = geometryInfo.PitchDegrees;
         RollDegrees = geometryInfo.RollDegrees;
-        YawAngle = geometryInfo.YawAngle;
+        YawDegrees = geometryInfo.YawDegrees;
         HeaveInches = geometryInfo.HeaveInches;
+        SurgeInches = geometryInfo.SurgeInches;
+        SwayInches = geometryInfo.SwayInches;
         PitchCenterInches = geometryInfo.PitchCenterInches;
         RollCenterInches = geometryInfo.RollCenterInches;
+        UpdateTime = geometryInfo.UpdateTime;
 
       }
    }
@@ -65,6 +71,7 @@ namespace PlatformCommon
       public double HeaveReserveInches;
       public double NoseToleranceInchesPitch;
       public double NoseToleranceInchesHeave;
+      public bool HasNoseIntersection;
 
       // Jacking point coordinates (jacking point where strut connects to aircraft)
       public Vector3D[] BaseJointPoints;
@@ -72,6 +79,8 @@ namespace PlatformCommon
 
       public Vector3D PlatformNosePoint;
       public Vector3D BaseNosePoint;
+      public Size3D PlatformSize;
+      public Size3D BaseSize;
       public double Period_ms;
 
       public GeometryConfiguration() { }
@@ -102,6 +111,7 @@ namespace PlatformCommon
          HeaveReserveInches = geometryConfiguration.HeaveReserveInches;
          NoseToleranceInchesPitch = geometryConfiguration.NoseToleranceInchesPitch;
          NoseToleranceInchesHeave = geometryConfiguration.NoseToleranceInchesHeave;
+         HasNoseIntersection = geometryConfiguration.HasNoseIntersection;
          // Jacking point coordinates
 
          BaseJointPoints = new Vector3D[geometryConfiguration.StrutCount];
@@ -133,6 +143,8 @@ namespace PlatformCommon
                                     geometryConfiguration.BaseNosePoint.Y,
                                     geometryConfiguration.BaseNosePoint.Z);
 
+         PlatformSize = geometryConfiguration.PlatformSize;
+         BaseSize = geometryConfiguration.BaseSize;
          Period_ms = geometryConfiguration.Period_ms;
       }
    }

@@ -22,6 +22,10 @@ namespace PlatformCommon
         public double SuspensionFL, SuspensionFR, SuspensionRL, SuspensionRR;
         public double Clutch;
 
+        public TelemetryInfo()
+        {
+        }
+
         public TelemetryInfo(string key)
         {
             Key = key;
@@ -34,6 +38,14 @@ namespace PlatformCommon
                 foreach (var field in typeof(TelemetryInfo).GetFields())
                     field.SetValue(this, field.GetValue(src));
             }
+        }
+
+        /// <summary>
+        /// The speed from the three velocities (m/s).
+        /// </summary>
+        public double TotalVelocity()
+        {
+            return Math.Sqrt(VelocityX * VelocityX + VelocityY * VelocityY + VelocityZ * VelocityZ);
         }
 
         /// <summary>

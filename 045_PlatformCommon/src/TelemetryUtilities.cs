@@ -30,6 +30,24 @@ namespace PlatformCommon
             return Math.IEEERemainder(a - b, 360.0);
         }
 
+        /// <summary>
+        /// The body's pitch (nose up positive) and roll (left side down positive) in degrees and its mean
+        /// vertical travel (m), from the four suspension travels (m, compression positive) over a nominal
+        /// 2.6 m wheelbase and 1.6 m track.
+        /// </summary>
+        public static double[] SuspensionKinematic(TelemetryInfo info)
+        {
+            const double wheelbase = 2.6, track = 1.6;
+            double front = (info.SuspensionFL + info.SuspensionFR) * 0.5, rear = (info.SuspensionRL + info.SuspensionRR) * 0.5;
+            double left = (info.SuspensionFL + info.SuspensionRL) * 0.5, right = (info.SuspensionFR + info.SuspensionRR) * 0.5;
+            return new double[]
+            {
+                RadToDeg(Math.Atan2(rear - front, wheelbase)),
+                RadToDeg(Math.Atan2(left - right, track)),
+                (front + rear) * 0.5,
+            };
+        }
+
         /// <summary>An angle wrapped into 0..360.</summary>
         public static double FloorDegree(double value)
         {
