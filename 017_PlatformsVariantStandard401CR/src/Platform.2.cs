@@ -3,7 +3,7 @@ namespace Platforms.Variant.Standard401CR
    /// <summary>
    /// Adds no members; all behaviour comes unchanged from PlatformX01.
    /// </summary>
-   public class Platform : Platforms.Base.X01.PlatformX01
+   public partial class Platform : Platforms.Base.X01.PlatformX01
    {                                              
       public Platform() : base()
       {

@@ -2,7 +2,7 @@ using Platforms.Base.X01;
 
 namespace Platforms.Variant.Standard401CR
 {
-    public class Platform : PlatformX01 {
+    public partial class Platform : PlatformX01 {
 
         public override void SetupConfiguration() {
             base.SetupConfiguration();

@@ -1,5 +1,6 @@
 using PlatformCommon;
 using System.Windows.Media.Media3D;
+using PlatformCommon.Geometry;
 
 namespace Platforms.Variant.Convertible401CR
 {

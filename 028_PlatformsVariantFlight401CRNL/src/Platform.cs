@@ -3,6 +3,7 @@ namespace Platforms.Variant.Flight401CRNL
     using System;
     using System.Windows.Media.Media3D;
     using global::PlatformCommon;
+    using global::PlatformCommon.Geometry;
     using global::Platforms.Base.X01;
 
     public class Platform : PlatformX01

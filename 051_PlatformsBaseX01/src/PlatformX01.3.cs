@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Windows.Media.Media3D;
 using Microsoft.Win32;
 using PlatformCommon;
+using PlatformCommon.Geometry;
 
 namespace Platforms.Base.X01
 {
@@ -32,7 +33,7 @@ namespace Platforms.Base.X01
 
             // Every path below returns false except the final one. A true result means the car is
             // on track, nothing changed, and no respawn or crash delta went over its threshold.
-            Cueing.IsOnTrack = ModuleManager.Telemetry.Info.IsOnTrack;
+            Cueing.IsOnTrack = ModuleManager.Telemetry.Info.IsOnTrack != 0;
 
             if (Cueing.IsOnTrack)
                 Cueing.WasOnTrackOnce = true;
