@@ -1,7 +1,7 @@
 using PlatformCommon;
 using PlatformCommon.Interface;
 using PlatformCommon.ProcessMemory;
-using PlatformCommon.ProcessMemory.ProcessMath;
+using static PlatformCommon.ProcessMemory.ProcessMath;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -329,7 +329,7 @@ namespace CMR2
                                                   (mat2.m21 * localA3.X + mat2.m22 * localA3.Y + mat2.m23 * localA3.Z),
                                                   (mat2.m31 * localA3.X + mat2.m32 * localA3.Y + mat2.m33 * localA3.Z));
 
-                        newInfo.Lateral = -TelemetryUtilities.MS2ToGee(posSpd.Z);
+                        newInfo.Lateral = -TelemetryUtilities.MS2ToGee(posSpd5.Z);
                         newInfo.Longitudinal = TelemetryUtilities.MS2ToGee(posA.X);
                         newInfo.Vertical = TelemetryUtilities.MS2ToGee(posSpd3.Y);
 

@@ -3,9 +3,8 @@ using System.Windows.Forms;
 using System.Diagnostics;
 
 using PlatformCommon;
-using PlatformCommon.ShakeConverter;
 using PlatformCommon.ProcessMemory;
-using PlatformCommon.ProcessMemory.ProcessMath;
+using static PlatformCommon.ProcessMemory.ProcessMath;
 
 using System.Windows.Media.Media3D;
 
@@ -43,7 +42,7 @@ namespace StarWars
     private TelemetryInfo newInfo;
 
     public TelemetryInfo Info { get { return info; } }
-    public TelemetryInfo NewInfo { get { return info; } }
+    public TelemetryInfo NewInfo { get { return newInfo; } }
 
     public Options Options;
 
@@ -263,7 +262,7 @@ namespace StarWars
             {
               if (sessionWatch.Elapsed.TotalSeconds > 1.0)
               {
-                onTrack = false;
+                newInfo.IsOnTrack = 0;
               }
 
               if (this.Options != null)
@@ -327,18 +326,18 @@ namespace StarWars
               newInfo.Vertical = TelemetryUtilities.MS2ToGee(matrix2.Value.OffsetY);
 
               {
-                double tempMagnitude = Math.Sqrt(info.VelocityX * info.VelocityX + info.VelocityY * info.VelocityY + info.VelocityZ * info.VelocityZ);
-                double tempVelocityX = info.VelocityX / tempMagnitude;
-                double tempVelocityY = info.VelocityY / tempMagnitude;
-                double tempVelocityZ = info.VelocityZ / tempMagnitude;
+                double tempMagnitude = Math.Sqrt(newInfo.VelocityX * newInfo.VelocityX + newInfo.VelocityY * newInfo.VelocityY + newInfo.VelocityZ * newInfo.VelocityZ);
+                double tempVelocityX = newInfo.VelocityX / tempMagnitude;
+                double tempVelocityY = newInfo.VelocityY / tempMagnitude;
+                double tempVelocityZ = newInfo.VelocityZ / tempMagnitude;
 
                 double tempScale = Math.Min(1.0, tempMagnitude * 0.1);
-                double tempSlip = -TelemetryUtilities.SubractRadian(info.Yaw, Math.Atan2(tempVelocityX, tempVelocityZ));
+                double tempSlip = -TelemetryUtilities.SubractRadian(newInfo.Yaw, Math.Atan2(tempVelocityX, tempVelocityZ));
 
                 if (tempMagnitude > 1.0 && Math.Abs(tempSlip) < 1.5707963267948966)
-                  info.SlipAngle = tempSlip * tempScale;
+                  newInfo.SlipAngle = tempSlip * tempScale;
                 else
-                  info.SlipAngle = 0;
+                  newInfo.SlipAngle = 0;
               }
 
               if (vehicleID == 25)
@@ -412,7 +411,7 @@ namespace StarWars
           }
 
           mPointerLocked = false;
-          info.IsOnTrack = 0;
+          newInfo.IsOnTrack = 0;
         }
 
         if (this.Options != null)
@@ -421,7 +420,7 @@ namespace StarWars
       }
       catch (Exception)
       {
-        info.IsOnTrack = 0;
+        newInfo.IsOnTrack = 0;
       }
     }
 

@@ -159,7 +159,7 @@ namespace NASCAR
                                         if (ptrResult > 0)
                                         {
                                             long ptrLoc = ptrResult + 11;
-                                            infoPointer = ptrLoc + ProcessMemory.ProcessMemory.GetUInt(ptrLoc - 8);
+                                            infoPointer = ptrLoc + ProcessMemory.ProcessMemory.GetInt(ptrLoc - 8);
 
                                             pointerLocked = true;
                                         }

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Media.Media3D;
-using PlatformCommon.Filter;
+using static PlatformCommon.Filter;
 using PlatformCommon.ProcessMemory;
 using static PlatformCommon.SignalGenerator;
 using static PlatformCommon.TelemetryUtilities;

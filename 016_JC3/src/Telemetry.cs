@@ -1,7 +1,7 @@
 using System;
 using PlatformCommon;
 using PlatformCommon.ProcessMemory;
-using PlatformCommon.ProcessMemory.ProcessMath;
+using static PlatformCommon.ProcessMemory.ProcessMath;
 using System.Windows.Media.Media3D;
 
 namespace JC3

@@ -1,7 +1,7 @@
 using PlatformCommon;
 using PlatformCommon.Interface;
 using PlatformCommon.ProcessMemory;
-using PlatformCommon.ProcessMemory.ProcessMath;
+using static PlatformCommon.ProcessMemory.ProcessMath;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -98,7 +98,7 @@ namespace NFSPayback
                             if (sigPointer2 > 0)
                             {
                                 long add2 = sigPointer2 + 7;
-                                timePointer = add2 + ProcessMemory.GetUInt(add2 - 4);
+                                timePointer = add2 + ProcessMemory.GetInt(add2 - 4);
                                 pointerLocked = true;
                             }
                         }

@@ -5,7 +5,7 @@ using PlatformCommon;
 using PlatformCommon.Interface;
 using PlatformCommon.ProcessMemory;
 using System.IO.MemoryMappedFiles;
-using PlatformCommon.Filter;
+using static PlatformCommon.Filter;
 
 namespace EVE {
   public class Telemetry {
@@ -133,10 +133,8 @@ namespace EVE {
               address = address + key.Length - 32;
               scanPointer = ProcessMemory.GetInt(address - 4);
               scanPointer = address + scanPointer;
+              scanSuccess = true;
             }
-            // Set even when no match was found, so the next poll goes straight to reading through
-            // scanPointer.
-            scanSuccess = true;
           } else {
 
             #region Update Interval

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Diagnostics.Contracts;
 using PlatformCommon;
 using PlatformCommon.ProcessMemory;
-using PlatformCommon.ProcessMemory.ProcessMath;
+using static PlatformCommon.ProcessMemory.ProcessMath;
 using PlatformCommon.Interface;
 
 namespace NFSUG2

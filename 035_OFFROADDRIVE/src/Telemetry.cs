@@ -72,9 +72,7 @@ namespace OFFROADDRIVE
                 try
                 {
 
-                    // The byte pattern is searched once per process lifetime. mScanSuccess is set
-                    // even when nothing matches, and is cleared only when the process is lost or
-                    // on shutdown.
+                    // The byte pattern is searched until it matches, once per process lifetime.
                     if(!mScanSuccess)
                     {
                         byte[] findKey = new byte[] { 0x8D, 0x04, 0x90, 0x85, 0xC0, 0x74, 0x0A, 0x83, 0xC0, 0x04, 0x74, 0x05, 0x8B, 0x00};
@@ -85,12 +83,10 @@ namespace OFFROADDRIVE
                         if (addr > 0)
                         {
                             // The 32-bit value four bytes before the match is taken as the address
-                            // of the root pointer. If no match was found mScanPointer keeps its
-                            // previous value.
+                            // of the root pointer.
                             mScanPointer = ProcessMemory.GetInt(addr - 0x4);
+                            mScanSuccess = true;
                         }
-
-                        mScanSuccess = true;
                     }
                     else
                     {

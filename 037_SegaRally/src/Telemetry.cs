@@ -1,7 +1,7 @@
 using PlatformCommon;
 using PlatformCommon.Interface;
 using PlatformCommon.ProcessMemory;
-using PlatformCommon.ProcessMemory.ProcessMath;
+using static PlatformCommon.ProcessMemory.ProcessMath;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,5 @@
 using PlatformCommon;
-using PlatformCommon.Filter;
+using static PlatformCommon.Filter;
 using PlatformCommon.Interface;
 using PlatformCommon.ProcessMemory;
 using System;
@@ -134,7 +134,7 @@ namespace StarCitizen
                             // The four bytes just before the match are read as a displacement and
                             // added to the match address. That sum is the address that holds the
                             // craft object pointer.
-                            mainPointer = ProcessMemory.GetUInt(key - 4);
+                            mainPointer = ProcessMemory.GetInt(key - 4);
                             mainPointer = mainPointer + key;
                             pointerLocked = true;
                         }

@@ -126,7 +126,7 @@ namespace WarThunder
           if (offset > 0)
             {
             long block = offset + signature.Length + 7;
-            mainPointer = block + PlatformCommon.ProcessMemory.ProcessMemory.GetUInt(block - 4);
+            mainPointer = block + PlatformCommon.ProcessMemory.ProcessMemory.GetInt(block - 4);
             this.pointerLocked = true;
             healthSignalWatch.Stop();
             resetShotTime = true;
