@@ -1,5 +1,6 @@
 using System;
 
+using PlatformCommon;
 using PlatformCommon.Interface;
 
 namespace NFSHeat

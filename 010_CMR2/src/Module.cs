@@ -1,3 +1,4 @@
+using PlatformCommon;
 using PlatformCommon.Interface;
 using System;
 

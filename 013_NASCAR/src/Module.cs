@@ -1,4 +1,5 @@
 using System;
+using PlatformCommon;
 using PlatformCommon.Interface;
 using PlatformCommon.ProcessMemory;
 

@@ -78,7 +78,7 @@ namespace JC3
     {
       if (strObject == "OPTIONS")
       {
-        mTelemetry.Options = new JC3.Options();
+        mTelemetry.Options = new PlatformCommon.Options();
 
         return mTelemetry.Options;
       }

@@ -2,6 +2,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
+using PlatformCommon;
 
 namespace WarThunder
 {

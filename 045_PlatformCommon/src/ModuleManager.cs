@@ -103,9 +103,11 @@ namespace PlatformCommon
         /// </summary>
         public static IModule FindRunningGame()
         {
+            //the process list is read once: each look-up by name reads all of it again
+            var running = new HashSet<string>(Process.GetProcesses().Select(NameOf), StringComparer.OrdinalIgnoreCase);
             foreach (IModule module in Modules)
             {
-                if (module.ProcessName != null && module.ProcessName.Any(name => !string.IsNullOrEmpty(name) && Process.GetProcessesByName(name).Length > 0))
+                if (module.ProcessName != null && module.ProcessName.Any(name => !string.IsNullOrEmpty(name) && running.Contains(name)))
                     return module;
                 if (module.WindowTitle != null && module.WindowTitle.Any(title => !string.IsNullOrEmpty(title) && Process.GetProcesses().Any(p => WindowTitleOf(p) == title)))
                     return module;
@@ -116,6 +118,12 @@ namespace PlatformCommon
         }
 
         private static bool IsWindows { get { return Environment.OSVersion.Platform == PlatformID.Win32NT; } }
+
+        private static string NameOf(Process process)
+        {
+            try { return process.ProcessName; }
+            catch (Exception) { return null; }
+        }
 
         private static string WindowTitleOf(Process process)
         {

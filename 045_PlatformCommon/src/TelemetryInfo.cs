@@ -9,7 +9,7 @@ namespace PlatformCommon
     {
         public string Key;
         public byte IsOnTrack;
-        public long PacketTime;
+        public long PacketId, PacketTime;
         public double Pitch, Roll, Yaw;
         public double Lateral, Longitudinal, Vertical;
         public double PositionX, PositionY, PositionZ;

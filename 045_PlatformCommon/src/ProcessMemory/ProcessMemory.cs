@@ -59,7 +59,8 @@ namespace PlatformCommon.ProcessMemory
         public static bool Find(string windowClass, string windowTitle = null)
         {
             Close();
-            IntPtr window = FindWindow(windowClass, windowTitle);
+            //only Windows has such windows
+            IntPtr window = Environment.OSVersion.Platform == PlatformID.Win32NT ? FindWindow(windowClass, windowTitle) : IntPtr.Zero;
             if (window == IntPtr.Zero)
                 return false;
             GetWindowThreadProcessId(window, out uint processId);
