@@ -16,7 +16,7 @@ namespace PlatformCommon.Pages
 
         public pageDebug(IPlatform platform) : base(platform)
         {
-            listPerformance.Height = 280;
+            listPerformance.Height = 200;
             buttonSaveLogs.Click += (s, e) => Get<ActionManager>("Action")?.Run("savelogs");
             Controls.Add(listParameters);
             Controls.Add(listPerformance);

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 
+using PlatformCommon;
 using PlatformCommon.Interface;
 using PlatformCommon.Pages;
 
