@@ -2,8 +2,9 @@
 // and RIGHT struts, axis D the turntable) and for its vendor library (gclib). The controller is simulated in process
 // and answers at 127.0.0.1: it runs the commands sent (motion, I/O, variables, program), keeps the program text it is
 // given, and produces binary data records whose inputs, outputs, axis status, positions and torque follow the
-// commanded motion. Struts travel between a lower and an upper limit switch inside hard stops; a variable never
-// assigned reads 0. SetInput stands for the wiring of the inputs (E-stop, motion button, door/belt).
+// commanded motion. Program threads started with XQ run the program's statements (commands, WT, AM, IF/ELSE/ENDIF, JP,
+// EN). Struts travel between a lower and an upper limit switch inside hard stops; a variable never assigned reads 0.
+// SetInput stands for the wiring of the inputs (E-stop, motion button, door/belt).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -162,7 +163,10 @@ namespace gclib
         private readonly Axis[] mAxes = new Axis[AxisCount];
         private readonly Dictionary<string, double> mVariables = new Dictionary<string, double>();
         private readonly Dictionary<string, double> mVariablesBurned = new Dictionary<string, double>();
-        private readonly string[] mThreads = new string[8];
+        private readonly int[] mThreads = Enumerable.Repeat(-1, 8).ToArray();
+        private readonly double[] mThreadWait = new double[8];
+        private readonly bool[] mThreadWaitMotion = new bool[8];
+        private string[] mLines = new string[0];
         private double mTime;
         private int mSampleUs = 1000, mRecordSamples, mLimitPolarity = -1, mError;
         private double mNextRecord;
@@ -234,7 +238,10 @@ namespace gclib
         public void Download(string program)
         {
             lock (mLock)
+            {
                 mProgram = string.Join("\r\n", program.Replace("\r", "").Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
+                mLines = mProgram.Split(new[] { "\r\n" }, StringSplitOptions.None);
+            }
         }
 
         public string Upload()
@@ -332,7 +339,7 @@ namespace gclib
                         axis.StopCode = (byte)(code == "AB" ? 8 : 4);
                     }
                     if (code == "AB" && args != "1")
-                        Array.Clear(mThreads, 0, mThreads.Length);
+                        StopThreads();
                     return null;
                 case "PT":
                     ForValues(args, (axis, value) =>
@@ -391,15 +398,16 @@ namespace gclib
                 case "XQ":
                     string[] xq = SplitArgs(args);
                     string label = xq[0].TrimStart('#');
-                    if (!Regex.IsMatch(mProgram, "^#" + Regex.Escape(label) + @"\b", RegexOptions.Multiline))
-                        throw Error(52);
-                    mThreads[xq.Length > 1 ? (int)Number(xq[1], 0, 7) : 0] = label;
+                    int thread = xq.Length > 1 ? (int)Number(xq[1], 0, 7) : 0;
+                    mThreads[thread] = Label(label);
+                    mThreadWait[thread] = 0;
+                    mThreadWaitMotion[thread] = false;
                     return null;
                 case "HX":
                     if (args.Length == 0)
-                        Array.Clear(mThreads, 0, mThreads.Length);
+                        StopThreads();
                     else
-                        mThreads[(int)Number(args, 0, 7)] = null;
+                        mThreads[(int)Number(args, 0, 7)] = -1;
                     return null;
                 case "BP":
                     mProgramBurned = mProgram;
@@ -410,11 +418,11 @@ namespace gclib
                         mVariablesBurned[variable.Key] = variable.Value;
                     return null;
                 case "RS":
-                    mProgram = mProgramBurned;
+                    Download(mProgramBurned);
                     mVariables.Clear();
                     foreach (var variable in mVariablesBurned)
                         mVariables[variable.Key] = variable.Value;
-                    Array.Clear(mThreads, 0, mThreads.Length);
+                    StopThreads();
                     mOutputs = 0;
                     foreach (var axis in mAxes)
                     {
@@ -426,6 +434,93 @@ namespace gclib
                     return null;
             }
             throw Error(1);
+        }
+
+        private void StopThreads()
+        {
+            for (int thread = 0; thread < mThreads.Length; thread++)
+                mThreads[thread] = -1;
+        }
+
+        /// <summary>
+        /// The line after a label of the program.
+        /// </summary>
+        private int Label(string label)
+        {
+            int line = Array.FindIndex(mLines, l => Regex.IsMatch(l, "^#" + Regex.Escape(label) + @"\b"));
+            if (line < 0)
+                throw Error(52);
+            return line + 1;
+        }
+
+        /// <summary>
+        /// Runs a program thread for one sample: up to 20 statements, until a wait (WT, AM) or its end (EN). IF/ELSE/
+        /// ENDIF, JP and any command are understood; an error ends the thread.
+        /// </summary>
+        private void RunThread(int thread)
+        {
+            for (int count = 0; count < 20 && mThreads[thread] >= 0; count++)
+            {
+                if (mTime < mThreadWait[thread] || (mThreadWaitMotion[thread] && mAxes.Any(Moving)))
+                    return;
+                mThreadWaitMotion[thread] = false;
+                int line = mThreads[thread];
+                if (line >= mLines.Length)
+                {
+                    mThreads[thread] = -1;
+                    return;
+                }
+                mThreads[thread] = line + 1;
+                string statement = mLines[line].Split('\'')[0].Trim();
+                string code = statement.Length >= 2 ? statement.Substring(0, 2).ToUpperInvariant() : statement;
+                string args = statement.Length > 2 ? statement.Substring(2).Trim() : "";
+                try
+                {
+                    if (statement.Length == 0 || statement.StartsWith("#"))
+                        continue;
+                    if (statement == "EN")
+                        mThreads[thread] = -1;
+                    else if (code == "WT")
+                        mThreadWait[thread] = mTime + Number(args, 0, 2147483647) / 1000.0;
+                    else if (statement == "AM")
+                        mThreadWaitMotion[thread] = true;
+                    else if (code == "JP")
+                    {
+                        string[] jump = SplitArgs(args);
+                        if (jump.Length < 2 || Evaluate(jump[1]) != 0)
+                            mThreads[thread] = Label(jump[0].TrimStart('#'));
+                    }
+                    else if (code == "IF" && Evaluate(args) == 0)
+                        mThreads[thread] = SkipBlock(line + 1, true);
+                    else if (statement == "ELSE")
+                        mThreads[thread] = SkipBlock(line + 1, false);
+                    else if (statement != "ENDIF")
+                        foreach (string part in statement.Split(';'))
+                            Execute(part.Trim());
+                }
+                catch (ArgumentException)
+                {
+                    mThreads[thread] = -1;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The line after the ENDIF (or, taking an ELSE, after the ELSE) that closes the block starting at a line.
+        /// </summary>
+        private int SkipBlock(int line, bool takeElse)
+        {
+            for (int depth = 0; line < mLines.Length; line++)
+            {
+                string statement = mLines[line].Split('\'')[0].Trim().ToUpperInvariant();
+                if (statement.StartsWith("IF"))
+                    depth++;
+                else if (statement == "ENDIF" && depth-- == 0)
+                    return line + 1;
+                else if (statement == "ELSE" && depth == 0 && takeElse)
+                    return line + 1;
+            }
+            return line;
         }
 
         private ArgumentException Error(int code)
@@ -567,7 +662,7 @@ namespace gclib
             if (operand == "TM")
                 return mSampleUs;
             if (operand == "XQ")
-                return mThreads[t.Length > 3 ? t[3] - '0' : 0] == null ? -1 : 0;
+                return mThreads[t.Length > 3 ? t[3] - '0' : 0];
             if (t.Length < 4 || t[3] < 'A' || t[3] > 'D')
                 throw Error(4);
             Axis axis = mAxes[t[3] - 'A'];
@@ -630,6 +725,8 @@ namespace gclib
                 mSampleNumber++;
                 foreach (var axis in mAxes)
                     Step(axis, dt);
+                for (int thread = 0; thread < mThreads.Length; thread++)
+                    RunThread(thread);
             }
             bool center = Math.Abs(Math.IEEERemainder(mAxes[3].Physical, TurnCounts)) < CenterWindow;
             mInputs = (byte)(center ? mInputs & ~0x40 : mInputs | 0x40);
@@ -719,7 +816,7 @@ namespace gclib
                 writer.Write(mOutputs);
                 writer.Write(new byte[9]);
                 writer.Write((byte)mError);
-                writer.Write((byte)(mThreads.Any(t => t != null) ? 0x80 : 0));
+                writer.Write((byte)(mThreads.Any(t => t >= 0) ? 0x80 : 0));
                 writer.Write(new byte[16]);
                 foreach (var axis in mAxes)
                 {

@@ -1201,7 +1201,8 @@ namespace Platforms.Base.X01
 
         private Boolean IsWindows10()
         {
-            return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion").GetValue("ProductName")).StartsWith("Windows 10");
+            // Where the key is missing (not Windows), the answer is no and the connect goes on.
+            return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion")?.GetValue("ProductName"))?.StartsWith("Windows 10") == true;
         }
     }
 }
