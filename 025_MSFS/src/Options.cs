@@ -70,7 +70,14 @@ namespace MSFS
             // Install SIMConnect.
             string SIMXConnect = Path.Combine(Application.StartupPath, "Support Plugins", "MSFS_Plugin");
             // The shell opens the .msi with its associated installer.
-            System.Diagnostics.Process.Start(Path.Combine(SIMXConnect, "SimConnect.msi"));
+            try
+            {
+                System.Diagnostics.Process.Start(Path.Combine(SIMXConnect, "SimConnect.msi"));
+            }
+            catch (Exception ex)
+            {
+                BetterDialog.ShowDialog("Failed", ex.Message, "", "", "OK", PlatformCommon.ResourceCommon.Security_Shields_Critical_32xLG_color);
+            }
         }
     }
 }

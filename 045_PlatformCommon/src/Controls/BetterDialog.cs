@@ -27,14 +27,14 @@ namespace PlatformCommon.Controls
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             MinimizeBox = MaximizeBox = ShowInTaskbar = false;
-            ClientSize = new Size(400, 150);
+            ClientSize = new Size(400, 170);
 
             Controls.Add(new PictureBox { Image = icon, Location = new Point(12, 12), Size = new Size(32, 32), SizeMode = PictureBoxSizeMode.Zoom });
-            Controls.Add(new Label { Text = largeHeading, Location = new Point(56, 12), Size = new Size(332, 28), Font = new Font(Font.FontFamily, 12F), ForeColor = Color.DarkBlue });
-            Controls.Add(new Label { Text = smallText, Location = new Point(56, 44), Size = new Size(332, 60) });
+            Controls.Add(new Label { Text = largeHeading, Location = new Point(56, 12), Size = new Size(332, 66), Font = new Font(Font.FontFamily, 11F), ForeColor = Color.DarkBlue });
+            Controls.Add(new Label { Text = smallText, Location = new Point(56, 80), Size = new Size(332, 48) });
 
-            var right = new Button { Text = rightButton, DialogResult = DialogResult.Cancel, Location = new Point(308, 115), Visible = !string.IsNullOrEmpty(rightButton) };
-            var left = new Button { Text = leftButton, DialogResult = DialogResult.OK, Location = new Point(224, 115), Visible = !string.IsNullOrEmpty(leftButton) };
+            var right = new Button { Text = rightButton, DialogResult = DialogResult.Cancel, Location = new Point(308, 135), Visible = !string.IsNullOrEmpty(rightButton) };
+            var left = new Button { Text = leftButton, DialogResult = DialogResult.OK, Location = new Point(224, 135), Visible = !string.IsNullOrEmpty(leftButton) };
             Controls.Add(left);
             Controls.Add(right);
             AcceptButton = left.Visible ? left : right;
