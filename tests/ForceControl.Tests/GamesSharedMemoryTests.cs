@@ -1,9 +1,12 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.MemoryMappedFiles;
+using System.Reflection;
 
 using PlatformCommon;
 using PlatformCommon.Interface;
+using PlatformCommon.ProcessMemory;
 using Xunit;
 
 using static ForceControl.Tests.GamesNetworkTests;
@@ -214,6 +217,32 @@ namespace ForceControl.Tests
             Assert.Equal(1, info.Lateral, 5);
             Assert.Equal(12, info.PositionX);
             Assert.True(info.VelocityX > 0);
+        }
+
+        [Fact]
+        public void SpeedboatsReadsTheBoatRecordWhileTheGameRuns()
+        {
+            // The game's process is found on Windows only: this process stands for it.
+            PropertyInfo game = typeof(ProcessMemory).GetProperty("Process");
+            game.SetValue(null, Process.GetCurrentProcess());
+            try
+            {
+                TelemetryInfo info = Read("Speedboats.Module", "DIDIMapView", w =>
+                {
+                    w.Write(0); Floats(w, 0, 90, 0, 0, 0, 0);
+                    Floats(w, 1, 0, 0, 0, 1, 0, 0, 0, 1, 9.8f, 0, 0, 0.1f, 0.2f, 0.3f);
+                    w.Write(1); Floats(w, 12, 3000);
+                });
+
+                Assert.Equal(1, info.IsOnTrack);
+                Assert.Equal(-1, info.Lateral, 5);
+                Assert.Equal(Math.PI / 2, info.Pitch, 5);
+                Assert.Equal(-Math.PI / 2, info.Yaw, 5);
+                Assert.Equal(12, info.VelocityY);
+                Assert.Equal(-0.2, info.SpinZ, 5);
+                Assert.Equal(3000, info.RPM);
+            }
+            finally { game.SetValue(null, null); }
         }
     }
 }
