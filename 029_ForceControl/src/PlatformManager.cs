@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
+using PlatformCommon;
 using PlatformCommon.Interface;
 
 namespace ForceControl
@@ -71,6 +72,15 @@ namespace ForceControl
         public static PlatformItem[] Items
         {
             get { return Platforms.Select(p => new PlatformItem { Key = p.Key, Name = p.Name, Virtual = p.Virtual }).ToArray(); }
+        }
+
+        /// <summary>
+        /// Hands a hot key's action to every platform.
+        /// </summary>
+        public static void RunAction(string actionKey)
+        {
+            foreach (IPlatform platform in Platforms.ToArray())
+                (platform.GetObject("Action") as ActionManager)?.Run(actionKey);
         }
 
         public static void Stop()

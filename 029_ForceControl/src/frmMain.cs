@@ -89,6 +89,7 @@ namespace ForceControl
             ShowModule(ModuleManager.Telemetry);
             timerGameDetect.Start();
 
+            ForceControl.ActionRequested += PlatformManager.RunAction;
             foreach (PlatformItem item in (PlatformItem[])ForceControl.Settings.GetValue(ForceControlSettings.Platforms) ?? new PlatformItem[0])
                 ShowPlatform(PlatformManager.Add(item, Handle));
         }
