@@ -24,7 +24,7 @@ namespace RBR
 
         public string Description
         {
-            get { return "==Supported Games==\r\n\r\nRichard Burns Rally v1.02\r\n\r\n==Instructions==\r\n\r\nRequires supplied plugin files from 'RBR_Plugin' folder.\r\n\r\n==Automatic Method==\r\n\r\nUse Install SCS Plugin button below.\r\n\r\n==Manual Method==\r\n\r\nInstall supplied plugin into '[gamepath]\\plugins' folder.\r\n\r\n";}
+            get { return "==Supported Games==\r\n\r\nRichard Burns Rally v1.02\r\n\r\n==Instructions==\r\n\r\nRequires supplied plugin files from 'RBR_Plugin' folder.\r\n\r\n==Automatic Method==\r\n\r\nUse Install RBR Plugin button below.\r\n\r\n==Manual Method==\r\n\r\nInstall supplied plugin into '[gamepath]\\plugins' folder.\r\n\r\n";}
         }
 
         public string[] ProcessName
