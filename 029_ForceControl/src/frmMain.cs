@@ -222,6 +222,9 @@ namespace ForceControl
         {
             //the tool windows cancel their own close when their owner closes: the program still closes
             e.Cancel = false;
+            //the tool windows go with it (a telemetry page left open keeps the program from ending under Mono)
+            mTelemetryWindow?.Dispose();
+            mInputWindow?.Dispose();
             timerGameDetect.Stop();
             PlatformManager.Stop();
             ModuleManager.Stop();
