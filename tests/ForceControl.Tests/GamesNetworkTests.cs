@@ -59,68 +59,72 @@ namespace ForceControl.Tests
             return module.Info;
         }
 
+        /// <summary>
+        /// Starts the module, sends each packet to its port and polls until the module is on track.
+        /// </summary>
+        private static TelemetryInfo Receive(string moduleType, params Tuple<int, byte[]>[] packets)
+        {
+            IModule module = Start(moduleType);
+            try
+            {
+                foreach (var packet in packets)
+                    Send(packet.Item1, packet.Item2);
+                return PollUntil(module, i => i.IsOnTrack == 1);
+            }
+            finally { module.Close(); }
+        }
+
+        private const float G = 9.80665f;
+
         [Fact]
         public void LfsTurnsOutSimAndOutGaugePacketsIntoValues()
         {
-            IModule module = Start("LFS.Module");
-            try
-            {
-                const float g = 9.80665f;
-                Send(32002, Bytes(w =>
+            TelemetryInfo info = Receive("LFS.Module",
+                Tuple.Create(32002, Bytes(w =>
                 {
                     w.Write(1000);
-                    Floats(w, 0.1f, 0.2f, 0.3f, 0f, 0.25f, -0.5f, g / 2, g, -g, 1f, 2f, 3f);
+                    Floats(w, 0.1f, 0.2f, 0.3f, 0f, 0.25f, -0.5f, G / 2, G, -G, 1f, 2f, 3f);
                     w.Write(2 * 65536); w.Write(0); w.Write(0); w.Write(0);
-                }));
-                Send(32003, Bytes(w =>
+                })),
+                Tuple.Create(32003, Bytes(w =>
                 {
                     w.Write(1000); w.Write(new byte[4]); w.Write((short)0); w.Write((byte)3); w.Write((byte)0);
                     Floats(w, 20f, 3000f, 0f, 0f, 0f, 0f, 0f);
                     w.Write(0); w.Write(0x400);
                     Floats(w, 0.75f, 0.25f, 0f);
                     w.Write(new byte[32]); w.Write(0);
-                }));
-                TelemetryInfo info = PollUntil(module, i => i.IsOnTrack == 1 && i.RPM > 0);
+                })));
 
-                Assert.Equal(0.25, info.Pitch, 5);
-                Assert.Equal(-0.5, info.Roll, 5);
-                Assert.Equal(-0.5, info.Lateral, 5);
-                Assert.Equal(1.0, info.Longitudinal, 5);
-                Assert.Equal(1.0, info.Vertical, 5);
-                Assert.Equal(2.0, info.PositionX);
-                Assert.Equal(0.3, info.SpinZ, 5);
-                Assert.Equal(3000, info.RPM);
-                Assert.Equal(3, info.Gear);
-                Assert.Equal(0.75, info.Throttle);
-                Assert.Equal(1, info.ABS);
-            }
-            finally { module.Close(); }
+            Assert.Equal(0.25, info.Pitch, 5);
+            Assert.Equal(-0.5, info.Roll, 5);
+            Assert.Equal(-0.5, info.Lateral, 5);
+            Assert.Equal(1.0, info.Longitudinal, 5);
+            Assert.Equal(1.0, info.Vertical, 5);
+            Assert.Equal(2.0, info.PositionX);
+            Assert.Equal(0.3, info.SpinZ, 5);
+            Assert.Equal(3000, info.RPM);
+            Assert.Equal(3, info.Gear);
+            Assert.Equal(0.75, info.Throttle);
+            Assert.Equal(1, info.ABS);
         }
 
         [Fact]
         public void FuridashiTurnsMotionPacketsIntoValuesInGAndMetresPerSecond()
         {
-            IModule module = Start("FURUDASHI.Module");
-            try
+            TelemetryInfo info = Receive("FURUDASHI.Module", Tuple.Create(20782, Bytes(w =>
             {
-                const float g = 9.80665f;
-                Send(20782, Bytes(w =>
-                {
-                    w.Write(0); w.Write(0);
-                    Floats(w, 0.1f, 0.2f, 0.3f, g, g / 2, 0f, 0f, 0f, 0f, 0f, 0f, 36f, 0.5f);
-                    w.Write(2);
-                }));
-                TelemetryInfo info = PollUntil(module, i => i.IsOnTrack == 1);
+                w.Write(0); w.Write(0);
+                Floats(w, 0.1f, 0.2f, 0.3f, G, G / 2, 0f, 0f, 0f, 0f, 0f, 0f, 36f, 0.5f);
+                w.Write(2);
+            })));
 
-                Assert.Equal(-0.2, info.Roll, 5);
-                Assert.Equal(-0.3, info.Yaw, 5);
-                Assert.Equal(1.0, info.Longitudinal, 5);
-                Assert.Equal(-0.5, info.Lateral, 5);
-                Assert.Equal(10.0, info.VelocityY, 5);
-                Assert.Equal(5000, info.RPM);
-                Assert.Equal(3, info.Gear);
-            }
-            finally { module.Close(); }
+            Assert.Equal(-0.2, info.Roll, 5);
+            Assert.Equal(-0.3, info.Yaw, 5);
+            Assert.Equal(1.0, info.Longitudinal, 5);
+            Assert.Equal(-0.5, info.Lateral, 5);
+            Assert.Equal(10.0, info.VelocityY, 5);
+            Assert.Equal(5000, info.RPM);
+            Assert.Equal(3, info.Gear);
         }
 
         [Fact]
@@ -129,11 +133,10 @@ namespace ForceControl.Tests
             IModule module = Start("TheCrew.Module");
             try
             {
-                const float g = 9.80665f;
                 Send(33000, Bytes(w =>
                 {
                     w.Write(300);
-                    Floats(w, 0.1f, 0.2f, 0.3f, 0.5f, 0.25f, -0.5f, g, -g, g / 2, 1f, 2f, 3f);
+                    Floats(w, 0.1f, 0.2f, 0.3f, 0.5f, 0.25f, -0.5f, G, -G, G / 2, 1f, 2f, 3f);
                     w.Write(65536); w.Write(0); w.Write(0); w.Write(0);
                 }));
                 TelemetryInfo info = PollUntil(module, i => i.IsOnTrack == 1);
@@ -193,54 +196,43 @@ namespace ForceControl.Tests
         [Fact]
         public void DcsTurnsTheExportScriptsLineIntoValuesWithGravityCarriedThroughTheAttitude()
         {
-            IModule module = Start("DCS.Module");
-            try
-            {
-                Send(8080, Encoding.ASCII.GetBytes("1,10,20,1,2,3,0.1,0.2," + Math.PI.ToString("R", CultureInfo.InvariantCulture) + ",0,0,0,4,5,6,0.1,0.2,0.3,0,100"));
-                TelemetryInfo info = PollUntil(module, i => i.IsOnTrack == 1);
+            TelemetryInfo info = Receive("DCS.Module", Tuple.Create(8080, Encoding.ASCII.GetBytes(
+                "1,10,20,1,2,3,0.1,0.2," + Math.PI.ToString("R", CultureInfo.InvariantCulture) + ",0,0,0,4,5,6,0.1,0.2,0.3,0,100")));
 
-                Assert.Equal(0.1, info.Pitch);
-                Assert.Equal(0.2, info.Roll);
-                Assert.Equal(0, info.Yaw);
-                Assert.Equal(3, info.PositionX);
-                Assert.Equal(6, info.VelocityX);
-                Assert.Equal(0.3, info.SpinX);
-                Assert.Equal(100, info.Speed);
-                Assert.Equal(-Math.Sin(0.2), info.Lateral, 6);
-                Assert.Equal(Math.Cos(0.2) * Math.Sin(0.1), info.Longitudinal, 6);
-                Assert.Equal(-Math.Cos(0.2) * Math.Cos(0.1), info.Vertical, 6);
-            }
-            finally { module.Close(); }
+            Assert.Equal(0.1, info.Pitch);
+            Assert.Equal(0.2, info.Roll);
+            Assert.Equal(0, info.Yaw);
+            Assert.Equal(3, info.PositionX);
+            Assert.Equal(6, info.VelocityX);
+            Assert.Equal(0.3, info.SpinX);
+            Assert.Equal(100, info.Speed);
+            Assert.Equal(-Math.Sin(0.2), info.Lateral, 6);
+            Assert.Equal(Math.Cos(0.2) * Math.Sin(0.1), info.Longitudinal, 6);
+            Assert.Equal(-Math.Cos(0.2) * Math.Cos(0.1), info.Vertical, 6);
         }
 
         [Fact]
         public void XPlaneTurnsDataGroupsIntoValuesWithGravityCarriedThroughTheAttitude()
         {
-            IModule module = Start("XPLANE.Module");
-            try
+            TelemetryInfo info = Receive("XPLANE.Module", Tuple.Create(49001, Bytes(w =>
             {
-                Send(49001, Bytes(w =>
-                {
-                    w.Write(Encoding.ASCII.GetBytes("DATA*"));
-                    w.Write(4); Floats(w, 0, 0, 0, 0, 1, 0.1f, 0.2f, 0);
-                    w.Write(16); Floats(w, 0.1f, 0.2f, 0.3f, 0, 0, 0, 0, 0);
-                    w.Write(17); Floats(w, 10, 20, 90, 0, 0, 0, 0, 0);
-                    w.Write(20); Floats(w, 45, 7, 1000, 0, 0, 0, 0, 0);
-                    w.Write(21); Floats(w, 0, 0, 0, 1, 2, 3, 0, 0);
-                }));
-                TelemetryInfo info = PollUntil(module, i => i.IsOnTrack == 1);
+                w.Write(Encoding.ASCII.GetBytes("DATA*"));
+                w.Write(4); Floats(w, 0, 0, 0, 0, 1, 0.1f, 0.2f, 0);
+                w.Write(16); Floats(w, 0.1f, 0.2f, 0.3f, 0, 0, 0, 0, 0);
+                w.Write(17); Floats(w, 10, 20, 90, 0, 0, 0, 0, 0);
+                w.Write(20); Floats(w, 45, 7, 1000, 0, 0, 0, 0, 0);
+                w.Write(21); Floats(w, 0, 0, 0, 1, 2, 3, 0, 0);
+            })));
 
-                double pitch = 10 * Math.PI / 180, roll = 20 * Math.PI / 180;
-                Assert.Equal(pitch, info.Pitch, 6);
-                Assert.Equal(Math.PI / 2, info.Yaw, 6);
-                Assert.Equal(0.3, info.SpinZ, 6);
-                Assert.Equal(1000, info.PositionZ);
-                Assert.Equal(3, info.VelocityY);
-                Assert.Equal(-0.2 + Math.Sin(roll), info.Lateral, 6);
-                Assert.Equal(0.1 - Math.Cos(roll) * Math.Sin(pitch), info.Longitudinal, 6);
-                Assert.Equal(1 - Math.Cos(roll) * Math.Cos(pitch), info.Vertical, 6);
-            }
-            finally { module.Close(); }
+            double pitch = 10 * Math.PI / 180, roll = 20 * Math.PI / 180;
+            Assert.Equal(pitch, info.Pitch, 6);
+            Assert.Equal(Math.PI / 2, info.Yaw, 6);
+            Assert.Equal(0.3, info.SpinZ, 6);
+            Assert.Equal(1000, info.PositionZ);
+            Assert.Equal(3, info.VelocityY);
+            Assert.Equal(-0.2 + Math.Sin(roll), info.Lateral, 6);
+            Assert.Equal(0.1 - Math.Cos(roll) * Math.Sin(pitch), info.Longitudinal, 6);
+            Assert.Equal(1 - Math.Cos(roll) * Math.Cos(pitch), info.Vertical, 6);
         }
 
         [Fact]
