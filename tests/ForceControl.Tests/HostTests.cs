@@ -101,6 +101,26 @@ namespace ForceControl.Tests
         }
 
         [Fact]
+        public void ARunningGameIsRecognisedByItsProcessName()
+        {
+            ModuleManager.Start(IntPtr.Zero, typeof(ForceControl).Assembly);
+            string game = Path.Combine(Path.GetTempPath(), "Speed2");
+            File.Copy("/bin/sleep", game, true);
+            using (var process = System.Diagnostics.Process.Start(game, "10"))
+            {
+                try
+                {
+                    Assert.True(WaitFor(() => ModuleManager.FindRunningGame()?.Key == "NFSUG2"));
+                }
+                finally
+                {
+                    process.Kill();
+                    ModuleManager.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void AttractOptionsPersist()
         {
             SettingsManager.Root = Path.Combine(Path.GetTempPath(), "fc-tests-" + Guid.NewGuid());
