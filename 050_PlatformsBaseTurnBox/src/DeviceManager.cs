@@ -312,6 +312,23 @@ namespace Platforms.Base.TurnBox
 
             Write(outBuffer);
         }
+
+        /// <summary>
+        /// Sends [REPORT_SETCUSTOM, ABS, fan] to the ABS and fan module.
+        /// </summary>
+        public void SetCustom(byte[] customdata)
+        {
+            if (!IsConnected)
+            {
+                return;
+            }
+
+            byte[] outBuffer = new byte[mOutputReportSize];
+            outBuffer[0] = (byte)ReportType.REPORT_SETCUSTOM;
+            Array.Copy(customdata, 0, outBuffer, 1, customdata.Length);
+
+            Write(outBuffer);
+        }
         #endregion sendData
 
     }

@@ -67,7 +67,6 @@ namespace Platforms.Base.TurnBox.Pages
         private List<ChartItem> mCuingCharts = new List<ChartItem>();
         private bool mPaused = true;
         private List<DeviceState> mForceSamples;
-        private List<List<ServoItem>> mServoSamples;
         private string mSelectedCategory;
 
         bool mUserPaused = false;
