@@ -147,7 +147,7 @@ namespace ForceControl.Tests
             using (Answer(DialogResult.OK))
                 Click(page, "buttonReset_Click");
             Assert.Equal(1, mWheel.Restarts);
-            Assert.Contains("Restart Command Sent", platform.Log.GetItems().Select(i => i.Text));
+            Assert.Contains("Restart Command Sent", platform.Log.Items.Select(i => i.Text));
         }
 
         [Fact]

@@ -123,7 +123,7 @@ namespace Platforms.Base.TurnBox.Forms
 
                     // Hashing reads the stream to its end, which is why each chunk seeks before it
                     // reads. The hash bytes are reversed before being sent.
-                    byte[] hash = Enumerable.Reverse(crc.ComputeHash(fs)).ToArray();
+                    byte[] hash = crc.ComputeHash(fs).Reverse().ToArray();
                     mDevice.SetConfig(ConfigType.CONFIG_SETCRC, hash);
                     mDevice.SetConfig(ConfigType.CONFIG_OPENFIRMWARE, new byte[] { 0 });
                     mTimeoutWatch.Restart();
