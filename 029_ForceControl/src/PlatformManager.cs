@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 
@@ -24,7 +25,6 @@ namespace ForceControl
     public static class PlatformManager
     {
         private static readonly Dictionary<IPlatform, Thread> mThreads = new Dictionary<IPlatform, Thread>();
-        private static volatile bool mRunning = true;
 
         private static List<IPlatform> mVariants;
 
@@ -65,6 +65,7 @@ namespace ForceControl
 
         public static void Remove(IPlatform platform)
         {
+            Close(new[] { platform });
             Platforms.Remove(platform);
             mThreads.Remove(platform);
         }
@@ -83,16 +84,30 @@ namespace ForceControl
                 (platform.GetObject("Action") as ActionManager)?.Run(actionKey);
         }
 
+        /// <summary>
+        /// Asks each platform to close (it saves its settings and disconnects) and keeps polling it until it has.
+        /// </summary>
+        private static void Close(IEnumerable<IPlatform> platforms)
+        {
+            var closing = platforms.Select(p => p.GetObject("InitClose") as InitCloseManager).Where(m => m != null).ToList();
+            closing.ForEach(m => m.Close());
+            var watch = Stopwatch.StartNew();
+            while (closing.Any(m => !m.IsCloseComplete) && watch.ElapsedMilliseconds < 10000)
+                Thread.Sleep(10);
+        }
+
         public static void Stop()
         {
-            mRunning = false;
+            Close(Platforms.ToArray());
+            Platforms.Clear();
             foreach (Thread thread in mThreads.Values)
                 thread.Join(1000);
+            mThreads.Clear();
         }
 
         private static void PollLoop(IPlatform platform)
         {
-            while (mRunning && Platforms.Contains(platform))
+            while (Platforms.Contains(platform))
             {
                 try
                 {

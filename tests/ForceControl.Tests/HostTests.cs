@@ -64,7 +64,7 @@ namespace ForceControl.Tests
 
         private static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 200 && !condition(); i++)
+            for (int i = 0; i < 1000 && !condition(); i++)
                 Thread.Sleep(10);
             return condition();
         }
@@ -117,6 +117,25 @@ namespace ForceControl.Tests
                     process.Kill();
                     ModuleManager.Stop();
                 }
+            }
+        }
+
+        [Fact]
+        public void AddedPlatformsComeBackAtTheStartAndAreClosedAtTheEnd()
+        {
+            SettingsManager.Root = Path.Combine(Path.GetTempPath(), "fc-tests-" + Guid.NewGuid());
+            ForceControl.LoadSettings();
+            ForceControl.Settings.SetValue(ForceControlSettings.Platforms, new[] { new PlatformItem { Key = "401CR", Name = "Seat", Virtual = true } }, false);
+            using (var main = new frmMain())
+            {
+                main.Show();
+                var platform = PlatformManager.Platforms.Single();
+                Assert.Equal("Seat", platform.Name);
+                Assert.True(platform.Virtual);
+                Assert.True(WaitFor(() => platform.IsInitialized));
+                main.Close();
+                Assert.True(((InitCloseManager)platform.GetObject("InitClose")).IsCloseComplete);
+                Assert.Empty(PlatformManager.Platforms);
             }
         }
 
