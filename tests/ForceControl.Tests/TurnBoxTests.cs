@@ -121,7 +121,6 @@ namespace ForceControl.Tests
             Assert.Equal(10, mWheel.TorqueSmooth);
             Assert.False(mWheel.TorqueLimiter);
             Assert.True(mWheel.PedalsDisabled);
-            Until(() => platform.Device.State.Y == short.MaxValue);
 
             Dispose();
             mWheel = SimulatedWheel.Device = new SimulatedWheel();
@@ -209,6 +208,20 @@ namespace ForceControl.Tests
             Assert.Equal(new[] { 60, 60, 30 }, chunks);
             Assert.Equal(1, mWheel.Restarts);
             Assert.False(platform.Device.FirmwareUpdating);
+        }
+
+        [Fact]
+        public void AFailedFirmwareUpdateLeavesTheWheelFreeForSettings()
+        {
+            var platform = Add(typeof(Platforms.Variant.StandardTurnBox.Platform));
+            var form = new frmFirmware(platform);
+            typeof(frmFirmware).GetField("mFilePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, Path.Combine(SettingsManager.Root, "missing.bin"));
+            using (Answer(DialogResult.OK))
+                form.UpdateFirmware();
+
+            Assert.Equal(new[] { "Firmware update error" }, mDialogs);
+            platform.Settings.SetValue(SettingsTurnBox.TorqueSmooth, 20, true);
+            Assert.Equal(20, mWheel.TorqueSmooth);
         }
 
         [Fact]

@@ -265,6 +265,7 @@ namespace Platforms.Base.TurnBox.Forms
             }
             catch (Exception ex)
             {
+                mDevice.FirmwareUpdating = false;
 
                 // Showing the error can itself throw, for example once the form is gone. That is
                 // swallowed so the thread ends without an unhandled exception.
