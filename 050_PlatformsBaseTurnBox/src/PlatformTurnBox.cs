@@ -30,6 +30,7 @@ namespace Platforms.Base.TurnBox
         private bool _devmode;
 
         public LogManager Log;
+        public InitCloseManager InitClose;
         public SettingsManager Settings;
         public ConfigurationTurnBox Configuration;
         public DeviceManager Device;
@@ -57,6 +58,24 @@ namespace Platforms.Base.TurnBox
         {
             Log = new LogManager();
             Log.Add("Status Manager Initialized", LogType.Initialize);
+            InitClose = new InitCloseManager();
+            InitClose.CloseRequest += InitClose_Close;
+        }
+
+        /// <summary>
+        /// Stops the device thread, lets the wheel go and saves the settings.
+        /// </summary>
+        public void InitClose_Close()
+        {
+            if (Device != null)
+            {
+                Device.IsReading = false;
+                Device.readThread.Join(11000);
+                Device.Disconnect();
+                Settings.SaveToFile(SettingsFolder, "Settings");
+                Log.Add("Device Closed", LogType.Normal);
+            }
+            InitClose.OnCloseComplete();
         }
 
         #region setup
@@ -204,6 +223,8 @@ namespace Platforms.Base.TurnBox
                     return Log;
                 case "Page":
                     return Page;
+                case "InitClose":
+                    return InitClose;
                 default:
                     break;
             }

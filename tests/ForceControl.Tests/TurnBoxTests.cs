@@ -32,7 +32,7 @@ namespace ForceControl.Tests
         public void Dispose()
         {
             foreach (PlatformTurnBox platform in mPlatforms)
-                platform.Device.IsReading = false;
+                platform.InitClose.Close();
         }
 
         /// <summary>
