@@ -393,12 +393,19 @@ namespace Platforms.Base.X01
                 Action.Add("calibrate", "Calibrate Strut Servos", "service", this.Name, Action_Calibrate);
                 Action.Add("forcepark", "Force Park Strut Servos", "service", this.Name, Action_ForcePark);
                 Action.Add("settle", "Settle Strut Servos", "service", this.Name, Action_Settle);
+                Action.Add("test", "Test Servos", "service", this.Name, Action_Test);
+                Action.Add("torque", "Calibrate Strut Torque Offsets", "service", this.Name, Action_Torque);
 
                 // Free-rotate is offered only when rotation servos exist. A null Servo simply
                 // omits the action instead of throwing.
                 if (Servo != null && Servo.GetCountByType(ServoType.Rotation) > 0)
                 {
                     Action.Add("freerotate", "Toggle Free-Rotate", "service", this.Name, Action_FreeRotate);
+                }
+                // Only a tethered turntable has a centre switch to calibrate against.
+                if (Servo != null && Servo.GetCountByType(ServoType.Rotation) > 0 && Configuration.HasTether)
+                {
+                    Action.Add("calibraterotation", "Calibrate Rotation Center", "service", this.Name, Action_CalibrateRotation);
                 }
 
                 Action.Add("connect", "Connect", "control", this.Name, Action_Connect);

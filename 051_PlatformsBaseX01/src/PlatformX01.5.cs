@@ -46,9 +46,11 @@ namespace Platforms.Base.X01
             }
         }
 
+        // Kept from step 3 to step 4 of the rotation calibration.
+        bool originalInputType;
+
         public void LogicCALIBRATEROTATION()
         {
-            bool originalInputType = false;
             ServoItem servo;
             string me = "CALIBRATEROTATION";
             State.StateSequence.Increment(me);

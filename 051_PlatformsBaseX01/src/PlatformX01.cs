@@ -239,6 +239,18 @@ namespace Platforms.Base.X01
         {
             State.SetState(StateType.Settle, false);
         }
+        public void Action_Test(string args)
+        {
+            State.SetState(StateType.Test, false);
+        }
+        public void Action_Torque(string args)
+        {
+            State.SetState(StateType.Torque, false);
+        }
+        public void Action_CalibrateRotation(string args)
+        {
+            State.SetState(StateType.CalibrateRotation, false);
+        }
         public void Action_FreeRotate(string args)
         {
             // Acts as a toggle: a second request while in FreeRotate returns to Enabled, passing

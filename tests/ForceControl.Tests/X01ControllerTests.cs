@@ -4,22 +4,258 @@ using System.Threading;
 
 using PlatformCommon;
 using PlatformCommon.Galil;
+using Platforms.Base.X01;
 using Xunit;
 
 namespace ForceControl.Tests
 {
     public class X01ControllerTests
     {
-        private static bool WaitFor(Func<bool> condition, int timeout_ms)
+        /// <summary>
+        /// The 401CR variant as the host makes it, with fresh settings; not virtual, it is pointed at this machine.
+        /// </summary>
+        private static PlatformX01 NewPlatform(bool isVirtual, string address = "127.0.0.1")
+        {
+            SettingsManager.Root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "fc-tests-" + Guid.NewGuid());
+            var type = typeof(PlatformX01).Assembly.GetType("Platforms.Variant.Standard401CR.Platform", true);
+            var platform = (PlatformX01)Activator.CreateInstance(type, true);
+            platform.Name = "Test401CR";
+            platform.Virtual = isVirtual;
+            Assert.True(PollUntil(platform, () => platform.InitClose.IsInitComplete, 5000));
+            if (!isVirtual)
+            {
+                platform.Settings.SetValue(SettingsX01.ControllerAddress, address, false);
+                platform.Network.Connect();
+            }
+            return platform;
+        }
+
+        /// <summary>
+        /// Waits for a condition, polling the platform (if any) as the host does.
+        /// </summary>
+        private static bool PollUntil(PlatformX01 platform, Func<bool> condition, int timeout_ms)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
                 if (watch.ElapsedMilliseconds > timeout_ms)
                     return false;
-                Thread.Sleep(5);
+                platform?.Poll();
+                Thread.Sleep(1);
             }
             return true;
+        }
+
+        private static void Disconnect(PlatformX01 platform)
+        {
+            platform.Network.Disconnect();
+            Assert.True(PollUntil(platform, () => platform.Network.NetworkSequence.IsComplete && !platform.IsConnected, 10000));
+        }
+
+        /// <summary>
+        /// Connects a new platform, runs the test on it and disconnects it again, so that the controller is left free.
+        /// </summary>
+        private static void Connected(bool isVirtual, Action<PlatformX01> test)
+        {
+            var platform = NewPlatform(isVirtual);
+            try
+            {
+                Assert.True(PollUntil(platform, () => platform.IsConnected, 10000));
+                test(platform);
+            }
+            finally
+            {
+                Disconnect(platform);
+            }
+        }
+
+        private static string Controller(string command)
+        {
+            var link = new gclib.gclib();
+            link.GOpen("127.0.0.1");
+            return link.GCommand(command);
+        }
+
+        [Fact]
+        public void ConnectLoadsTheProgramRunsTheWatchdogAndDisconnectLeavesTheController()
+        {
+            var link = new gclib.gclib();
+            link.GOpen("127.0.0.1");
+            PlatformX01 connected = null;
+            Connected(true, platform =>
+            {
+                connected = platform;
+                Assert.Equal(Resource.ProgramCode.Replace("\r", "").Replace("\n", ""), link.GProgramUpload().Replace("\r", "").Replace("\n", ""));
+                Assert.Equal("1.0000", link.GCommand("MG INST"));
+                Assert.NotEqual("-1.0000", link.GCommand("MG _XQ1"));
+                Assert.True(PollUntil(platform, () => platform.recordUpdated && !platform.Servo.Items[0].Output.Enable, 1000));
+                Assert.Equal(StateType.Standby, platform.State.CurrentState);
+            });
+            Assert.Equal("0.0000", link.GCommand("MG INST"));
+            Assert.Equal(StateType.DISCONNECTED, connected.State.CurrentState);
+        }
+
+        [Fact]
+        public void WithoutAnAddressNoConnectIsTried()
+        {
+            var platform = NewPlatform(false, "");
+            Assert.True(PollUntil(platform, () => platform.Network.NetworkSequence.IsComplete, 2000));
+            Assert.False(platform.IsConnected);
+            Assert.Contains(platform.Log.Items, l => l.Text.Contains("Malformed Controller IP Address"));
+        }
+
+        [Fact]
+        public void StatisticsAreReadFromTheControllerAndWrittenBack()
+        {
+            Controller("CONCYC=41");
+            Connected(false, platform => Assert.Equal(42, platform.Statistics.Get("CONCYC").ValueTotal));
+            Assert.Equal("42.0000", Controller("MG CONCYC"));
+        }
+
+        [Fact]
+        public void TheTerminalHandsACommandToTheControllerAndItsAnswerBack()
+        {
+            Connected(true, platform =>
+            {
+                platform.Network.TerminalCommand = "MG 1+2";
+                Assert.True(PollUntil(platform, () => platform.Network.TerminalResponseEvent.WaitOne(0), 1000));
+                Assert.Equal("3.0000", platform.Network.TerminalResponse);
+                platform.Network.TerminalCommand = "XX";
+                Assert.True(PollUntil(platform, () => platform.Network.TerminalResponseEvent.WaitOne(0), 1000));
+                Assert.Contains("Unrecognized command", platform.Network.TerminalResponse);
+            });
+        }
+
+        [Fact]
+        public void AnEStopInputFaultsAndLocksOutTheServos()
+        {
+            Connected(true, platform =>
+            {
+                var controller = gclib.SimulatedController.At("127.0.0.1");
+                controller.SetInput(4, true);
+                try
+                {
+                    Assert.True(PollUntil(platform, () => platform.Fault.IsFault(FaultsX01.EStop), 1000));
+                    Assert.True(platform.State.Locked);
+                    Assert.False(platform.State.SetState(StateType.Park, false));
+                }
+                finally
+                {
+                    controller.SetInput(4, false);
+                }
+                Assert.True(PollUntil(platform, () => !platform.State.Locked, 1000));
+            });
+        }
+
+        [Fact]
+        public void ALostRecordStreamFaultsTheLink()
+        {
+            Connected(false, platform =>
+            {
+                Assert.False(platform.Fault.IsFault(FaultsX01.DataRecord));
+                platform.Galil.SendCommand("DR 0", SendFlags.None);
+                Assert.True(PollUntil(platform, () => platform.Fault.IsFault(FaultsX01.DataRecord), 5000));
+                Assert.True(platform.State.Locked);
+            });
+        }
+
+        /// <summary>
+        /// Runs a service action from Standby until the platform is back in Standby with its steps done.
+        /// </summary>
+        private static void RunService(PlatformX01 platform, string action, int timeout_ms)
+        {
+            Assert.True(platform.Action.Run(action));
+            Assert.True(PollUntil(platform, () => !platform.State.IsState(StateType.Standby), 2000));
+            Assert.True(PollUntil(platform, () => platform.State.IsState(StateType.Standby) && platform.State.StateSequence.IsComplete && platform.State.MainSequence.IsComplete, timeout_ms));
+            Assert.DoesNotContain(platform.Log.Items, l => l.Type == LogType.Error);
+        }
+
+        [Fact]
+        public void CalibrationMeasuresTheStrutTravelBetweenTheLimitsAndStoresIt()
+        {
+            Connected(false, platform =>
+            {
+                foreach (var servo in platform.Servo.Items)
+                {
+                    servo.Configuration.SpeedSafe *= 8;
+                    servo.Configuration.AccelSafe *= 8;
+                }
+                RunService(platform, "calibrate", 30000);
+                Assert.InRange(platform.Configuration.StrutCalibrationInches, 16.5, 17.0);
+                Assert.Equal(platform.Configuration.StrutCalibrationInches, double.Parse(Controller("MG CALIN"), System.Globalization.CultureInfo.InvariantCulture), 3);
+            });
+        }
+
+        [Fact]
+        public void TorqueCalibrationTakesTheStrutLoadsAsOffsets()
+        {
+            Connected(true, platform =>
+            {
+                RunService(platform, "torque", 20000);
+                Assert.InRange(platform.Servo.Get("LEFT").GetTorqueOffset(), 1.0, 2.0);
+                Assert.Equal(platform.Servo.Get("REAR").GetTorqueOffset(), double.Parse(Controller("MG TRQOFB"), System.Globalization.CultureInfo.InvariantCulture), 3);
+            });
+        }
+
+        private static bool Logged(PlatformX01 platform, string text)
+        {
+            return Array.Exists(platform.Log.Items, l => l.Text.StartsWith(text));
+        }
+
+        [Fact]
+        public void ServoTestMovesEachServoOutAndBack()
+        {
+            Connected(true, platform =>
+            {
+                Assert.True(platform.Action.Run("test"));
+                Assert.True(PollUntil(platform, () => Logged(platform, "TEST: Testing LEFT Reverse"), 6000));
+                Assert.InRange(platform.Galil.GetAxisReferencePosition(0, true), 9900, 10000);
+                Assert.True(PollUntil(platform, () => Logged(platform, "TEST: Testing REAR Forward"), 6000));
+                Assert.InRange(platform.Galil.GetAxisReferencePosition(0, true), 0, 2000);
+                platform.Action.Run("disable");
+            });
+        }
+
+        [Fact]
+        public void SettleStepsTheStrutTorqueLimitsDown()
+        {
+            Connected(true, platform =>
+            {
+                Assert.True(platform.Action.Run("settle"));
+                Assert.True(PollUntil(platform, () => Logged(platform, "SETTLE: Settle Left/Right Strut... (2/5)"), 12000));
+                Assert.Equal("7.2355", Controller("MG _TLA"));
+                Assert.Equal("9.9800", Controller("MG _TLB"));
+                platform.Action.Run("disable");
+            });
+        }
+
+        [Fact]
+        public void RotationCalibrationEndsWhenTheJoggedTurntablePassesItsCenterSwitch()
+        {
+            Connected(true, platform =>
+            {
+                // A tethered turntable (as on the 401) has the centre switch.
+                platform.Configuration.HasTether = true;
+                Assert.True(platform.State.SetState(StateType.CalibrateRotation));
+                Assert.True(PollUntil(platform, () => platform.Parameter.RotationCalibrating, 3000));
+                Assert.False(platform.Parameter.RotationCalibrated);
+                platform.Servo.Get("ROTATION").SetRotationJogDegrees(90);
+                Assert.True(PollUntil(platform, () => platform.State.IsState(StateType.Standby), 8000));
+                Assert.True(platform.Parameter.RotationCalibrated);
+                Assert.Equal("0.0000", Controller("MG _RPD"));
+            });
+        }
+
+        [Fact]
+        public void FreeRotateReleasesTheTurntable()
+        {
+            Connected(true, platform =>
+            {
+                Assert.True(platform.Action.Run("freerotate"));
+                Assert.True(PollUntil(platform, () => platform.State.IsState(StateType.FreeRotate) && platform.State.StateSequence.IsComplete, 3000));
+                Assert.Equal("0.0000", Controller("MG @OUT[4]"));
+                Assert.Equal("1.0000", Controller("MG _MOD"));
+            });
         }
 
         [Fact]
@@ -32,7 +268,7 @@ namespace ForceControl.Tests
                 // Strut A counts down as it rises (the servos run reversed); it stops on its upper switch.
                 galil.SendCommand("MO A;DP 0;SH A;AC 9000000;DC 9000000;SP 200000;PT 1;PA -400000", SendFlags.None);
                 galil.StartDataRecord(8, true);
-                Assert.True(WaitFor(() => galil.GetRecordData(true) && galil.UpdateDataRecord() && !galil.GetAxisStatus(0).Moving
+                Assert.True(PollUntil(null, () => galil.GetRecordData(true) && galil.UpdateDataRecord() && !galil.GetAxisStatus(0).Moving
                     && galil.GetAxisReferencePosition(0, true) > 0, 3000));
                 Assert.False(galil.GetAxisStatus(0).MotorOff);
                 Assert.False(galil.GetAxisSwitches(0).ForwardLimit);
@@ -45,7 +281,7 @@ namespace ForceControl.Tests
 
                 galil.SendCommand("DR 0", SendFlags.None);
                 Assert.False(galil.GetRecordData(true));
-                Assert.True(WaitFor(() => !galil.IsRecordUpdating(), 1000));
+                Assert.True(PollUntil(null, () => !galil.IsRecordUpdating(), 1000));
             }
             finally
             {

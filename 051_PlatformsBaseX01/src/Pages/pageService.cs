@@ -9,11 +9,11 @@ using PlatformCommon.Pages;
 namespace Platforms.Base.X01.Pages
 {
     /// <summary>
-    /// The service procedures (calibrate, force park, settle, free rotate) and the calibration they keep.
+    /// The service procedures (calibrate, force park, settle, test, torque offsets, free rotate, rotation centre) and the calibration they keep.
     /// </summary>
     public class pageService : PlatformPage
     {
-        private readonly FlowLayoutPanel panelActions = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 40 };
+        private readonly FlowLayoutPanel panelActions = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
         private readonly ListView listInfo = NewList(DockStyle.Fill, "Item", "Value");
 
         public pageService(IPlatform platform) : base(platform)
@@ -24,6 +24,15 @@ namespace Platforms.Base.X01.Pages
                 var button = new Button { Text = item.Title, AutoSize = true, Tag = item.Key };
                 button.Click += (s, e) => action.Run((string)((Button)s).Tag);
                 panelActions.Controls.Add(button);
+            }
+            // Held down, these jog the turntable (the rotation calibration turns it onto its centre switch).
+            var rotation = Get<ServoManager>("Servo")?.Get("ROTATION");
+            foreach (int direction in rotation == null || !action.Items.Any(i => i.Key == "calibraterotation") ? new int[0] : new[] { -1, 1 })
+            {
+                var jog = new Button { Text = direction < 0 ? "Jog Rotation <" : "Jog Rotation >", AutoSize = true };
+                jog.MouseDown += (s, e) => rotation.SetRotationJogDegrees(direction * 10.0);
+                jog.MouseUp += (s, e) => rotation.SetRotationJogDegrees(0.0);
+                panelActions.Controls.Add(jog);
             }
             Controls.Add(listInfo);
             Controls.Add(panelActions);
