@@ -490,8 +490,11 @@ namespace gclib
                         if (jump.Length < 2 || Evaluate(jump[1]) != 0)
                             mThreads[thread] = Label(jump[0].TrimStart('#'));
                     }
-                    else if (code == "IF" && Evaluate(args) == 0)
-                        mThreads[thread] = SkipBlock(line + 1, true);
+                    else if (code == "IF")
+                    {
+                        if (Evaluate(args) == 0)
+                            mThreads[thread] = SkipBlock(line + 1, true);
+                    }
                     else if (statement == "ELSE")
                         mThreads[thread] = SkipBlock(line + 1, false);
                     else if (statement != "ENDIF")

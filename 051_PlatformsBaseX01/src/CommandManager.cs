@@ -88,11 +88,12 @@ namespace Platforms.Base.X01
         }
 
         /// <summary>
-        /// Writes the configuration parameters: sample time of the network rate, limit switch polarity, torque limits,
-        /// gains, speeds.
+        /// Writes the configuration parameters: sample time of the chosen network rate (taken up at once, so that a
+        /// reconnect asked for by a new rate runs at it), limit switch polarity, torque limits, gains, speeds.
         /// </summary>
         public void Init()
         {
+            mPlatform.Configuration.SetRateFromKey(mPlatform.Settings.GetString(SettingsX01.NetworkRateKey2));
             var rate = mPlatform.Configuration.GetNetworkRate(mPlatform.Configuration.RateKey);
             if (rate != null)
             {

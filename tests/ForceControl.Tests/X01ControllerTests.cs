@@ -48,7 +48,7 @@ namespace ForceControl.Tests
 
         private static void Disconnect(PlatformX01 platform)
         {
-            platform.Network.Disconnect();
+            platform.Action.Run("disconnect");
             Assert.True(PollUntil(platform, () => platform.Network.NetworkSequence.IsComplete && !platform.IsConnected, 10000));
         }
 
@@ -93,6 +93,36 @@ namespace ForceControl.Tests
             });
             Assert.Equal("0.0000", link.GCommand("MG INST"));
             Assert.Equal(StateType.DISCONNECTED, connected.State.CurrentState);
+        }
+
+        [Fact]
+        public void WhenThePlatformStopsPettingTheWatchdogTheControllerDropsTheSessionAndTheLinkComesBack()
+        {
+            Connected(true, platform =>
+            {
+                Thread.Sleep(2500);
+                Assert.Equal("0.0000", Controller("MG INST"));
+                Assert.Equal("1.0000", Controller("MG _MOA"));
+                Assert.True(PollUntil(platform, () => Array.Exists(platform.Log.Items, l => l.Text.Contains("Watchdog Triggered Unexpectedly")), 1000));
+                Assert.True(PollUntil(platform, () => platform.IsConnected && Controller("MG INST") == "1.0000", 10000));
+            });
+        }
+
+        [Fact]
+        public void ADataRecordRunsAtTheChosenNetworkRate()
+        {
+            Connected(false, platform =>
+            {
+                platform.Settings.SetValue(SettingsX01.NetworkRateKey2, "16ms", true);
+                platform.Network.Connect();
+                Assert.True(PollUntil(platform, () => !platform.IsConnected, 2000));
+                Assert.True(PollUntil(platform, () => platform.IsConnected, 10000));
+                Assert.Equal("1000.0000", Controller("MG _TM"));
+                var watch = Stopwatch.StartNew();
+                for (int i = 0; i < 10; i++)
+                    Assert.True(platform.Galil.GetRecordData(true));
+                Assert.InRange(watch.ElapsedMilliseconds, 140, 200);
+            });
         }
 
         [Fact]
@@ -144,6 +174,30 @@ namespace ForceControl.Tests
                     controller.SetInput(4, false);
                 }
                 Assert.True(PollUntil(platform, () => !platform.State.Locked, 1000));
+            });
+        }
+
+        [Fact]
+        public void AnOpenDoorFaultsAndAPressOfTheMotionButtonTogglesMotion()
+        {
+            Connected(true, platform =>
+            {
+                var controller = gclib.SimulatedController.At("127.0.0.1");
+                controller.SetInput(7, true);
+                try
+                {
+                    Assert.True(PollUntil(platform, () => platform.Fault.IsFault(FaultsX01.DoorBelt), 1000));
+                }
+                finally
+                {
+                    controller.SetInput(7, false);
+                }
+                Assert.True(PollUntil(platform, () => !platform.Fault.IsFault(FaultsX01.DoorBelt) && !platform.State.Locked, 1000));
+
+                controller.SetInput(5, false);
+                Assert.True(PollUntil(platform, () => Array.Exists(platform.Log.Items, l => l.Text == "BUTTON: Motion Button Pressed"), 1000));
+                controller.SetInput(5, true);
+                Assert.True(platform.State.Enabled);
             });
         }
 
