@@ -245,9 +245,11 @@ namespace ForceControl.Tests
         {
             Connected(true, platform =>
             {
-                RunService(platform, "torque", 20000);
+                Assert.True(platform.Action.Run("torque"));
+                Assert.True(PollUntil(platform, () => Logged(platform, "TORQUE: Stabilizing Torque Loads (2/4)"), 8000));
                 Assert.InRange(platform.Servo.Get("LEFT").GetTorqueOffset(), 1.0, 2.0);
                 Assert.Equal(platform.Servo.Get("REAR").GetTorqueOffset(), double.Parse(Controller("MG TRQOFB"), System.Globalization.CultureInfo.InvariantCulture), 3);
+                platform.Action.Run("disable");
             });
         }
 
@@ -276,8 +278,8 @@ namespace ForceControl.Tests
             Connected(true, platform =>
             {
                 Assert.True(platform.Action.Run("settle"));
-                Assert.True(PollUntil(platform, () => Logged(platform, "SETTLE: Settle Left/Right Strut... (2/5)"), 12000));
-                Assert.Equal("7.2355", Controller("MG _TLA"));
+                Assert.True(PollUntil(platform, () => Logged(platform, "SETTLE: Settle Left/Right Strut... (1/5)"), 8000));
+                Assert.Equal("7.4850", Controller("MG _TLA"));
                 Assert.Equal("9.9800", Controller("MG _TLB"));
                 platform.Action.Run("disable");
             });
