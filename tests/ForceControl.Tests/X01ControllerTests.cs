@@ -322,10 +322,13 @@ namespace ForceControl.Tests
             try
             {
                 // Strut A counts down as it rises (the servos run reversed); it stops on its upper switch.
-                galil.SendCommand("MO A;DP 0;SH A;AC 9000000;DC 9000000;SP 200000;PT 1;PA -400000", SendFlags.None);
+                galil.SendCommand("TM 1000;MO A;DP 0;SH A;AC 9000000;DC 9000000;SP 200000;PT 1;PA -400000", SendFlags.None);
                 galil.StartDataRecord(8, true);
                 Assert.True(PollUntil(null, () => galil.GetRecordData(true) && galil.UpdateDataRecord() && !galil.GetAxisStatus(0).Moving
                     && galil.GetAxisReferencePosition(0, true) > 0, 3000));
+                // The motor settles onto the stopped reference within a few samples; the load is read after that.
+                Thread.Sleep(100);
+                Assert.True(galil.GetRecordData(true) && galil.UpdateDataRecord());
                 Assert.False(galil.GetAxisStatus(0).MotorOff);
                 Assert.False(galil.GetAxisSwitches(0).ForwardLimit);
                 Assert.True(galil.GetAxisSwitches(0).ReverseLimit);

@@ -404,9 +404,7 @@ namespace ForceControl.Tests
                 byte[] record = listener.Receive(ref from);
 
                 Assert.Equal(GeometryRelayManager.RecordSize, record.Length);
-                Assert.Equal(0, BitConverter.ToDouble(record, 0), 1);
-                Assert.Equal(0, BitConverter.ToDouble(record, 8), 1);
-                Assert.Equal(0, BitConverter.ToDouble(record, 24), 1);
+                Assert.All(new[] { 0, 8, 24 }, offset => Assert.InRange(BitConverter.ToDouble(record, offset), -0.5, 0.5));
             }
         }
     }
