@@ -12,7 +12,6 @@ namespace ForceControl
     public class ForceControl
     {
         public static SettingsManager Settings;
-        public static frmMain MainWindow;
 
         /// <summary>
         /// Raised with the ActionKey of a pressed hot key.
@@ -28,8 +27,7 @@ namespace ForceControl
             LoadSettings();
             HotKeyManager.Register(typeof(ForceControlHotKey));
 
-            MainWindow = new frmMain();
-            Application.Run(MainWindow);
+            Application.Run(new frmMain());
             SaveSettings();
         }
 

@@ -226,6 +226,8 @@ namespace ForceControl
             mTelemetryWindow?.Dispose();
             mInputWindow?.Dispose();
             timerGameDetect.Stop();
+            ModuleManager.ModuleChanged -= ModuleManager_ModuleChanged;
+            ForceControl.ActionRequested -= PlatformManager.RunAction;
             PlatformManager.Stop();
             ModuleManager.Stop();
         }

@@ -104,12 +104,14 @@ namespace PlatformCommon
         public static IModule FindRunningGame()
         {
             //the process list is read once: each look-up by name reads all of it again
-            var running = new HashSet<string>(Process.GetProcesses().Select(NameOf), StringComparer.OrdinalIgnoreCase);
+            Process[] processes = Process.GetProcesses();
+            var running = new HashSet<string>(processes.Select(p => Read(() => p.ProcessName)), StringComparer.OrdinalIgnoreCase);
+            var titles = new HashSet<string>(processes.Select(p => Read(() => p.MainWindowTitle)));
             foreach (IModule module in Modules)
             {
                 if (module.ProcessName != null && module.ProcessName.Any(name => !string.IsNullOrEmpty(name) && running.Contains(name)))
                     return module;
-                if (module.WindowTitle != null && module.WindowTitle.Any(title => !string.IsNullOrEmpty(title) && Process.GetProcesses().Any(p => WindowTitleOf(p) == title)))
+                if (module.WindowTitle != null && module.WindowTitle.Any(title => !string.IsNullOrEmpty(title) && titles.Contains(title)))
                     return module;
                 if (IsWindows && module.WindowClass != null && module.WindowClass.Any(c => !string.IsNullOrEmpty(c) && FindWindow(c, null) != IntPtr.Zero))
                     return module;
@@ -119,15 +121,12 @@ namespace PlatformCommon
 
         private static bool IsWindows { get { return Environment.OSVersion.Platform == PlatformID.Win32NT; } }
 
-        private static string NameOf(Process process)
+        /// <summary>
+        /// A property of another process, or null where it has ended or may not be read.
+        /// </summary>
+        private static string Read(Func<string> property)
         {
-            try { return process.ProcessName; }
-            catch (Exception) { return null; }
-        }
-
-        private static string WindowTitleOf(Process process)
-        {
-            try { return process.MainWindowTitle; }
+            try { return property(); }
             catch (Exception) { return null; }
         }
 

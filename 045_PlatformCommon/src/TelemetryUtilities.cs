@@ -20,8 +20,7 @@ namespace PlatformCommon
         /// <summary>a - b, wrapped into -PI..PI.</summary>
         public static double SubractRadian(double a, double b)
         {
-            double d = Math.IEEERemainder(a - b, 2.0 * Math.PI);
-            return d;
+            return Math.IEEERemainder(a - b, 2.0 * Math.PI);
         }
 
         /// <summary>a - b, wrapped into -180..180.</summary>
