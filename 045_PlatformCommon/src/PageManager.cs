@@ -60,5 +60,25 @@ namespace PlatformCommon
             if (item != null)
                 PageSelected?.Invoke(item);
         }
+
+        /// <summary>
+        /// Shows the item's page in the host (made once and kept in pages by key) and hides the others.
+        /// </summary>
+        public static void Show(Control host, Dictionary<string, Control> pages, IPlatform platform, PageItem item)
+        {
+            if (item == null)
+                return;
+            Control page;
+            if (!pages.TryGetValue(item.Key, out page))
+            {
+                page = item.Create(platform);
+                page.Dock = DockStyle.Fill;
+                page.Visible = false;
+                pages[item.Key] = page;
+                host.Controls.Add(page);
+            }
+            foreach (Control other in pages.Values)
+                other.Visible = other == page;
+        }
     }
 }

@@ -60,16 +60,7 @@ namespace Platforms.Base.TurnBox.Panels
 
         private void ShowPage(PageItem item)
         {
-            Control page;
-            if (!mPages.TryGetValue(item.Key, out page))
-            {
-                page = item.Create(mPlatform);
-                page.Dock = DockStyle.Fill;
-                mPages[item.Key] = page;
-                panelPage.Controls.Add(page);
-            }
-            foreach (Control other in mPages.Values)
-                other.Visible = other == page;
+            PageManager.Show(panelPage, mPages, mPlatform, item);
         }
 
         protected override void Dispose(bool disposing)

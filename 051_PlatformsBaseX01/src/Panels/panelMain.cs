@@ -78,19 +78,7 @@ namespace Platforms.Base.X01.Panels
 
         private void ShowPage(PageItem item)
         {
-            if (item == null)
-                return;
-            Control page;
-            if (!mPages.TryGetValue(item.Key, out page))
-            {
-                page = item.Create(mPlatform);
-                page.Dock = DockStyle.Fill;
-                page.Visible = false;
-                mPages[item.Key] = page;
-                panelPage.Controls.Add(page);
-            }
-            foreach (Control other in mPages.Values)
-                other.Visible = other == page;
+            PageManager.Show(panelPage, mPages, mPlatform, item);
         }
 
         protected override void Dispose(bool disposing)
