@@ -31,8 +31,9 @@ namespace ForceControl.Tests
                 {
                     foreach (var frame in frames)
                     {
+                        byte[] data = Bytes(frame);
                         view.Position = 0;
-                        view.Write(Bytes(frame), 0, Bytes(frame).Length);
+                        view.Write(data, 0, data.Length);
                         module.Poll();
                     }
                     return module.Info;
