@@ -69,11 +69,6 @@ namespace PlatformCommon
             return new Vector3D(xr + pose.SwayInches, yp + Configuration.LegHeightInches + pose.HeaveInches, zp - pose.SurgeInches);
         }
 
-        static double Distance(Vector3D a, Vector3D b)
-        {
-            return Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y) + (a.Z - b.Z) * (a.Z - b.Z));
-        }
-
         /// <summary>
         /// The strut extensions that hold this pose.
         /// </summary>
@@ -84,7 +79,7 @@ namespace PlatformCommon
             for (int i = 0; i < struts.Length; i++)
             {
                 Vector3D b = Configuration.BaseJointPoints[i], p = Configuration.PlatformJointPoints[i];
-                struts[i] = Distance(Transform(p, pose), b) - Distance(Transform(p, neutral), b) + Configuration.StrutCenterInches;
+                struts[i] = (Transform(p, pose) - b).Length - (Transform(p, neutral) - b).Length + Configuration.StrutCenterInches;
             }
             return struts;
         }
