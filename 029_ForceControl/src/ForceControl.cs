@@ -26,8 +26,10 @@ namespace ForceControl
 
             LoadSettings();
             HotKeyManager.Register(typeof(ForceControlHotKey));
+            ForceControlRemote.ForceControlRemote.Start();
 
             Application.Run(new frmMain());
+            ForceControlRemote.ForceControlRemote.Stop();
             SaveSettings();
         }
 
@@ -48,11 +50,25 @@ namespace ForceControl
         }
 
         /// <summary>
-        /// Hands the ActionKey of a hot key on.
+        /// Runs the system's own hot keys (the volume) and hands the others on.
         /// </summary>
         public static void RunAction(string actionKey)
         {
-            ActionRequested?.Invoke(actionKey);
+            switch (actionKey)
+            {
+                case "volumeup":
+                    Utilities.SystemVolume(Keys.VolumeUp);
+                    break;
+                case "volumedown":
+                    Utilities.SystemVolume(Keys.VolumeDown);
+                    break;
+                case "volumemute":
+                    Utilities.SystemVolume(Keys.VolumeMute);
+                    break;
+                default:
+                    ActionRequested?.Invoke(actionKey);
+                    break;
+            }
         }
 
         /// <summary>

@@ -17,5 +17,10 @@ namespace ForceControl
         InputManagerWindowState,
         [SettingsAttributes]
         Platforms,
+        /// <summary>
+        /// TCP port the remote server listens on.
+        /// </summary>
+        [SettingsAttributes(DefaultValue = 30001)]
+        RemotePort,
     }
 }

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 using PlatformCommon;
 using PlatformCommon.Interface;
+using PlatformCommon.Remote;
 
 namespace ForceControl
 {
@@ -24,6 +25,7 @@ namespace ForceControl
         private Timer timerGameDetect;
         private frmPageWindow mTelemetryWindow;
         private frmPageWindow mInputWindow;
+        private Form mRemoteWindow;
         private bool mIgnoreSelection;
 
         public frmMain()
@@ -39,6 +41,7 @@ namespace ForceControl
             menuWindow = new ToolStripMenuItem("&Window");
             menuWindow.DropDownItems.Add("&Telemetry", Resource1.BrowseDefinition_5577, (s, e) => ShowPageWindow(PageWindowType.Telemetry));
             menuWindow.DropDownItems.Add("&Input Manager", Resource1.SingleOutput_8170_16x, (s, e) => ShowPageWindow(PageWindowType.Input));
+            menuWindow.DropDownItems.Add("&Remote Hosts", null, (s, e) => ShowRemoteWindow());
             var menuPlatform = new ToolStripMenuItem("&Platform");
             menuPlatform.DropDownItems.Add("&Add Platform...", null, (s, e) => AddPlatform());
             menuPlatform.DropDownItems.Add("&Remove Platform", null, (s, e) => RemovePlatform());
@@ -90,6 +93,8 @@ namespace ForceControl
             timerGameDetect.Start();
 
             ForceControl.ActionRequested += PlatformManager.RunAction;
+            RemoteServerManager.Error += RemoteServerManager_Error;
+            RemoteServerManager.Start(ForceControl.Settings.GetInt(ForceControlSettings.RemotePort), PlatformManager.Platforms);
             foreach (PlatformItem item in (PlatformItem[])ForceControl.Settings.GetValue(ForceControlSettings.Platforms) ?? new PlatformItem[0])
                 ShowPlatform(PlatformManager.Add(item, Handle));
         }
@@ -207,13 +212,33 @@ namespace ForceControl
             return window;
         }
 
+        private void ShowRemoteWindow()
+        {
+            if (mRemoteWindow == null || mRemoteWindow.IsDisposed)
+                mRemoteWindow = new ForceControlRemote.frmRemoteHosts();
+            mRemoteWindow.Show(this);
+            mRemoteWindow.Activate();
+        }
+
+        private void RemoteServerManager_Error(object item)
+        {
+            BeginInvoke((MethodInvoker)(() => labelStatus.Text = "Remote: " + item));
+        }
+
         private void frmMain_KeyDown(object sender, KeyEventArgs e)
         {
             HotKeyItem item = HotKeyManager.Match(e.KeyData);
             if (item != null)
             {
                 labelStatus.Text = "Hot key: " + item.Name;
-                ForceControl.RunAction(item.ActionKey);
+                try
+                {
+                    ForceControl.RunAction(item.ActionKey);
+                }
+                catch (Exception ex)
+                {
+                    labelStatus.Text = "Hot key: " + item.Name + " failed: " + ex.Message;
+                }
                 e.Handled = true;
             }
         }
@@ -225,9 +250,12 @@ namespace ForceControl
             //the tool windows go with it (a telemetry page left open keeps the program from ending under Mono)
             mTelemetryWindow?.Dispose();
             mInputWindow?.Dispose();
+            mRemoteWindow?.Dispose();
             timerGameDetect.Stop();
             ModuleManager.ModuleChanged -= ModuleManager_ModuleChanged;
             ForceControl.ActionRequested -= PlatformManager.RunAction;
+            RemoteServerManager.Error -= RemoteServerManager_Error;
+            RemoteServerManager.Stop();
             PlatformManager.Stop();
             ModuleManager.Stop();
         }

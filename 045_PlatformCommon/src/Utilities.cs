@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -111,6 +113,26 @@ namespace PlatformCommon
                 using (var writer = new StreamWriter(archive.CreateEntry(entryName).Open(), Encoding.UTF8))
                     writer.Write(content);
             }
+        }
+
+        [DllImport("user32.dll")]
+        private static extern void keybd_event(byte key, byte scan, uint flags, UIntPtr extraInfo);
+
+        /// <summary>
+        /// Changes the system volume as the keyboard's volume keys do (Keys.VolumeUp, VolumeDown or VolumeMute).
+        /// </summary>
+        public static void SystemVolume(Keys key)
+        {
+            keybd_event((byte)key, 0, 0, UIntPtr.Zero);
+            keybd_event((byte)key, 0, 2, UIntPtr.Zero);
+        }
+
+        /// <summary>
+        /// Shuts the computer down, or restarts it, through the system's shutdown command.
+        /// </summary>
+        public static void SystemShutdown(bool restart)
+        {
+            Process.Start(new ProcessStartInfo("shutdown.exe", restart ? "/r /t 0" : "/s /t 0") { UseShellExecute = false, CreateNoWindow = true });
         }
     }
 }
