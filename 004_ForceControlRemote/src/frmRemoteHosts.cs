@@ -26,7 +26,7 @@ namespace ForceControlRemote
 
         public frmRemoteHosts()
         {
-            var panelHost = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 36 };
+            var panelHost = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 64 };
             panelHost.Controls.AddRange(new Control[] { Label("Name"), textName, Label("Address"), textAddress, Label("Port"), textPort,
                 Button("Add", (s, e) => { RemoteHostManager.AddHost(textName.Text.Trim(), textAddress.Text.Trim(), textPort.Text.Trim()); FillHosts(RemoteHostManager.Hosts.Last()); }),
                 Button("Remove", (s, e) => { if (Host != null) { RemoteHostManager.RemoveHost(Host); FillHosts(null); } }),
@@ -37,8 +37,8 @@ namespace ForceControlRemote
 
             //the commands RemoteClientManager offers: setPlatform, getState, ...
             comboCommands.Items.AddRange(typeof(RemoteClientManager).GetMethods(BindingFlags.Public | BindingFlags.Static)
-                .Where(m => char.IsLower(m.Name[0])).OrderBy(m => m.Name).ToArray());
-            var panelCommand = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 36 };
+                .Where(m => !m.IsSpecialName && char.IsLower(m.Name[0])).OrderBy(m => m.Name).ToArray());
+            var panelCommand = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 64 };
             panelCommand.Controls.AddRange(new Control[] { comboCommands, Label("Arguments (" + RemoteConstants.Separator + " between)"), textArgs, Button("Send", (s, e) => SendCommand()) });
 
             var split = new SplitContainer { Dock = DockStyle.Fill };
