@@ -132,7 +132,7 @@ namespace ForceControl.Tests
                 var platform = PlatformManager.Platforms.Single();
                 Assert.Equal("Seat", platform.Name);
                 Assert.True(platform.Virtual);
-                Assert.True(WaitFor(() => platform.IsInitialized));
+                Assert.True(WaitFor(() => platform.IsInitialized && platform.IsConnected));
                 main.Close();
                 Assert.True(((InitCloseManager)platform.GetObject("InitClose")).IsCloseComplete);
                 Assert.Empty(PlatformManager.Platforms);

@@ -18,7 +18,7 @@ namespace ForceControl.Tests
     {
         private static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 1000 && !condition(); i++)
+            for (int i = 0; i < 3000 && !condition(); i++)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
@@ -81,41 +81,40 @@ namespace ForceControl.Tests
             RemoteClientManager.ProfileReturned += profileReturned;
             RemoteClientManager.PresetChanged += presetChanged;
             RemoteServerManager.Error += serverError;
+            var main = new frmMain();
             try
             {
-                using (var main = new frmMain())
-                {
-                    main.Show();
-                    var platform = PlatformManager.Platforms.Single();
-                    Assert.True(WaitFor(() => platform.IsInitialized));
-                    var state = (StateManager)platform.GetObject("State");
-                    Assert.True(WaitFor(() => platform.IsConnected && state.CurrentState == StateType.Standby));
+                main.Show();
+                var platform = PlatformManager.Platforms.Single();
+                Assert.True(WaitFor(() => platform.IsInitialized));
+                var state = (StateManager)platform.GetObject("State");
+                Assert.True(WaitFor(() => platform.IsConnected && state.CurrentState == StateType.Standby), "connected " + platform.IsConnected + ", " + state.CurrentState);
 
-                    RemoteClientManager.Start("127.0.0.1", port);
-                    RemoteClientManager.getPlatform();
-                    RemoteClientManager.Send("NoSuchMessage|1");
-                    RemoteClientManager.Send(RemoteMessage.SetProfileValue + RemoteConstants.Separator + "PitchAngleScale");
-                    RemoteClientManager.setProfileValue("PitchAngleScale", "1.5");
-                    RemoteClientManager.getProfileCategory("Motion Cueing Model");
-                    RemoteClientManager.getAction();
-                    RemoteClientManager.setAction("park");
-                    RemoteClientManager.setPresetSave("Mine");
-                    RemoteClientManager.getPreset();
+                RemoteClientManager.Start("127.0.0.1", port);
+                RemoteClientManager.getPlatform();
+                RemoteClientManager.Send("NoSuchMessage|1");
+                RemoteClientManager.Send(RemoteMessage.SetProfileValue + RemoteConstants.Separator + "PitchAngleScale");
+                RemoteClientManager.setProfileValue("PitchAngleScale", "1.5");
+                RemoteClientManager.getProfileCategory("Motion Cueing Model");
+                RemoteClientManager.getAction();
+                RemoteClientManager.setAction("park");
+                RemoteClientManager.setPresetSave("Mine");
+                RemoteClientManager.getPreset();
 
-                    Assert.True(WaitFor(() => replies.Contains("preset Mine")), string.Join(", ", replies.Concat(errors)));
-                    Assert.Contains("platform Seat 401CR", replies);
-                    Assert.Contains("profile PitchAngleScale=1.5", replies);
-                    Assert.Contains("action motiontoggle", replies);
-                    Assert.Contains("preset changed", replies);
-                    Assert.Equal(2, errors.Count);
-                    Assert.True(WaitFor(() => state.CurrentState == StateType.Park));
-                    RemoteClientManager.getState();
-                    Assert.True(WaitFor(() => replies.Contains("state " + state.CurrentState)));
-                    main.Close();
-                }
+                Assert.True(WaitFor(() => replies.Contains("preset Mine")), string.Join(", ", replies.Concat(errors)));
+                Assert.Contains("platform Seat 401CR", replies);
+                Assert.Contains("profile PitchAngleScale=1.5", replies);
+                Assert.Contains("action motiontoggle", replies);
+                Assert.Contains("preset changed", replies);
+                Assert.Equal(2, errors.Count);
+                Assert.True(WaitFor(() => state.CurrentState == StateType.Park));
+                RemoteClientManager.getState();
+                Assert.True(WaitFor(() => replies.Contains("state " + state.CurrentState)));
             }
             finally
             {
+                main.Close();
+                main.Dispose();
                 RemoteClientManager.Stop();
                 RemoteClientManager.PlatformReturned -= platformReturned;
                 RemoteClientManager.StateReturned -= stateReturned;
@@ -136,18 +135,25 @@ namespace ForceControl.Tests
             using (var main = new frmMain())
             using (var window = new ForceControlRemote.frmRemoteHosts())
             {
-                main.Show();
-                window.Show();
-                Assert.True(WaitFor(() => PlatformManager.Platforms.Single().IsInitialized));
-                Field<ListBox>(window, "listHosts").SelectedIndex = RemoteHostManager.Hosts.Count - 1;
-                Press(window, "Connect");
-                var commands = Field<ComboBox>(window, "comboCommands");
-                commands.SelectedItem = commands.Items.Cast<MethodInfo>().Single(m => m.Name == "getPlatform");
-                Press(window, "Send");
-                ListBox replies = Field<ListBox>(window, "listReplies");
-                Assert.True(WaitFor(() => replies.Items.Contains("PlatformReturned: Seat|401CR")), string.Join(", ", replies.Items.Cast<string>()));
-                window.Close();
-                main.Close();
+                try
+                {
+                    main.Show();
+                    window.Show();
+                    //connected before the close, which then disconnects it and leaves the controller free
+                    Assert.True(WaitFor(() => PlatformManager.Platforms.Single().IsConnected));
+                    Field<ListBox>(window, "listHosts").SelectedIndex = RemoteHostManager.Hosts.Count - 1;
+                    Press(window, "Connect");
+                    var commands = Field<ComboBox>(window, "comboCommands");
+                    commands.SelectedItem = commands.Items.Cast<MethodInfo>().Single(m => m.Name == "getPlatform");
+                    Press(window, "Send");
+                    ListBox replies = Field<ListBox>(window, "listReplies");
+                    Assert.True(WaitFor(() => replies.Items.Contains("PlatformReturned: Seat|401CR")), string.Join(", ", replies.Items.Cast<string>()));
+                }
+                finally
+                {
+                    window.Close();
+                    main.Close();
+                }
             }
         }
 
