@@ -73,6 +73,7 @@ namespace ForceControl.Tests
             RemoteClientManagerEventHandler presetReturned = item => replies.Enqueue("preset " + ((RemotePresetItem)item).name);
             RemoteClientManagerEventHandler profileReturned = item => replies.Enqueue("profile " + ((RemoteProfileItem)item).key + "=" + ((RemoteProfileItem)item).value);
             RemoteClientManagerEventHandler presetChanged = item => replies.Enqueue("preset changed");
+            RemoteClientManagerEventHandler statusReturned = item => replies.Enqueue("status " + item);
             RemoteServerEventHandler serverError = item => errors.Enqueue(item);
             RemoteClientManager.PlatformReturned += platformReturned;
             RemoteClientManager.StateReturned += stateReturned;
@@ -80,6 +81,7 @@ namespace ForceControl.Tests
             RemoteClientManager.PresetReturned += presetReturned;
             RemoteClientManager.ProfileReturned += profileReturned;
             RemoteClientManager.PresetChanged += presetChanged;
+            RemoteClientManager.StatusReturned += statusReturned;
             RemoteServerManager.Error += serverError;
             var main = new frmMain();
             try
@@ -110,6 +112,15 @@ namespace ForceControl.Tests
                 Assert.True(WaitFor(() => state.CurrentState == StateType.Park));
                 RemoteClientManager.getState();
                 Assert.True(WaitFor(() => replies.Contains("state " + state.CurrentState)));
+
+                //the operator prompt leads the status until it is dismissed
+                RemoteServerManager.ShowMessage("Insert Shipping Blocks");
+                RemoteClientManager.getStatus();
+                Assert.True(WaitFor(() => replies.Any(r => r.StartsWith("status Insert Shipping Blocks\n") && r.Contains("Preset Added (Mine)"))));
+                RemoteServerManager.DismissMessage();
+                RemoteClientManager.getStatus();
+                Assert.True(WaitFor(() => replies.Count(r => r.StartsWith("status ")) == 2));
+                Assert.DoesNotContain("Insert Shipping Blocks", replies.Last());
             }
             finally
             {
@@ -122,6 +133,8 @@ namespace ForceControl.Tests
                 RemoteClientManager.PresetReturned -= presetReturned;
                 RemoteClientManager.ProfileReturned -= profileReturned;
                 RemoteClientManager.PresetChanged -= presetChanged;
+                RemoteClientManager.StatusReturned -= statusReturned;
+                RemoteServerManager.DismissMessage();
                 RemoteServerManager.Error -= serverError;
             }
         }
