@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 
 namespace PlatformCommon
 {
@@ -67,6 +69,22 @@ namespace PlatformCommon
         public LogItem[] Items
         {
             get { lock (mItems) return mItems.ToArray(); }
+        }
+
+        /// <summary>
+        /// Shows the last 200 lines in a panel's list when a line has come since the last one shown; returns the last line.
+        /// </summary>
+        public LogItem Show(ListBox list, LogItem last)
+        {
+            LogItem[] items = Items;
+            if (items.Length == 0 || items[items.Length - 1] == last)
+                return last;
+            list.BeginUpdate();
+            list.Items.Clear();
+            list.Items.AddRange(items.Skip(items.Length - 200).ToArray());
+            list.TopIndex = list.Items.Count - 1;
+            list.EndUpdate();
+            return items[items.Length - 1];
         }
 
         public string GetLogCSV()

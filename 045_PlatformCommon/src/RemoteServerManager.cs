@@ -246,9 +246,12 @@ namespace PlatformCommon.Remote
                     Send(writer, RemoteMessage.ReturnInterlock, state.Locked);
                     break;
                 case RemoteMessage.GetStatus:
-                    var status = (platform.GetObject("Log") as LogManager)?.Items.Reverse().Take(10).Reverse().Select(i => (object)i.ToString()).ToList() ?? new List<object>();
+                    //the operator prompt, then the last lines of the platform's log
+                    var status = new List<object>();
                     if (Message != "")
-                        status.Insert(0, Message);
+                        status.Add(Message);
+                    LogItem[] lines = (platform.GetObject("Log") as LogManager)?.Items ?? new LogItem[0];
+                    status.AddRange(lines.Skip(lines.Length - 10));
                     Send(writer, RemoteMessage.ReturnStatus, status.ToArray());
                     break;
                 case RemoteMessage.GetAction:

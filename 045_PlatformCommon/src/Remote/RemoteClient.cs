@@ -15,6 +15,7 @@ namespace PlatformCommon.Remote
 
         private readonly string mAddress;
         private readonly int mPort;
+        private readonly object mLock = new object();
         private TcpClient mClient;
         private volatile bool mStopped;
         private readonly ManualResetEvent mConnectDone = new ManualResetEvent(false);
@@ -47,7 +48,7 @@ namespace PlatformCommon.Remote
                 mConnectDone.WaitOne(5000);
                 byte[] data = Encoding.UTF8.GetBytes(text);
                 NetworkStream stream = mClient.GetStream();
-                lock (this)
+                lock (mLock)
                     stream.Write(data, 0, data.Length);
             }
             catch (Exception ex)

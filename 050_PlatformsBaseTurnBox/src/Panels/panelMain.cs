@@ -46,16 +46,7 @@ namespace Platforms.Base.TurnBox.Panels
             labelState.Text = mPlatform.Name + " (" + mPlatform.Description.Variant + ")   " + (device == null ? "Initializing..." : !device.IsConnected ? "Disconnected"
                 : "Connected, firmware v" + device.State.Version + ", torque " + device.State.ActualTorque + (device.FirmwareUpdating ? ", updating firmware" : ""));
 
-            LogItem[] items = ((LogManager)mPlatform.GetObject("Status")).Items;
-            if (items.Length > 0 && items[items.Length - 1] != mLogLast)
-            {
-                mLogLast = items[items.Length - 1];
-                listLog.BeginUpdate();
-                listLog.Items.Clear();
-                listLog.Items.AddRange(items.Skip(items.Length - 200).ToArray());
-                listLog.TopIndex = listLog.Items.Count - 1;
-                listLog.EndUpdate();
-            }
+            mLogLast = ((LogManager)mPlatform.GetObject("Status")).Show(listLog, mLogLast);
         }
 
         private void ShowPage(PageItem item)

@@ -62,18 +62,7 @@ namespace Platforms.Base.X01.Panels
             labelStatus.ForeColor = faults == "" ? SystemColors.ControlText : Color.DarkRed;
 
             if (mPlatform.GetObject("Log") is LogManager log)
-            {
-                LogItem[] items = log.Items;
-                if (items.Length > 0 && items[items.Length - 1] != mLogLast)
-                {
-                    mLogLast = items[items.Length - 1];
-                    listLog.BeginUpdate();
-                    listLog.Items.Clear();
-                    listLog.Items.AddRange(items.Skip(items.Length - 200).ToArray());
-                    listLog.TopIndex = listLog.Items.Count - 1;
-                    listLog.EndUpdate();
-                }
-            }
+                mLogLast = log.Show(listLog, mLogLast);
         }
 
         private void ShowPage(PageItem item)
