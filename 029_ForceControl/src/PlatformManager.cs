@@ -68,6 +68,7 @@ namespace ForceControl
             Close(new[] { platform });
             Platforms.Remove(platform);
             mThreads.Remove(platform);
+            HotKeyManager.Items.RemoveAll(i => i.Category == platform.Name && i.Key.StartsWith("Profile."));
         }
 
         public static PlatformItem[] Items

@@ -119,8 +119,11 @@ namespace ForceControl
         {
             if (tabMain.SelectedTab?.Tag is IPlatform platform)
             {
+                TabPage tab = tabMain.SelectedTab;
+                //Mono fails to remove the selected tab while one of its controls has the focus
+                tabMain.SelectedIndex = 0;
                 PlatformManager.Remove(platform);
-                tabMain.TabPages.Remove(tabMain.SelectedTab);
+                tabMain.TabPages.Remove(tab);
                 ForceControl.Settings.SetValue(ForceControlSettings.Platforms, PlatformManager.Items, false);
                 ForceControl.SaveSettings();
             }

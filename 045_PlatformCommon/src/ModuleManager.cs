@@ -24,6 +24,7 @@ namespace PlatformCommon
         private static Thread mPollThread;
         private static volatile bool mRunning;
         private static IntPtr mWindowHandle;
+        private static readonly object mSelectLock = new object();
 
         public static event ModuleChangedEventHandler ModuleChanged;
 
@@ -83,19 +84,27 @@ namespace PlatformCommon
             IModule module = Modules.FirstOrDefault(m => m.Key == moduleKey);
             if (module == null || module == mSelected)
                 return;
-            IModule previous = mSelected;
-            mSelected = null;
-            previous?.Close();
+            lock (mSelectLock)
+            {
+                IModule previous = mSelected;
+                mSelected = null;
+                previous?.Close();
+                Init(module);
+                mSelected = module;
+            }
+            ModuleChanged?.Invoke(module.Key);
+        }
+
+        private static void Init(IModule module)
+        {
             try
             {
                 module.Init(mWindowHandle);
             }
             catch (Exception)
             {
-                //the module stays uninitialised and polls nothing
+                //the module stays uninitialised and is initialised again by the poll loop
             }
-            mSelected = module;
-            ModuleChanged?.Invoke(module.Key);
         }
 
         /// <summary>
@@ -135,9 +144,18 @@ namespace PlatformCommon
 
         private static void PollLoop()
         {
+            Stopwatch sinceInit = Stopwatch.StartNew();
             while (mRunning)
             {
                 IModule module = mSelected;
+                //a module whose game (its map, port or process) was not there when it was picked is initialised again about once a second
+                if (module != null && !module.IsInitialized && sinceInit.ElapsedMilliseconds >= 1000)
+                {
+                    sinceInit.Restart();
+                    lock (mSelectLock)
+                        if (module == mSelected)
+                            Init(module);
+                }
                 try
                 {
                     module?.Poll();

@@ -118,8 +118,6 @@ namespace Platforms.Base.X01
                 PlayEndSessionNotification();
             }
 
-            Parameter.MotionTimeoutMinutes = 0;
-
             State.SetState(StateType.Motion, false);
         }
 
@@ -374,8 +372,8 @@ namespace Platforms.Base.X01
                     break;
 
                 case 4:
-                    // Step 4 runs again every 10 ms until the move has stopped.
-                    if (Servo.IsAnyMoving())
+                    // Step 4 runs again every 10 ms until the move has stopped; a virtual platform is where it was commanded.
+                    if (Servo.IsAnyMoving() && !Galil.Virtual)
                     {
                         State.StateSequence.Retry(-1);
                         State.StateSequence.NextMS(10);
@@ -504,6 +502,8 @@ namespace Platforms.Base.X01
 
                         StopCueing(true);
                         Command.AbortMotion();
+                        // Zeroed here, after the expiry's log line has read it.
+                        Parameter.MotionTimeoutMinutes = 0;
 
                         State.StateSequence.NextMS(250);
                         break;

@@ -74,6 +74,31 @@ namespace ForceControl.Tests
         }
 
         [Fact]
+        public void AModulePickedBeforeItsMapExistsGetsItsValuesOnceTheMapIsWritten()
+        {
+            ModuleManager.Start(IntPtr.Zero, typeof(ForceControl).Assembly);
+            try
+            {
+                ModuleManager.Select("ASSETTOCORSA");
+                Assert.False(ModuleManager.Telemetry.IsInitialized);
+                using (var file = MemoryMappedFile.CreateNew("Local\\acpmf_physics", 4096))
+                using (var view = file.CreateViewStream())
+                {
+                    byte[] data = Bytes(w => { w.Write(1); Floats(w, 0.5f, 0.25f, 10f); w.Write(3); w.Write(4000); });
+                    view.Write(data, 0, data.Length);
+                    var watch = Stopwatch.StartNew();
+                    while (ModuleManager.Telemetry.Info.RPM != 4000 && watch.ElapsedMilliseconds < 5000)
+                        System.Threading.Thread.Sleep(10);
+                    Assert.Equal(4000, ModuleManager.Telemetry.Info.RPM);
+                }
+            }
+            finally
+            {
+                ModuleManager.Stop();
+            }
+        }
+
+        [Fact]
         public void MsfsReadsTheSimConnectRecord()
         {
             TelemetryInfo info = Read("MSFS.Module", "SimConnect", w => Doubles(w, 0.1, 0.2, 0.5, 45, 7, 1000, 9.80665, 0, -9.80665, 1, 2, 3, 0.1, 0.2, 0.3));

@@ -140,6 +140,34 @@ namespace ForceControl.Tests
         }
 
         [Fact]
+        public void RemovingAPlatformWhosePageHasTheFocusDropsItsTabSettingAndHotKeys()
+        {
+            SettingsManager.Root = Path.Combine(Path.GetTempPath(), "fc-tests-" + Guid.NewGuid());
+            ForceControl.LoadSettings();
+            ForceControl.Settings.SetValue(ForceControlSettings.Platforms, new[] { new PlatformItem { Key = "401CR", Name = "Seat", Virtual = true } }, false);
+            using (var main = new frmMain())
+            {
+                main.Show();
+                var platform = PlatformManager.Platforms.Single();
+                Assert.True(WaitFor(() => platform.IsInitialized && platform.IsConnected));
+                Assert.Contains(HotKeyManager.Items, i => i.Category == "Seat");
+                var tabs = Field<TabControl>(main, "tabMain");
+                Control inside = tabs.SelectedTab;
+                while (inside.Controls.Count > 0)
+                    inside = inside.Controls[inside.Controls.Count - 1];
+                inside.Focus();
+                Application.DoEvents();
+
+                main.GetType().GetMethod("RemovePlatform", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
+                Assert.Equal(1, tabs.TabCount);
+                Assert.Empty(PlatformManager.Platforms);
+                Assert.Empty((PlatformItem[])ForceControl.Settings.GetValue(ForceControlSettings.Platforms));
+                Assert.DoesNotContain(HotKeyManager.Items, i => i.Category == "Seat");
+                main.Close();
+            }
+        }
+
+        [Fact]
         public void AttractOptionsPersist()
         {
             SettingsManager.Root = Path.Combine(Path.GetTempPath(), "fc-tests-" + Guid.NewGuid());

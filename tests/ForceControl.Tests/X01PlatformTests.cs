@@ -115,6 +115,32 @@ namespace ForceControl.Tests
         }
 
         [Fact]
+        public void VirtualPlatformReachesMotionActiveWithAttractAndParksWithMotionOffWithinAMinute()
+        {
+            ModuleManager.Start(IntPtr.Zero, typeof(ForceControl).Assembly);
+            try
+            {
+                IPlatform platform = Start("Seat");
+                var state = (StateManager)platform.GetObject("State");
+                var action = (ActionManager)platform.GetObject("Action");
+                PollUntil(platform, () => platform.IsConnected);
+                // The turntable was left two turns round, as a session of continuous rotation leaves it.
+                ((ServoManager)platform.GetObject("Servo")).Items.First(s => s.IsType(ServoType.Rotation)).SetRotationAbsoluteDegrees(720, 0);
+                Assert.True(action.Run("motionattract"));
+                PollUntil(platform, () => state.IsState(StateType.Active) && state.StateSequence.IsComplete);
+                Assert.True(state.IsState(StateType.Active) && state.StateSequence.IsComplete);
+
+                Assert.True(action.Run("motionoff"));
+                PollUntil(platform, () => Logged(platform, "PARK: Park Complete"));
+                Assert.True(Logged(platform, "PARK: Park Complete"));
+            }
+            finally
+            {
+                ModuleManager.Stop();
+            }
+        }
+
+        [Fact]
         public void HotKeyActionReachesThePlatform()
         {
             IPlatform platform = Start("Seat");

@@ -24,6 +24,7 @@ namespace PlatformCommon.Pages
             SelectionMode = DataGridViewSelectionMode.CellSelect, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
         };
         private bool mIgnore;
+        private string mShownKey;
 
         public pageProfile(IPlatform platform) : base(platform)
         {
@@ -75,7 +76,8 @@ namespace PlatformCommon.Pages
             mIgnore = true;
             comboProfiles.Items.Clear();
             comboProfiles.Items.AddRange(Profile.Items);
-            comboProfiles.SelectedItem = Profile.Get(Profile.SelectedProfileKey);
+            mShownKey = Profile.SelectedProfileKey;
+            comboProfiles.SelectedItem = Profile.Get(mShownKey);
             checkSimple.Checked = Profile.SimpleMode;
             mIgnore = false;
             FillValues();
@@ -162,7 +164,7 @@ namespace PlatformCommon.Pages
         {
             if (Profile == null)
                 return;
-            if (comboProfiles.Items.Count == 0)
+            if (comboProfiles.Items.Count == 0 || mShownKey != Profile.SelectedProfileKey)
                 FillProfiles();
             string module = ModuleManager.Telemetry?.Key;
             string preferred = module == null ? null : Get<PreferredProfileManager>("PreferredProfile")?.Get(module);
