@@ -36,6 +36,8 @@ namespace PlatformCommon.Pages
             Controls.Add(listKeys);
             Controls.Add(panelButtons);
             LoadKeys();
+            //the window is hidden, not closed: each showing lists the hot keys as they are then (platforms and profiles come and go)
+            VisibleChanged += (s, e) => { if (Visible) LoadKeys(); };
         }
 
         private void LoadKeys()
