@@ -120,19 +120,29 @@ namespace ForceControl.Tests
             }
         }
 
-        [Fact]
-        public void AddedPlatformsComeBackAtTheStartAndAreClosedAtTheEnd()
+        /// <summary>
+        /// The program's window, started with a virtual 401CR "Seat" among the added platforms, once the seat is connected.
+        /// </summary>
+        private static frmMain StartWithSeat()
         {
             SettingsManager.Root = Path.Combine(Path.GetTempPath(), "fc-tests-" + Guid.NewGuid());
             ForceControl.LoadSettings();
             ForceControl.Settings.SetValue(ForceControlSettings.Platforms, new[] { new PlatformItem { Key = "401CR", Name = "Seat", Virtual = true } }, false);
-            using (var main = new frmMain())
+            var main = new frmMain();
+            main.Show();
+            var platform = PlatformManager.Platforms.Single();
+            Assert.True(WaitFor(() => platform.IsInitialized && platform.IsConnected));
+            return main;
+        }
+
+        [Fact]
+        public void AddedPlatformsComeBackAtTheStartAndAreClosedAtTheEnd()
+        {
+            using (var main = StartWithSeat())
             {
-                main.Show();
                 var platform = PlatformManager.Platforms.Single();
                 Assert.Equal("Seat", platform.Name);
                 Assert.True(platform.Virtual);
-                Assert.True(WaitFor(() => platform.IsInitialized && platform.IsConnected));
                 main.Close();
                 Assert.True(((InitCloseManager)platform.GetObject("InitClose")).IsCloseComplete);
                 Assert.Empty(PlatformManager.Platforms);
@@ -142,14 +152,8 @@ namespace ForceControl.Tests
         [Fact]
         public void RemovingAPlatformWhosePageHasTheFocusDropsItsTabSettingAndHotKeys()
         {
-            SettingsManager.Root = Path.Combine(Path.GetTempPath(), "fc-tests-" + Guid.NewGuid());
-            ForceControl.LoadSettings();
-            ForceControl.Settings.SetValue(ForceControlSettings.Platforms, new[] { new PlatformItem { Key = "401CR", Name = "Seat", Virtual = true } }, false);
-            using (var main = new frmMain())
+            using (var main = StartWithSeat())
             {
-                main.Show();
-                var platform = PlatformManager.Platforms.Single();
-                Assert.True(WaitFor(() => platform.IsInitialized && platform.IsConnected));
                 Assert.Contains(HotKeyManager.Items, i => i.Category == "Seat");
                 var tabs = Field<TabControl>(main, "tabMain");
                 Control inside = tabs.SelectedTab;
