@@ -105,7 +105,7 @@ namespace Platforms.Base.X01
 
         /// <summary>
         /// Ends motion: the cue stops and the platform parks (Motion, then Park). An expired timeout also
-        /// says so; either way the timeout of this session is used up.
+        /// says so; either way the timeout of this session is used up (NOTACTIVE zeroes it once the cue stops).
         /// </summary>
         public void LogicDEACTIVATEMOTION(bool expired)
         {
