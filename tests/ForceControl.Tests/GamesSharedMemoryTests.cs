@@ -86,10 +86,7 @@ namespace ForceControl.Tests
                 {
                     byte[] data = Bytes(w => { w.Write(1); Floats(w, 0.5f, 0.25f, 10f); w.Write(3); w.Write(4000); });
                     view.Write(data, 0, data.Length);
-                    var watch = Stopwatch.StartNew();
-                    while (ModuleManager.Telemetry.Info.RPM != 4000 && watch.ElapsedMilliseconds < 5000)
-                        System.Threading.Thread.Sleep(10);
-                    Assert.Equal(4000, ModuleManager.Telemetry.Info.RPM);
+                    Assert.True(X01JobTests.WaitFor(() => ModuleManager.Telemetry.Info.RPM == 4000, 5000));
                 }
             }
             finally
