@@ -608,11 +608,8 @@ namespace Platforms.Base.X01
                     {
                         TickCueing();
                     }
-                    int left = (int)(Configuration.Period_ms - watch.Elapsed.TotalMilliseconds);
-                    if (left > 0)
-                    {
-                        Thread.Sleep(left);
-                    }
+                    // At least 1 ms outside Cueing.InfoLock, which TickCueing holds and the poll loop waits for.
+                    Thread.Sleep(Math.Max(1, (int)(Configuration.Period_ms - watch.Elapsed.TotalMilliseconds)));
                 }
             }) { IsBackground = true, Name = "Cueing", Priority = PollPriority };
             CueingThread.Start();
