@@ -5,6 +5,7 @@ using System.IO.MemoryMappedFiles;
 using System.Net;
 using System.Net.Sockets;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace DCS
 {
@@ -144,69 +145,69 @@ namespace DCS
 
                         // Only packets with exactly 20 fields are used. Others are ignored, but
                         // they still reach the IsOnTrack and watch reset after this block. Parsing
-                        // uses the current culture's number format.
+                        // uses the invariant number format, with a dot as the decimal mark.
                         if (strArr != null && strArr.Count() == 20)
                         {
-                            if (Double.TryParse(strArr[0], out  counter))
+                            if (Double.TryParse(strArr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.time = counter;
 
-                            if (Double.TryParse(strArr[1], out counter))
+                            if (Double.TryParse(strArr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.altRad = counter;
 
-                            if (Double.TryParse(strArr[2], out counter))
+                            if (Double.TryParse(strArr[2], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.altBar = counter;
 
-                            if (Double.TryParse(strArr[3], out counter))
+                            if (Double.TryParse(strArr[3], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.pos_x = counter;
 
-                            if (Double.TryParse(strArr[4], out counter))
+                            if (Double.TryParse(strArr[4], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.pos_y = counter;
 
-                            if (Double.TryParse(strArr[5], out counter))
+                            if (Double.TryParse(strArr[5], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.pos_z = counter;
 
-                            if (Double.TryParse(strArr[6], out counter))
+                            if (Double.TryParse(strArr[6], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.pitch = counter;
 
-                            if (Double.TryParse(strArr[7], out counter))
+                            if (Double.TryParse(strArr[7], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.bank = counter;
 
                             // Shifts yaw by π before it is negated for mInfo.Yaw. An incoming 3π/2
                             // is stored as π/2 and reported as -π/2.
-                            if (Double.TryParse(strArr[8], out counter))
+                            if (Double.TryParse(strArr[8], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.yaw = counter - Math.PI;
 
-                            if (Double.TryParse(strArr[9], out counter))
+                            if (Double.TryParse(strArr[9], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.acc_x = counter;
 
-                            if (Double.TryParse(strArr[10], out counter))
+                            if (Double.TryParse(strArr[10], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.acc_y = counter;
 
-                            if (Double.TryParse(strArr[11], out counter))
+                            if (Double.TryParse(strArr[11], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.acc_z = counter;
 
-                            if (Double.TryParse(strArr[12], out counter))
+                            if (Double.TryParse(strArr[12], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.vel_x = counter;
 
-                            if (Double.TryParse(strArr[13], out counter))
+                            if (Double.TryParse(strArr[13], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.vel_y = counter;
 
-                            if (Double.TryParse(strArr[14], out counter))
+                            if (Double.TryParse(strArr[14], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.vel_z = counter;
 
-                            if (Double.TryParse(strArr[15], out counter))
+                            if (Double.TryParse(strArr[15], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.spin_x = counter;
 
-                            if (Double.TryParse(strArr[16], out counter))
+                            if (Double.TryParse(strArr[16], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.spin_y = counter;
 
-                            if (Double.TryParse(strArr[17], out counter))
+                            if (Double.TryParse(strArr[17], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.spin_z = counter;
 
-                            if (Double.TryParse(strArr[18], out counter))
+                            if (Double.TryParse(strArr[18], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.altVel = counter;
 
-                            if (Double.TryParse(strArr[19], out counter))
+                            if (Double.TryParse(strArr[19], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
                                 mCarInfo.trueairspeed = counter;
 
                             // Rotation

@@ -96,10 +96,10 @@ namespace NASCAR
             {
                 result += "Process: Found" + System.Environment.NewLine;
 
-                string moduleName = Path.GetFileName(ProcessMemory.ProcessMemory.Process.MainModule.FileName).ToLower();
-
                 try
                 {
+                    string moduleName = Path.GetFileName(ProcessMemory.ProcessMemory.Process.MainModule.FileName).ToLower();
+
                     double elTime = watch.Elapsed.TotalSeconds - watchTimeLast;
                     watchTimeLast = watch.Elapsed.TotalSeconds;
 
@@ -271,7 +271,10 @@ namespace NASCAR
                         newInfo.PacketTime = (long)(time * 1000);
 
                         if (secs <= 0)
+                        {
+                            if (Options != null) Options.UpdateData(result);
                             return;
+                        }
 
                         long mMemAddress = physResult + 144;
                         mCarInfo = ProcessMemory.ProcessMemory.Get<RTCarInfo>(mMemAddress);

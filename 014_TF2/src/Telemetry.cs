@@ -328,7 +328,7 @@ namespace TF2
 				}
 				catch (Exception)
 				{
-
+					mNewInfo.IsOnTrack = 0;
 				}
 
 			}

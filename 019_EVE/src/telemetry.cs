@@ -200,11 +200,11 @@ namespace EVE {
             Vector3D posChange = Vector3D.Subtract(new Vector3D(positionXLast, positionYLast, positionZLast), new Vector3D(carInfo.posX, carInfo.posY, carInfo.posZ));
 
             // A jump larger than 200000 units is treated as a teleport or respawn. The previous
-            // position is reset to the origin instead of being used.
+            // position is reset to the current one, so the jump adds nothing.
             if (posChange.Length > 200000d) {
-              positionXLast = 0;
-              positionYLast = 0;
-              positionZLast = 0;
+              positionXLast = carInfo.posX;
+              positionYLast = carInfo.posY;
+              positionZLast = carInfo.posZ;
               posChange = Vector3D.Subtract(new Vector3D(positionXLast, positionYLast, positionZLast), new Vector3D(carInfo.posX, carInfo.posY, carInfo.posZ));
             }
             // Scaled per second: a 2-unit move at 50 Hz gives 100, which adds 0.05 to the
@@ -288,9 +288,9 @@ namespace EVE {
             positionYLast = carInfo.posY;
             positionZLast = carInfo.posZ;
 
-            newInfo.VelocityX = velocityXFilter.Add(velocityXEst);
-            newInfo.VelocityY = velocityYFilter.Add(velocityYEst);
-            newInfo.VelocityZ = velocityZFilter.Add(velocityZEst);
+            newInfo.VelocityX = velocityXEst;
+            newInfo.VelocityY = velocityYEst;
+            newInfo.VelocityZ = velocityZEst;
 
             newInfo.Lateral = TelemetryUtilities.MS2ToGee((lateralFilter.Add(lateralEst) + boostSpeed));
             newInfo.Vertical = TelemetryUtilities.MS2ToGee((verticalFilter.Add(verticalEst) + boostSpeed));
@@ -361,6 +361,8 @@ namespace EVE {
 
     public void ShutDown() {
 
+      fileMapView?.Dispose();
+      fileMap?.Dispose();
       fileMap = null;
       fileMapView = null;
       isInitialized = false;

@@ -231,7 +231,14 @@ namespace NFSUG2
 
             //Probably is paused
             if (timeDeltaS == 0.0)
+            {
+              if (Options != null)
+              {
+                this.Options.UpdateData(log);
+              }
+
               return;
+            }
 
             var vehicleInfoAddr = result + 0x1C;
             this.carInfo = ProcessMemory.Get<RTCarInfo>(vehicleInfoAddr);
@@ -273,6 +280,7 @@ namespace NFSUG2
         }
 
         pointerLocked = false;
+        this.result = 0;
 
         newInfo.IsOnTrack = 0;
       }

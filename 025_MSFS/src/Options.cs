@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using PlatformCommon.Controls;
 
 
@@ -46,12 +48,12 @@ namespace MSFS
                     // reported with only the DLL installed.
                     if (Directory.Exists(FSXdir))
                     {
-                        File.Copy(Path.Combine(SIMXPlugin, "DLL.XML"), Path.Combine(FSXdir, "DLL.XML"), true);
+                        InstallDllXml(Path.Combine(SIMXPlugin, "DLL.XML"), Path.Combine(FSXdir, "DLL.XML"));
                     }
 
                     if (Directory.Exists(P3Ddir))
                     {
-                        File.Copy(Path.Combine(SIMXPlugin, "DLL.XML"), Path.Combine(P3Ddir, "DLL.XML"), true);
+                        InstallDllXml(Path.Combine(SIMXPlugin, "DLL.XML"), Path.Combine(P3Ddir, "DLL.XML"));
                     }
 
 
@@ -63,6 +65,27 @@ namespace MSFS
                     BetterDialog.ShowDialog("Failed", ex.Message, "", "", "OK", PlatformCommon.ResourceCommon.Security_Shields_Critical_32xLG_color);
                 }
             }
+            fb.Dispose();
+        }
+
+        /// <summary>
+        /// Adds the plugin's launch entries to an existing DLL.XML, keeping the add-ons already
+        /// registered there; where there is none, the plugin's DLL.XML is copied.
+        /// </summary>
+        private static void InstallDllXml(string source, string target)
+        {
+            if (!File.Exists(target))
+            {
+                File.Copy(source, target);
+                return;
+            }
+            XDocument document = XDocument.Load(target);
+            foreach (XElement addon in XDocument.Load(source).Root.Elements("Launch.Addon"))
+            {
+                if (!document.Root.Elements("Launch.Addon").Any(a => (string)a.Element("Path") == (string)addon.Element("Path")))
+                    document.Root.Add(addon);
+            }
+            document.Save(target);
         }
 
         private void button2_Click(object sender, EventArgs e)

@@ -131,6 +131,8 @@ namespace MSFS
         public void ShutDown()
         {
             // With the view null, later Poll calls report IsOnTrack 0.
+            mFileMapView?.Dispose();
+            mFileMap?.Dispose();
             mFileMap = null;
             mFileMapView = null;
 

@@ -194,6 +194,8 @@ namespace Aerofly
 
         public void ShutDown()
         {
+            this.fileMapView?.Dispose();
+            this.fileMap?.Dispose();
             this.fileMap = null;
             this.fileMapView = null;
 

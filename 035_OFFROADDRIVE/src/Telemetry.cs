@@ -262,6 +262,8 @@ namespace OFFROADDRIVE
 
         public void ShutDown()
         {
+            mFileMapView?.Dispose();
+            mFileMap?.Dispose();
             mFileMap = null;
             mFileMapView = null;
             isInitialized = false;

@@ -259,6 +259,8 @@ namespace Speedboats
 
         public void ShutDown()
         {
+            mFileMapView?.Dispose();
+            mFileMap?.Dispose();
             mFileMap = null;
             mFileMapView = null;
             isInitialized = false;

@@ -154,6 +154,8 @@ namespace VBS3
     }
     public void ShutDown()
     {
+      this.mFileMapView?.Dispose();
+      this.mFileMap?.Dispose();
       this.mFileMap = null;
       this.mFileMapView = null;
       isInitialized = false;

@@ -220,6 +220,8 @@ namespace WMMT5
 		public void ShutDown()
 		{
 			// Release MM handle
+			mFileMapView?.Dispose();
+			mFileMap?.Dispose();
 			mFileMap = null;
 			mFileMapView = null;
 			isInitialized = false;

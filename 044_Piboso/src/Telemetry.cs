@@ -176,6 +176,8 @@ namespace Piboso
         /// </summary>
 		public void ShutDown()
         {
+            mFileMapView?.Dispose();
+            mFileMap?.Dispose();
             mFileMap = null;
             mFileMapView = null;
             this.mIsInitialized = false;

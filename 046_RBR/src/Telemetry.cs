@@ -143,6 +143,8 @@ namespace RBR
         /// </summary>
         public void ShutDown()
         {
+            mFileMapView?.Dispose();
+            mFileMap?.Dispose();
             mFileMap = null;
             mFileMapView = null;
 

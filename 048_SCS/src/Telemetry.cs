@@ -152,6 +152,8 @@ namespace SCS
 
         public void ShutDown()
         {
+            mFileMapView?.Dispose();
+            mFileMap?.Dispose();
             mFileMap = null;
             mFileMapView = null;
 			mIsInitialized = false;

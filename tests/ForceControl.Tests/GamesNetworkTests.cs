@@ -196,8 +196,16 @@ namespace ForceControl.Tests
         [Fact]
         public void DcsTurnsTheExportScriptsLineIntoValuesWithGravityCarriedThroughTheAttitude()
         {
-            TelemetryInfo info = Receive("DCS.Module", Tuple.Create(8080, Encoding.ASCII.GetBytes(
-                "1,10,20,1,2,3,0.1,0.2," + Math.PI.ToString("R", CultureInfo.InvariantCulture) + ",0,0,0,4,5,6,0.1,0.2,0.3,0,100")));
+            // A machine whose regional settings use a comma as the decimal mark reads the same line.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            TelemetryInfo info;
+            try
+            {
+                info = Receive("DCS.Module", Tuple.Create(8080, Encoding.ASCII.GetBytes(
+                    "1,10,20,1,2,3,0.1,0.2," + Math.PI.ToString("R", CultureInfo.InvariantCulture) + ",0,0,0,4,5,6,0.1,0.2,0.3,0,100")));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             Assert.Equal(0.1, info.Pitch);
             Assert.Equal(0.2, info.Roll);
