@@ -317,6 +317,8 @@ namespace GTAV
 				// pattern search again.
 				result = 0;
 				resultPed = 0;
+				sessionTimeLast = 0;
+				lastSpd = new Vector3D();
 				info.Reset();
 				info.IsOnTrack = 0;
 				pointerLocked = false;

@@ -180,11 +180,9 @@ namespace OFFROADDRIVE
                         // m42 -> Y
                         // m43 -> Z
 
-                        const double m_rad = Math.PI / 180.0;
-
-                        mInfo.PositionX = mCarInfo.matrix.m41 * m_rad;
-                        mInfo.PositionY = mCarInfo.matrix.m42 * m_rad;
-                        mInfo.PositionZ = mCarInfo.matrix.m43 * m_rad;
+                        mInfo.PositionX = mCarInfo.matrix.m41;
+                        mInfo.PositionY = mCarInfo.matrix.m42;
+                        mInfo.PositionZ = mCarInfo.matrix.m43;
 
 
                         const double ms_kmh = 0.1;
@@ -223,9 +221,10 @@ namespace OFFROADDRIVE
                 }
                 catch (Exception e)
                 {
-                    // Any read failure ends this poll; the next poll tries again with the same
-                    // state.
+                    // Any read failure ends this poll and clears the driving flag; the next poll
+                    // tries again with the same state.
                     Console.WriteLine(e.Message);
+                    mInfo.IsOnTrack = 0;
                 }
             }
             else

@@ -235,7 +235,7 @@ namespace Speedboats
 
                 catch (Exception)
                 {
-
+                    mNewInfo.IsOnTrack = 0;
                 }
             }
             else

@@ -245,9 +245,9 @@ namespace StarCitizen
                         mPositionYLast = mCarInfo.posY;
                         mPositionZLast = mCarInfo.posZ;
 
-                        newInfo.VelocityX = mVelocityXFilter.Add(mVelocityXEst);
-                        newInfo.VelocityY = mVelocityYFilter.Add(mVelocityYEst);
-                        newInfo.VelocityZ = mVelocityZFilter.Add(mVelocityZEst);
+                        newInfo.VelocityX = mVelocityXEst;
+                        newInfo.VelocityY = mVelocityYEst;
+                        newInfo.VelocityZ = mVelocityZEst;
 
                         newInfo.Lateral = TelemetryUtilities.MS2ToGee(mLateralFilter.Add(mLateralEst));
                         newInfo.Longitudinal = TelemetryUtilities.MS2ToGee(mLongitudinalFilter.Add(mLongitudinalEst));

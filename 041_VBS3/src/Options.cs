@@ -53,6 +53,7 @@ namespace VBS3
           BetterDialog.ShowDialog(this.ParentForm, "Failed", ex.Message, "", "", "OK", ResourceCommon.Security_Shields_Critical_32xLG_color);
         }
       }
+      folderBrowserDialog.Dispose();
     }
 
     protected override void Dispose(bool disposing)

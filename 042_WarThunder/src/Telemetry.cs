@@ -170,7 +170,7 @@ namespace WarThunder
               // velocity delta calculation
               Vector3D spd = new Vector3D(ProcessMemory.GetDouble(stage_1 + 0x2AC8), ProcessMemory.GetDouble(stage_1 + 0x2AC8 + 8), ProcessMemory.GetDouble(stage_1 + 0x2AC8 + 8 + 8));
               if (spd == spdLast && spd != new Vector3D(0, 0, 0)) return;
-              Vector3D accelD = (spd - spdLast) / deltaTime;
+              Vector3D accelD = deltaTime > 0 ? (spd - spdLast) / deltaTime : new Vector3D(0, 0, 0);
               spdLast = spd;
 
               transformAccelGroup.Children.Clear();

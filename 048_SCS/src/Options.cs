@@ -32,6 +32,8 @@ namespace SCS
 
                     String dir64 = Path.Combine(folderBrowserDialog1.SelectedPath, "bin", "win_x64");
                     String dir32 = Path.Combine(folderBrowserDialog1.SelectedPath, "bin", "win_x86");
+                    if (!Directory.Exists(dir64) && !Directory.Exists(dir32))
+                        throw new DirectoryNotFoundException("No bin/win_x64 or bin/win_x86 folder in " + folderBrowserDialog1.SelectedPath);
 
                     // Each architecture is handled only if its bin folder already exists. Its
                     // plugins folder is created when absent, and an existing telemetry.dll is
@@ -62,6 +64,7 @@ namespace SCS
                     BetterDialog.ShowDialog("Failed", ex.Message, "", "", "OK", ResourceCommon.Security_Shields_Critical_32xLG_color);
                 }
             }
+            folderBrowserDialog1.Dispose();
         }
 
         private void button2_Click(object sender, EventArgs e)
@@ -91,6 +94,7 @@ namespace SCS
                     BetterDialog.ShowDialog("Failed", ex.Message, "", "", "OK", ResourceCommon.Security_Shields_Critical_32xLG_color);
                 }
             }
+            folderBrowserDialog1.Dispose();
         }
     }//class
 }//namespace

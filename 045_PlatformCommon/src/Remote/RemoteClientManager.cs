@@ -42,8 +42,9 @@ namespace PlatformCommon.Remote
         /// </summary>
         public static void Start(string remoteAddress, int remotePort)
         {
-            // Start replaces mClient without stopping any previous client or unhooking it, and
-            // mFragment is not cleared.
+            // A running client is stopped first, and the unfinished line it left is dropped.
+            Stop();
+            mFragment = string.Empty;
             mClient = new RemoteClient(remoteAddress, remotePort);
             mClient.DataReceived += HandleMessage;
             mClient.Error += HandleError;
