@@ -90,8 +90,10 @@ namespace Platforms.Base.TurnBox
 
                         int size2 = Marshal.SizeOf(mRCData);
                         byte[] data = new byte[size2];
-                        // Receive replaces mEndPoint with the sender's endpoint.
-                        data = mUDPClient.Receive(ref mEndPoint);
+                        // The sender's endpoint is taken apart from mEndPoint, so a later Start binds
+                        // to the same port again.
+                        IPEndPoint sender = null;
+                        data = mUDPClient.Receive(ref sender);
                         // A datagram shorter than the struct is dropped and Poll returns false.
                         // For a longer one, only the first size2 bytes are read.
                         if (data == null || data.Length < size2)
@@ -118,6 +120,7 @@ namespace Platforms.Base.TurnBox
             if (mUDPClient != null)
             {
                 mUDPClient.Close();
+                mUDPClient = null;
             }
         }
     }

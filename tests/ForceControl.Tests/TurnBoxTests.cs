@@ -211,7 +211,7 @@ namespace ForceControl.Tests
         }
 
         [Fact]
-        public void AFailedFirmwareUpdateLeavesTheWheelFreeForSettings()
+        public void AFailedFirmwareUpdateRestartsTheWheelAndLeavesItAndTheWindowFreeForMore()
         {
             var platform = Add(typeof(Platforms.Variant.StandardTurnBox.Platform));
             var form = new frmFirmware(platform);
@@ -220,8 +220,76 @@ namespace ForceControl.Tests
                 form.UpdateFirmware();
 
             Assert.Equal(new[] { "Firmware update error" }, mDialogs);
+            Assert.Equal(1, mWheel.Restarts);
+            Assert.False(form.UseWaitCursor);
             platform.Settings.SetValue(SettingsTurnBox.TorqueSmooth, 20, true);
             Assert.Equal(20, mWheel.TorqueSmooth);
+
+            // From the window: an update whose file cannot be read leaves it open, and Update runs again.
+            string path = Path.Combine(SettingsManager.Root, "firmware.bin");
+            File.WriteAllBytes(path, new byte[100]);
+            form.Show();
+            Find<TextBox>(form, "textFileName").Text = path;
+            using (Answer(DialogResult.OK))
+            {
+                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    Click(form, "buttonUpdate_Click");
+                    Pump(() => mWheel.Restarts == 2);
+                }
+                Click(form, "buttonUpdate_Click");
+                Pump(() => mWheel.Restarts == 3 && !form.Visible);
+            }
+            Assert.Equal(new byte[100], mWheel.Firmware.ToArray());
+            Assert.Contains("Firmware update successful", mDialogs);
+
+            // A window that runs no update closes without stopping another window's update.
+            platform.Device.FirmwareUpdating = true;
+            var idle = new frmFirmware(platform);
+            idle.Show();
+            using (Answer(DialogResult.OK))
+                idle.Close();
+            Assert.True(platform.Device.FirmwareUpdating);
+        }
+
+        /// <summary>
+        /// Runs this thread's messages (the dialogs that the update thread opens through the window) until the condition holds.
+        /// </summary>
+        private static void Pump(Func<bool> condition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 5000)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void RcRelayHostTakesTheClientsSteeringAndStartsAgainOnItsPort()
+        {
+            var host = new TurnBoxRCRelayManager(TurnBoxRCRelayMode.Host, port: 30010);
+            var client = new TurnBoxRCRelayManager(TurnBoxRCRelayMode.Client, "127.0.0.1", 30010);
+            var sent = new TurnBoxRCRelayData { Steering = 0.25f, Throttle = 0.5f };
+            var received = new TurnBoxRCRelayData();
+            try
+            {
+                host.Start();
+                client.Start();
+                Assert.True(client.Poll(ref sent));
+                Until(() => host.Poll(ref received) || received.Steering == 0.25f);
+
+                host.Start();
+                sent.Throttle = 1;
+                client.Poll(ref sent);
+                Until(() => host.Poll(ref received) || received.Throttle == 1);
+            }
+            finally
+            {
+                host.Close();
+                client.Close();
+            }
         }
 
         [Fact]

@@ -25,9 +25,8 @@ namespace Platforms.Base.TurnBox.Forms
         private Thread mUpdateThread;
 
         /// <summary>
-        /// The update thread is created once per form, and a Thread can be started only once. Each
-        /// instance of this form can therefore run a single update; the service page opens a new
-        /// form for each update.
+        /// A Thread can be started only once, so each update that the Update button starts runs on
+        /// a new thread; one left open after a timeout or an error can run the update again.
         /// </summary>
         public frmFirmware(PlatformCommon.Interface.IPlatform platform)
         {
@@ -66,6 +65,7 @@ namespace Platforms.Base.TurnBox.Forms
 
             if (BetterDialog.ShowDialog("Update Firmware", "Continue with update?", "Please do not power off device or computer while firmware update is in progress.", "Yes", "No", ResourceCommon.StatusAnnotations_Help_and_inconclusive_32xLG_color) == DialogResult.OK)
             {
+                mUpdateThread = new Thread(UpdateFirmware);
                 mUpdateThread.Start();
             }
         }
@@ -144,6 +144,7 @@ namespace Platforms.Base.TurnBox.Forms
                     {
                         Utilities.ThreadSafe(this, delegate ()
                         {
+                            UseWaitCursor = false;
                             BetterDialog.ShowDialog("Error", "Operation timed out", "Timed out while waiting for file to open for writing.\n\nDevice will now Reset.", "", "OK", ResourceCommon.StatusAnnotations_Critical_32xLG_color);
                         });
                         // On a timeout the device is restarted and the flag cleared, but the form
@@ -267,14 +268,17 @@ namespace Platforms.Base.TurnBox.Forms
             {
                 mDevice.FirmwareUpdating = false;
 
-                // Showing the error can itself throw, for example once the form is gone. That is
-                // swallowed so the thread ends without an unhandled exception.
+                // Showing the error or restarting the device can itself throw, for example once the
+                // form or the device is gone. That is swallowed so the thread ends without an
+                // unhandled exception.
                 try
                 {
                     Utilities.ThreadSafe(this, delegate ()
                     {
+                        UseWaitCursor = false;
                         BetterDialog.ShowDialog("Error", "Firmware update error", ex.Message, "", "OK", ResourceCommon.StatusAnnotations_Critical_32xLG_color);
                     });
+                    mDevice.SetConfig(ConfigType.CONFIG_RESTART, new byte[] { 0 });
                 }
                 catch (Exception) { }
 
@@ -303,9 +307,9 @@ namespace Platforms.Base.TurnBox.Forms
 
         private void frmFirmware_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Choosing Yes aborts the worker thread and clears the flag. Any other answer cancels
-            // the close.
-            if (mDevice.FirmwareUpdating)
+            // Choosing Yes aborts this form's worker thread and clears the flag. Any other answer
+            // cancels the close.
+            if (mDevice.FirmwareUpdating && mUpdateThread.IsAlive)
             {
                 if (BetterDialog.ShowDialog("Abort", "Abort firmware update?", "", "Yes", "No", ResourceCommon.StatusAnnotations_Help_and_inconclusive_32xLG_color) == DialogResult.OK)
                 {

@@ -36,6 +36,7 @@ namespace Platforms.Base.TurnBox.Pages
             mStatus.Add("Opening Calibration Dialog...", LogType.Normal);
             frmCalibrate f = new frmCalibrate(mPlatform);
             f.ShowDialog();
+            f.Dispose();
         }
 
         private void buttonCenter_Click(object sender, EventArgs e)
@@ -83,6 +84,7 @@ namespace Platforms.Base.TurnBox.Pages
             mStatus.Add("Opening Firmware Update Dialog...", LogType.Normal);
             frmFirmware f = new frmFirmware(mPlatform);
             f.ShowDialog();
+            f.Dispose();
         }
     }
 }
