@@ -474,7 +474,8 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 		if (!Cueing.IsRunning || Cueing.IsPaused || !Cueing.Contouring || Galil.Virtual)
 		{
 			// A new event that is never signalled, so this is a plain timed wait.
-			new ManualResetEvent(initialState: false).WaitOne((int)Configuration.Period_ms - 1);
+			using (var idle = new ManualResetEvent(initialState: false))
+				idle.WaitOne((int)Configuration.Period_ms - 1);
 		}
 		else
 		{

@@ -65,7 +65,7 @@ namespace Platforms.Base.X01
                         Command.SetTorqueLimitNormal();
                         Command.Startup();
 
-                        State.MainSequence.NextMS(200);
+                        State.StateSequence.NextMS(200);
                         break;
 
                     case 2:

@@ -426,10 +426,8 @@ namespace Platforms.Base.X01
                                 // The firmware revision is read as the text after the first "Rev "
                                 // in the second comma-separated field of the connection info, and
                                 // its fourth character is compared against 'r'. A revision string
-                                // shorter than four characters throws here, and the exception goes
-                                // to the retry handler below, so the connect attempt is counted as
-                                // a failure.
-                                if (parts[1].Substring(p + 4).ToCharArray()[3] < 'r')
+                                // shorter than four characters gives no warning.
+                                if (parts[1].Length > p + 7 && parts[1].Substring(p + 4).ToCharArray()[3] < 'r')
                                 {
                                     Log.Add(tag + ": Old Galil Firmware Detected, Upgrade Recommended...", LogType.WARNING);
                                 }

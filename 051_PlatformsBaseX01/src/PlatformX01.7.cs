@@ -296,12 +296,14 @@ namespace Platforms.Base.X01
                 UpdateServoTuning();
                 UpdateGeometryRelay();
                 UpdateAudio();
-                SaveSettings();
-
-                Log.Add("SETTINGS: Update and Save Complete", LogType.Information);
+                if (SaveSettings())
+                {
+                    Log.Add("SETTINGS: Update and Save Complete", LogType.Information);
+                }
             }
             catch (Exception ex)
             {
+                Log.Add("SETTINGS: Update Failed: " + ex.Message, LogType.Error);
             }
         }
 
@@ -318,17 +320,24 @@ namespace Platforms.Base.X01
             }
             catch (Exception ex)
             {
+                Log.Add("SETTINGS: Load Failed: " + ex.Message, LogType.Error);
             }
         }
 
-        public void SaveSettings()
+        /// <summary>
+        /// False, with the reason in the log, where the file could not be written.
+        /// </summary>
+        public bool SaveSettings()
         {
             try
             {
                 Settings.SaveToFile(Path.Combine("Platforms", Name), "Settings");
+                return true;
             }
             catch (Exception ex)
             {
+                Log.Add("SETTINGS: Save Failed: " + ex.Message, LogType.Error);
+                return false;
             }
         }
 
@@ -340,6 +349,7 @@ namespace Platforms.Base.X01
             }
             catch (Exception ex)
             {
+                Log.Add("SETTINGS: Delete Failed: " + ex.Message, LogType.Error);
             }
         }
 

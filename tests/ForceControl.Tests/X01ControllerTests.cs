@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 
 using PlatformCommon;
@@ -299,6 +300,9 @@ namespace ForceControl.Tests
                 Assert.True(PollUntil(platform, () => platform.State.IsState(StateType.Standby), 8000));
                 Assert.True(platform.Parameter.RotationCalibrated);
                 Assert.Equal("0.0000", Controller("MG _RPD"));
+                // The servos get 200 ms to start before the motion is aborted.
+                Func<string, DateTime> logged = text => platform.Log.Items.First(i => i.Text == "CALIBRATEROTATION: " + text).Time;
+                Assert.True(logged("Abort Motion") - logged("Servo Startup") >= TimeSpan.FromMilliseconds(200));
             });
         }
 

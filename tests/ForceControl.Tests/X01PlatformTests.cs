@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 
 using PlatformCommon;
 using PlatformCommon.Interface;
@@ -83,11 +84,34 @@ namespace ForceControl.Tests
         public void ChangedSettingIsSavedAndReadBackByTheNextStart()
         {
             IPlatform platform = Start("Seat");
+            ((SettingsManager)platform.GetObject("Settings")).SetValue(SettingsX01.ForceCalibrationInches, 15.5m);
             ((SettingsManager)platform.GetObject("Settings")).SetValue(SettingsX01.TimeoutPark, 3.5m, true);
             PollUntil(platform, () => Logged(platform, "SETTINGS: Update and Save Complete"));
             Close(platform);
 
-            Assert.Equal(3.5, ((SettingsManager)Start("Seat").GetObject("Settings")).GetDouble(SettingsX01.TimeoutPark));
+            platform = Start("Seat");
+            Assert.Equal(3.5, ((SettingsManager)platform.GetObject("Settings")).GetDouble(SettingsX01.TimeoutPark));
+            // The settings page shows the half inch of the strut length.
+            using (var window = new Form())
+            {
+                var page = new Platforms.Base.X01.Pages.pageSettings(platform);
+                window.Controls.Add(page);
+                window.Show();
+                Assert.Equal(15.5m, ((NumericUpDown)page.Controls.Find("numericUpDownForceCalibration", true)[0]).Value);
+            }
+            Close(platform);
+
+            // A settings file that cannot be read or written is told in the log, and no save is claimed.
+            using (File.Open(Path.Combine(SettingsManager.Root, "Platforms", "Seat", "Settings.xml"), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                platform = Start("Seat");
+                Assert.True(Logged(platform, "SETTINGS: Load Failed"));
+                var log = (LogManager)platform.GetObject("Log");
+                int failed = log.Items.Count(i => i.Text.StartsWith("SETTINGS: Save Failed"));
+                ((SettingsManager)platform.GetObject("Settings")).SetValue(SettingsX01.TimeoutPark, 4.5m, true);
+                PollUntil(platform, () => log.Items.Count(i => i.Text.StartsWith("SETTINGS: Save Failed")) > failed);
+                Assert.False(Logged(platform, "SETTINGS: Update and Save Complete"));
+            }
         }
 
         [Fact]

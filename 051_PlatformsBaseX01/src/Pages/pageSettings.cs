@@ -181,7 +181,7 @@ namespace Platforms.Base.X01.Pages
         {
             // Each NumericUpDown and TrackBar assignment throws ArgumentOutOfRangeException if the
             // stored value lies outside that control's range. The ranges are 0 to 100 for the
-            // timeout boxes that keep the default limits, 1 to 100 for door ajar and accel ramp, 1
+            // timeout boxes that keep the default limits and door ajar, 1 to 100 for accel ramp, 1
             // to 10 for missed count, and 10 to 400 for park speed.
             mIgnore = true;
             numericUpDown1.Value = mSettings.GetDecimal(SettingsX01.TimeoutDisable);
@@ -191,7 +191,7 @@ namespace Platforms.Base.X01.Pages
             numericUpDown4.Value = mSettings.GetDecimal(SettingsX01.TimeoutAccelRamp);
             numericUpDown6.Value = mSettings.GetDecimal(SettingsX01.TimeoutMotionOffTrack);
             numericUpDownMissedCount.Value = mSettings.GetInt(SettingsX01.AutoResyncMissedCount);
-            numericUpDownForceCalibration.Value = mSettings.GetInt(SettingsX01.ForceCalibrationInches);
+            numericUpDownForceCalibration.Value = mSettings.GetDecimal(SettingsX01.ForceCalibrationInches);
             // Value was assigned against the designer range of 1 to 17, so a stored value outside
             // it throws before these bounds apply. Moving either bound past the current Value
             // clamps Value, which raises ValueChanged while mIgnore is still set, so nothing is
@@ -1191,7 +1191,7 @@ namespace Platforms.Base.X01.Pages
 
             // numericUpDown3
             numericUpDown3.Location = new Point(6, 42);
-            numericUpDown3.Minimum = 1M;
+            numericUpDown3.Minimum = 0M;
             numericUpDown3.Name = "numericUpDown3";
             numericUpDown3.Size = new Size(56, 20);
             numericUpDown3.TabIndex = 14;
