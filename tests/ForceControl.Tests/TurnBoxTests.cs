@@ -50,11 +50,17 @@ namespace ForceControl.Tests
             return platform;
         }
 
+        /// <summary>
+        /// Waits for the condition, running this thread's messages (the dialogs that an update thread opens through its window).
+        /// </summary>
         private static void Until(Func<bool> condition)
         {
             var watch = System.Diagnostics.Stopwatch.StartNew();
             while (!condition() && watch.ElapsedMilliseconds < 3000)
+            {
+                Application.DoEvents();
                 Thread.Sleep(10);
+            }
             Assert.True(condition());
         }
 
@@ -235,10 +241,10 @@ namespace ForceControl.Tests
                 using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
                     Click(form, "buttonUpdate_Click");
-                    Pump(() => mWheel.Restarts == 2);
+                    Until(() => mWheel.Restarts == 2);
                 }
                 Click(form, "buttonUpdate_Click");
-                Pump(() => mWheel.Restarts == 3 && !form.Visible);
+                Until(() => mWheel.Restarts == 3 && !form.Visible);
             }
             Assert.Equal(new byte[100], mWheel.Firmware.ToArray());
             Assert.Contains("Firmware update successful", mDialogs);
@@ -250,20 +256,6 @@ namespace ForceControl.Tests
             using (Answer(DialogResult.OK))
                 idle.Close();
             Assert.True(platform.Device.FirmwareUpdating);
-        }
-
-        /// <summary>
-        /// Runs this thread's messages (the dialogs that the update thread opens through the window) until the condition holds.
-        /// </summary>
-        private static void Pump(Func<bool> condition)
-        {
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 5000)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.True(condition());
         }
 
         [Fact]

@@ -24,17 +24,12 @@ namespace Platforms.Base.TurnBox.Forms
         private bool mFWCancel = false;
         private Thread mUpdateThread;
 
-        /// <summary>
-        /// A Thread can be started only once, so each update that the Update button starts runs on
-        /// a new thread; one left open after a timeout or an error can run the update again.
-        /// </summary>
         public frmFirmware(PlatformCommon.Interface.IPlatform platform)
         {
             mPlatform = platform;
             mDevice = (DeviceManager)mPlatform.GetObject("Device");
             InitializeComponent();
             Utilities.FixChildControls(this, true, true, true);
-            mUpdateThread = new Thread(UpdateFirmware);
         }
 
         private void buttonUpdate_Click(object sender, EventArgs e)
@@ -65,6 +60,8 @@ namespace Platforms.Base.TurnBox.Forms
 
             if (BetterDialog.ShowDialog("Update Firmware", "Continue with update?", "Please do not power off device or computer while firmware update is in progress.", "Yes", "No", ResourceCommon.StatusAnnotations_Help_and_inconclusive_32xLG_color) == DialogResult.OK)
             {
+                // A Thread can be started only once, so each update runs on a new one; a window left
+                // open after a timeout or an error can run the update again.
                 mUpdateThread = new Thread(UpdateFirmware);
                 mUpdateThread.Start();
             }
@@ -309,7 +306,7 @@ namespace Platforms.Base.TurnBox.Forms
         {
             // Choosing Yes aborts this form's worker thread and clears the flag. Any other answer
             // cancels the close.
-            if (mDevice.FirmwareUpdating && mUpdateThread.IsAlive)
+            if (mDevice.FirmwareUpdating && mUpdateThread?.IsAlive == true)
             {
                 if (BetterDialog.ShowDialog("Abort", "Abort firmware update?", "", "Yes", "No", ResourceCommon.StatusAnnotations_Help_and_inconclusive_32xLG_color) == DialogResult.OK)
                 {
