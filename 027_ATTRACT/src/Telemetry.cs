@@ -155,7 +155,7 @@ namespace ATTRACT
             {
                 if (Options.Members.Continuous)
                 {
-                    lastYaw = (lastYaw + Options.Members.YawFrequency * 0.00000005) % (Math.PI * 2);
+                    lastYaw = (lastYaw + Options.Members.YawFrequency * 0.00000005 * delta) % (Math.PI * 2);
                     info.Yaw = lastYaw - Math.PI;
                 }
                 else

@@ -83,8 +83,8 @@ namespace Platforms.Base.X01
         /// Forces the network-throttling index and the Nagle/delayed-ACK registry values, then
         /// returns how many values were written. Zero means every value was already set. The caller
         /// logs a restart recommendation whenever this is greater than zero. It needs write access
-        /// to HKLM, and any failure, including a lack of access, is swallowed, leaving a partial
-        /// count.
+        /// to HKLM; a failure, including a lack of access, ends the checks and returns the count
+        /// written so far, or -1 when none was written.
         /// </summary>
         private int CheckTCPThrottling(string ip)
         {
@@ -116,8 +116,9 @@ namespace Platforms.Base.X01
                 }
 
                 // OpenSubKey returns null when the key is absent, so a missing MSMQ or
-                // SystemProfile key throws a NullReferenceException. The empty catch then returns
+                // SystemProfile key throws a NullReferenceException. The catch then returns
                 // the count gathered so far, and every later check is skipped.
+                RG.Close();
                 RG = localMachine.OpenSubKey(@"SOFTWARE\Microsoft\MSMQ", true);
                 o = RG.GetValue("TCPNoDelay");
                 if (o == null)
@@ -135,11 +136,11 @@ namespace Platforms.Base.X01
                 }
 
                 // If the Parameters subkey does not exist, it is created first and then reopened
-                // writable. The value CreateSubKey returns is not used.
+                // writable. The key CreateSubKey returns is closed unused.
                 RegistryKey param = RG.OpenSubKey("Parameters", true);
                 if (param == null)
                 {
-                    RG.CreateSubKey("Parameters");
+                    RG.CreateSubKey("Parameters").Close();
                     param = RG.OpenSubKey("Parameters", true);
                 }
 
@@ -157,6 +158,8 @@ namespace Platforms.Base.X01
                         modified++;
                     }
                 }
+                param.Close();
+                RG.Close();
 
 
                 RegistryKey interfaces = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", true);
@@ -216,13 +219,16 @@ namespace Platforms.Base.X01
 
                         }
                     }
-
+                    subKey.Close();
                 }
+                interfaces.Close();
 
 
             }
             catch (Exception)
             {
+                if (modified == 0)
+                    modified = -1;
             }
 
             return modified;
@@ -369,9 +375,13 @@ namespace Platforms.Base.X01
                                 {
                                     Log.Add(tag + ": " + fixes + " Throttle Fixes Applied (Restart Recommended)", LogType.NORMAL);
                                 }
-                                else
+                                else if (fixes == 0)
                                 {
                                     Log.Add(tag + ": Throttle Fixes Already Applied", LogType.NORMAL);
+                                }
+                                else
+                                {
+                                    Log.Add(tag + ": Throttle Check Failed", LogType.WARNING);
                                 }
                             }
 

@@ -267,15 +267,16 @@ namespace Platforms.Base.TurnBox.Forms
 
                 // Showing the error or restarting the device can itself throw, for example once the
                 // form or the device is gone. That is swallowed so the thread ends without an
-                // unhandled exception.
+                // unhandled exception. The restart comes first, so an update aborted by closing the
+                // form restarts the device even where the closed form shows no error.
                 try
                 {
+                    mDevice.SetConfig(ConfigType.CONFIG_RESTART, new byte[] { 0 });
                     Utilities.ThreadSafe(this, delegate ()
                     {
                         UseWaitCursor = false;
                         BetterDialog.ShowDialog("Error", "Firmware update error", ex.Message, "", "OK", ResourceCommon.StatusAnnotations_Critical_32xLG_color);
                     });
-                    mDevice.SetConfig(ConfigType.CONFIG_RESTART, new byte[] { 0 });
                 }
                 catch (Exception) { }
 
@@ -304,8 +305,8 @@ namespace Platforms.Base.TurnBox.Forms
 
         private void frmFirmware_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Choosing Yes aborts this form's worker thread and clears the flag. Any other answer
-            // cancels the close.
+            // Choosing Yes aborts this form's worker thread, whose catch restarts the device, and
+            // clears the flag. Any other answer cancels the close.
             if (mDevice.FirmwareUpdating && mUpdateThread?.IsAlive == true)
             {
                 if (BetterDialog.ShowDialog("Abort", "Abort firmware update?", "", "Yes", "No", ResourceCommon.StatusAnnotations_Help_and_inconclusive_32xLG_color) == DialogResult.OK)
