@@ -117,7 +117,7 @@ namespace Platforms.Base.X01
 
                 // OpenSubKey returns null when the key is absent, so a missing MSMQ or
                 // SystemProfile key throws a NullReferenceException. The catch then returns
-                // the count gathered so far, and every later check is skipped.
+                // the count gathered so far (-1 where it is none), and every later check is skipped.
                 RG.Close();
                 RG = localMachine.OpenSubKey(@"SOFTWARE\Microsoft\MSMQ", true);
                 o = RG.GetValue("TCPNoDelay");
