@@ -9,7 +9,7 @@ namespace ForceControl
     {
         private static Bitmap Load(string name)
         {
-            using (var stream = typeof(Resource1).Assembly.GetManifestResourceStream("029_ForceControl/src/" + name + ".png"))
+            using (var stream = typeof(Resource1).Assembly.GetManifestResourceStream("ForceControl/" + name + ".png"))
                 return new Bitmap(stream);
         }
 
