@@ -31,11 +31,11 @@ namespace ForceControlRemote
                 //adds any default settings that are missing from an existing settings file
                 Settings.VerifySettings();
 
-                RemoteHostItem[] vi = (RemoteHostItem[])Settings.GetValue(ForceControlRemoteSettings.HostItems);
+                RemoteHostItem[] hostItems = (RemoteHostItem[])Settings.GetValue(ForceControlRemoteSettings.HostItems);
 
-                if(vi != null)
+                if(hostItems != null)
                 {
-                    RemoteHostManager.Start(vi.ToList());
+                    RemoteHostManager.Start(hostItems.ToList());
                 }
                 else
                 {
