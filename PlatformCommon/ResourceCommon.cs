@@ -9,7 +9,7 @@ namespace PlatformCommon
     {
         private static Bitmap Load(string name)
         {
-            using (var stream = typeof(ResourceCommon).Assembly.GetManifestResourceStream("045_PlatformCommon/src/" + name + ".png"))
+            using (var stream = typeof(ResourceCommon).Assembly.GetManifestResourceStream("PlatformCommon/" + name + ".png"))
             using (var image = new Bitmap(stream))
                 return new Bitmap(image);
         }
