@@ -174,8 +174,7 @@ namespace LFS
 				{
 					// we have a packet
 					n = Marshal.SizeOf(mCarInfo);
-					Byte[] svResult = new Byte[n];
-					svResult = mUDPClient.Receive(ref mEndPoint);
+					Byte[] svResult = mUDPClient.Receive(ref mEndPoint);
 					if (svResult.Length < n)
 						Array.Resize(ref svResult, n);
 					// The unmanaged copy is freed right after marshaling. If PtrToStructure
@@ -192,8 +191,7 @@ namespace LFS
 					mInfo.Yaw = mCarInfo.rot_x;
 
 					// convert m/s^2 to G-force
-					const double mG = 9.80665;
-					const double mAccelMult = 1.0 / mG;
+					const double mAccelMult = 1.0 / TelemetryUtilities.Gravity;
 
 					// Game 31337 marks a packet from the BeamNG scripts. Its axes are taken as
 					// already car-relative, so only the signs change.
@@ -274,8 +272,7 @@ namespace LFS
 				{
 					// we have a packet
 					n = Marshal.SizeOf(mGaugeInfo);
-					Byte[] ogBuffer = new Byte[n];
-					ogBuffer = mUDPClientOG.Receive(ref mEndPointOG);
+					Byte[] ogBuffer = mUDPClientOG.Receive(ref mEndPointOG);
 					if (ogBuffer.Length < n)
 						Array.Resize(ref ogBuffer, n);
 					svBufferPtr = Marshal.AllocHGlobal(ogBuffer.Length);
