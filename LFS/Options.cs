@@ -24,58 +24,58 @@ namespace LFS
         /// </summary>
         private void UpdateCFG(string path)
         {
-            string[] text = File.ReadAllLines(path);
-            for (int i = 0; i < text.Length; i++)
+            string[] lines = File.ReadAllLines(path);
+            for (int i = 0; i < lines.Length; i++)
             {
                 // Contains matches anywhere in the line, so the whole line is replaced by key and
                 // value. Keys absent from the file are not added, so only settings already present
                 // change.
-                if (text[i].Contains("OutSim Mode"))
+                if (lines[i].Contains("OutSim Mode"))
                 {
-                    text[i] = "OutSim Mode 2";
+                    lines[i] = "OutSim Mode 2";
                 }
-                if (text[i].Contains("OutSim Delay"))
+                if (lines[i].Contains("OutSim Delay"))
                 {
-                    text[i] = "OutSim Delay 1";
+                    lines[i] = "OutSim Delay 1";
                 }
-                if (text[i].Contains("OutSim IP"))
+                if (lines[i].Contains("OutSim IP"))
                 {
-                    text[i] = "OutSim IP 127.0.0.1";
+                    lines[i] = "OutSim IP 127.0.0.1";
                 }
-                if (text[i].Contains("OutSim Port"))
+                if (lines[i].Contains("OutSim Port"))
                 {
                     // OutSim and OutGauge use separate loopback ports, 32002 and 32003, so the two
                     // streams arrive on different sockets.
-                    text[i] = "OutSim Port 32002";
+                    lines[i] = "OutSim Port 32002";
                 }
-                if (text[i].Contains("OutSim ID"))
+                if (lines[i].Contains("OutSim ID"))
                 {
-                    text[i] = "OutSim ID 0";
+                    lines[i] = "OutSim ID 0";
                 }
-                if (text[i].Contains("OutGauge Mode"))
+                if (lines[i].Contains("OutGauge Mode"))
                 {
-                    text[i] = "OutGauge Mode 2";
+                    lines[i] = "OutGauge Mode 2";
                 }
-                if (text[i].Contains("OutGauge Delay"))
+                if (lines[i].Contains("OutGauge Delay"))
                 {
-                    text[i] = "OutGauge Delay 1";
+                    lines[i] = "OutGauge Delay 1";
                 }
-                if (text[i].Contains("OutGauge IP"))
+                if (lines[i].Contains("OutGauge IP"))
                 {
-                    text[i] = "OutGauge IP 127.0.0.1";
+                    lines[i] = "OutGauge IP 127.0.0.1";
                 }
-                if (text[i].Contains("OutGauge Port"))
+                if (lines[i].Contains("OutGauge Port"))
                 {
-                    text[i] = "OutGauge Port 32003";
+                    lines[i] = "OutGauge Port 32003";
                 }
-                if (text[i].Contains("OutGauge ID"))
+                if (lines[i].Contains("OutGauge ID"))
                 {
-                    text[i] = "OutGauge ID 0";
+                    lines[i] = "OutGauge ID 0";
                 }
             }
             // Nothing is written until every line is processed. A read or write failure propagates
             // to the caller's failure dialog.
-            File.WriteAllLines(path, text);
+            File.WriteAllLines(path, lines);
         }
 
         private void button1_Click(object sender, EventArgs e)
