@@ -110,21 +110,20 @@ namespace LFS
             {
                 try
                 {
-                    string startupPath = Application.StartupPath;
                     // Source scripts are taken from beside the running executable, not from the
                     // selected folder.
-                    string path = System.IO.Path.Combine(new string[] { startupPath, "Support Plugins", "BeamNG_Plugin" });
-                    string path2 = System.IO.Path.Combine(new string[] { folderBrowserDialog.SelectedPath, "lua", "vehicle" });
-                    if (!Directory.Exists(path2))
+                    string pluginPath = System.IO.Path.Combine(new string[] { Application.StartupPath, "Support Plugins", "BeamNG_Plugin" });
+                    string vehiclePath = System.IO.Path.Combine(new string[] { folderBrowserDialog.SelectedPath, "lua", "vehicle" });
+                    if (!Directory.Exists(vehiclePath))
                     {
                         // CreateDirectory also creates missing parent folders such as lua.
-                        Directory.CreateDirectory(path2);
+                        Directory.CreateDirectory(vehiclePath);
                     }
                     // Existing scripts are overwritten. If a later copy fails, files already
                     // copied stay in place.
-                    File.Copy(System.IO.Path.Combine(path, "outgauge.lua"), System.IO.Path.Combine(path2, "outgauge.lua"), true);
-                    File.Copy(System.IO.Path.Combine(path, "outsim.lua"), System.IO.Path.Combine(path2, "outsim.lua"), true);
-                    File.Copy(System.IO.Path.Combine(path, "main.lua"), System.IO.Path.Combine(path2, "main.lua"), true);
+                    File.Copy(System.IO.Path.Combine(pluginPath, "outgauge.lua"), System.IO.Path.Combine(vehiclePath, "outgauge.lua"), true);
+                    File.Copy(System.IO.Path.Combine(pluginPath, "outsim.lua"), System.IO.Path.Combine(vehiclePath, "outsim.lua"), true);
+                    File.Copy(System.IO.Path.Combine(pluginPath, "main.lua"), System.IO.Path.Combine(vehiclePath, "main.lua"), true);
                     BetterDialog.ShowDialog("Success", "Plugin installed successfully", "", "", "OK", PlatformCommon.ResourceCommon.StatusAnnotations_Complete_and_ok_32xLG_color);
                 }
                 catch (Exception ex)
