@@ -146,7 +146,7 @@ namespace ATTRACT
 			SaveSettings();
 		}
 
-		private void trackBar1_Scroll(object sender, EventArgs e)
+		private void trackFreqPitch_Scroll(object sender, EventArgs e)
 		{
 			SaveSettings();
 		}
@@ -343,7 +343,7 @@ namespace ATTRACT
 			this.trackFreqPitch.TabIndex = 12;
 			this.trackFreqPitch.TickFrequency = 1000;
 			this.trackFreqPitch.Value = 12500;
-			this.trackFreqPitch.Scroll += new System.EventHandler(this.trackBar1_Scroll);
+			this.trackFreqPitch.Scroll += new System.EventHandler(this.trackFreqPitch_Scroll);
 			// 
 			// checkBox4
 			// 
