@@ -112,9 +112,7 @@ namespace FURUDASHI
                     // ( Sequential .NET structure - fits data layout of 64 byte exactly )
                     size = System.Runtime.InteropServices.Marshal.SizeOf(carInfo);
                     IntPtr ptr;
-                    byte[] b = new byte[size];
-
-                    b = udpClient.Receive(ref endPoint);
+                    byte[] b = udpClient.Receive(ref endPoint);
                     if (b == null || b.Length < size)
                         return;
 
