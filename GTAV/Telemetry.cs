@@ -127,12 +127,12 @@ namespace GTAV
 							// This turns the match into an absolute address: the end of the 7-byte
 							// match plus the signed int stored in its last 4 bytes. Example: a
 							// match at 0x1000 whose int is 0x200 gives 0x1007 + 0x200 = 0x1207.
-							offset_main = MainIndexTemp + (long)ProcessMemory.GetInt(MainIndexTemp - 4);
+							offset_main = MainIndexTemp + ProcessMemory.GetInt(MainIndexTemp - 4);
 
 							long phys1Index = ProcessMemory.FindKey(speedboardPhys1);
 							if (phys1Index > 0)
 							{
-								long phys1IndexTemp = phys1Index + (long)ProcessMemory.HexLen(speedboardPhys1);
+								long phys1IndexTemp = phys1Index + ProcessMemory.HexLen(speedboardPhys1);
 								offset_phys1 = ProcessMemory.GetInt(phys1IndexTemp - 4);
 
 								long phys2Index = ProcessMemory.FindKey(speedboardPhys2);
@@ -142,7 +142,7 @@ namespace GTAV
 									// the matched pattern, not at its end as in the first physics
 									// search. It is stored as a relative offset into the vehicle
 									// data, not as an address.
-									long phys2IndexTemp = phys2Index + (long)ProcessMemory.HexLen(speedboardPhys2) - 3;
+									long phys2IndexTemp = phys2Index + ProcessMemory.HexLen(speedboardPhys2) - 3;
 									offset_phys2 = ProcessMemory.GetInt(phys2IndexTemp - 4);
 
 									long timeIndex = ProcessMemory.FindKey(speedboardTime);
