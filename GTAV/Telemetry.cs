@@ -240,13 +240,13 @@ namespace GTAV
 
 						// The delta must be taken before sessionTimeLast is overwritten. The first
 						// poll after locking measures against 0.
-						double clippedDelta = sessionTime - sessionTimeLast;
+						double timeDelta = sessionTime - sessionTimeLast;
 						sessionTimeLast = sessionTime;
 						info.PacketTime = (long)(sessionTime * 1000.0);
 
 						// Returning here avoids dividing by zero at the acceleration step, so
 						// motion values keep last poll's numbers.
-						if (clippedDelta == 0.0)
+						if (timeDelta == 0.0)
 						{
 							// No delta to work with, return here.
 							return;
@@ -277,7 +277,7 @@ namespace GTAV
 
 						// Acceleration is the change in velocity per second since the last poll.
 						// Example: a change of 2 m/s over 0.1 s gives 20 m/s².
-						Vector3D difference = (carPhys.Velocity.ToVector3D() - lastSpd) / clippedDelta;
+						Vector3D difference = (carPhys.Velocity.ToVector3D() - lastSpd) / timeDelta;
 						lastSpd = carPhys.Velocity.ToVector3D();
 						// The world-frame acceleration is rotated into the car's frame. Each row
 						// uses the matrix terms in their stored order, matching the swapped names
