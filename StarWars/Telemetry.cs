@@ -285,8 +285,6 @@ namespace StarWars
 
             newInfo.PacketTime = (long)(auxTime * 1000);
 
-            double calcWeight = mWeight;
-
 
             {
 
@@ -301,9 +299,9 @@ namespace StarWars
               newInfo.PositionY = mCarInfo4.Pos.Y;
               newInfo.PositionZ = mCarInfo4.Pos.Z;
 
-              newInfo.VelocityX = mCarInfo4.Vel.X * calcWeight;
-              newInfo.VelocityY = mCarInfo4.Vel.Z * calcWeight;
-              newInfo.VelocityZ = mCarInfo4.Vel.Y * calcWeight;
+              newInfo.VelocityX = mCarInfo4.Vel.X * mWeight;
+              newInfo.VelocityY = mCarInfo4.Vel.Z * mWeight;
+              newInfo.VelocityZ = mCarInfo4.Vel.Y * mWeight;
 
               var matrix2 = new Transform3DGroup();
 
@@ -311,8 +309,8 @@ namespace StarWars
               var yRot = new AxisAngleRotation3D(new Vector3D(0, 1, 0), TelemetryUtilities.RadToDeg(-newInfo.Yaw));
               var zRot = new AxisAngleRotation3D(new Vector3D(0, 0, 1), TelemetryUtilities.RadToDeg(newInfo.Pitch));
 
-              var trans = (mCarInfo4.Vel.ToVector3D() * calcWeight - mVelocityLast) / deltaTime;
-              mVelocityLast = mCarInfo4.Vel.ToVector3D() * calcWeight;
+              var trans = (mCarInfo4.Vel.ToVector3D() * mWeight - mVelocityLast) / deltaTime;
+              mVelocityLast = mCarInfo4.Vel.ToVector3D() * mWeight;
 
               //Apply Rotation
               matrix2.Children.Clear();
@@ -356,9 +354,9 @@ namespace StarWars
                 newInfo.PositionY = Ma.m42;
                 newInfo.PositionZ = Ma.m43;
 
-                newInfo.VelocityX = (newInfo.PositionX - mPositionXLast) / deltaTime * calcWeight;
-                newInfo.VelocityZ = (newInfo.PositionY - mPositionYLast) / deltaTime * calcWeight;
-                newInfo.VelocityY = (newInfo.PositionZ - mPositionZLast) / deltaTime * calcWeight;
+                newInfo.VelocityX = (newInfo.PositionX - mPositionXLast) / deltaTime * mWeight;
+                newInfo.VelocityZ = (newInfo.PositionY - mPositionYLast) / deltaTime * mWeight;
+                newInfo.VelocityY = (newInfo.PositionZ - mPositionZLast) / deltaTime * mWeight;
 
                 mPositionXLast = newInfo.PositionX;
                 mPositionYLast = newInfo.PositionY;
