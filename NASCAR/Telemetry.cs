@@ -319,55 +319,55 @@ namespace NASCAR
                         {
                             case "allamericanracing.exe":
                                 {
-                                    newInfo.Gear = ProcessMemory.ProcessMemory.GetInt((long)(infoResult + (long)0x71C)) + 1;
-                                    newInfo.RPM = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x720), false);
-                                    newInfo.Throttle = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x768), false);
-                                    newInfo.Brake = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x76C), false);
+                                    newInfo.Gear = ProcessMemory.ProcessMemory.GetInt(infoResult + 0x71C) + 1;
+                                    newInfo.RPM = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x720, false);
+                                    newInfo.Throttle = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x768, false);
+                                    newInfo.Brake = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x76C, false);
                                     newInfo.Speed = mCarInfo.Vel.ToVector3D().Length;
-                                    newInfo.WheelSpeedFL = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x764), false);
-                                    newInfo.WheelSpeedFR = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x764), false);
-                                    newInfo.WheelSpeedRL = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x760), false);
-                                    newInfo.WheelSpeedRR = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x760), false);
+                                    newInfo.WheelSpeedFL = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x764, false);
+                                    newInfo.WheelSpeedFR = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x764, false);
+                                    newInfo.WheelSpeedRL = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x760, false);
+                                    newInfo.WheelSpeedRR = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x760, false);
                                 }
                                 break;
                             case "sprintcarracing.exe":
                                 {
-                                    newInfo.Gear = ProcessMemory.ProcessMemory.GetInt((long)(infoResult + (long)0x1374)) + 1;
-                                    newInfo.RPM = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x1378), false);
-                                    newInfo.Throttle = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x13C8), false);
-                                    newInfo.Brake = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x13D0), false);
+                                    newInfo.Gear = ProcessMemory.ProcessMemory.GetInt(infoResult + 0x1374) + 1;
+                                    newInfo.RPM = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x1378, false);
+                                    newInfo.Throttle = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x13C8, false);
+                                    newInfo.Brake = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x13D0, false);
                                     newInfo.Speed = mCarInfo.Vel.ToVector3D().Length;
-                                    newInfo.WheelSpeedFL = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x13C4), false);
-                                    newInfo.WheelSpeedFR = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x13C4), false);
-                                    newInfo.WheelSpeedRL = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x13C0), false);
-                                    newInfo.WheelSpeedRR = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x13C0), false);
+                                    newInfo.WheelSpeedFL = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x13C4, false);
+                                    newInfo.WheelSpeedFR = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x13C4, false);
+                                    newInfo.WheelSpeedRL = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x13C0, false);
+                                    newInfo.WheelSpeedRR = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x13C0, false);
                                 }
                                 break;
                             case "nascarheat3.exe":
                                 {
-                                    newInfo.Gear = ProcessMemory.ProcessMemory.GetInt((long)(infoResult + (long)0x113C)) + 1;
-                                    newInfo.RPM = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x1140), false);
-                                    newInfo.Throttle = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x11A0), false);
-                                    newInfo.Brake = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x11A8), false);
-                                    newInfo.Speed = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x11BC), false);
-                                    newInfo.WheelSpeedFL = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x119C), false);
-                                    newInfo.WheelSpeedFR = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x119C), false);
-                                    newInfo.WheelSpeedRL = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x1198), false);
-                                    newInfo.WheelSpeedRR = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x1198), false);
+                                    newInfo.Gear = ProcessMemory.ProcessMemory.GetInt(infoResult + 0x113C) + 1;
+                                    newInfo.RPM = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x1140, false);
+                                    newInfo.Throttle = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x11A0, false);
+                                    newInfo.Brake = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x11A8, false);
+                                    newInfo.Speed = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x11BC, false);
+                                    newInfo.WheelSpeedFL = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x119C, false);
+                                    newInfo.WheelSpeedFR = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x119C, false);
+                                    newInfo.WheelSpeedRL = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x1198, false);
+                                    newInfo.WheelSpeedRR = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x1198, false);
                                 }
                                 break;
                             case "nascarheat4.exe":
                             case "nascarheat5.exe":
                                 {
-                                    newInfo.Gear = ProcessMemory.ProcessMemory.GetInt((long)(infoResult + (long)0x13C4)) + 1;
-                                    newInfo.RPM = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x13C8), false);
-                                    newInfo.Throttle = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x1424), false);
-                                    newInfo.Brake = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x142C), false);
-                                    newInfo.Speed = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x1440), false);
-                                    newInfo.WheelSpeedFL = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x1420), false);
-                                    newInfo.WheelSpeedFR = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x1420), false);
-                                    newInfo.WheelSpeedRL = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x141C), false);
-                                    newInfo.WheelSpeedRR = ProcessMemory.ProcessMemory.GetFloat((long)(infoResult + (long)0x141C), false);
+                                    newInfo.Gear = ProcessMemory.ProcessMemory.GetInt(infoResult + 0x13C4) + 1;
+                                    newInfo.RPM = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x13C8, false);
+                                    newInfo.Throttle = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x1424, false);
+                                    newInfo.Brake = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x142C, false);
+                                    newInfo.Speed = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x1440, false);
+                                    newInfo.WheelSpeedFL = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x1420, false);
+                                    newInfo.WheelSpeedFR = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x1420, false);
+                                    newInfo.WheelSpeedRL = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x141C, false);
+                                    newInfo.WheelSpeedRR = ProcessMemory.ProcessMemory.GetFloat(infoResult + 0x141C, false);
                                 }
                                 break;
                         }
