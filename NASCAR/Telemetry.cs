@@ -262,9 +262,9 @@ namespace NASCAR
                             sessionWatch.Restart();
                         }
 
-                        bool isMenu = true;
+                        bool notInMenu = true;
 
-                        newInfo.IsOnTrack = Convert.ToByte(run & isMenu);
+                        newInfo.IsOnTrack = Convert.ToByte(run & notInMenu);
 
                         double secs = time - sessionTimeLast;
                         sessionTimeLast = time;
@@ -276,8 +276,8 @@ namespace NASCAR
                             return;
                         }
 
-                        long mMemAddress = physResult + 144;
-                        mCarInfo = ProcessMemory.ProcessMemory.Get<RTCarInfo>(mMemAddress);
+                        long carInfoAddress = physResult + 144;
+                        mCarInfo = ProcessMemory.ProcessMemory.Get<RTCarInfo>(carInfoAddress);
 
                         MathCommon.Vector3f eulerAngles = new MathCommon.Vector3f();
                         MathCommon.quaternion2Euler(mCarInfo.Quat, ref eulerAngles, MathCommon.RotSeq.zyx);
