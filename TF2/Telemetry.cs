@@ -177,7 +177,7 @@ namespace TF2
 					}
 
 
-					long p = (long)ProcessMemory.GetUInt(mScanPointer + 10250124);
+					long p = ProcessMemory.GetUInt(mScanPointer + 10250124);
 					long playerPointer = p + 656;
 
 					// Polls per second derived from the gap since the last read, e.g. 20 ms gives
@@ -187,8 +187,8 @@ namespace TF2
 					
 					mWatch.Restart();
 
-					int health = (int)ProcessMemory.GetInt(playerPointer - 412);
-					float shoot = (float)ProcessMemory.GetFloat(playerPointer + 3664, false);
+					int health = ProcessMemory.GetInt(playerPointer - 412);
+					float shoot = ProcessMemory.GetFloat(playerPointer + 3664, false);
 
 					double healthDelta = (health - mHealthShieldLast);
 					mHealthShieldLast = health;
@@ -297,15 +297,11 @@ namespace TF2
 					mVelocityZEst = mVelocityZFilter.Add(mNewInfo.VelocityZ);
 
 
-					double sV = mFrameSkip;
-
-
-
 					// Acceleration is the change of filtered velocity between polls times polls
 					// per second.
-					mLateralEst = (mVelocityXEst - mVelocityXLast) * sV;
-					mLongitudinalEst = (mVelocityYEst - mVelocityYLast) * sV;
-					mVerticalEst = (mVelocityZEst - mVelocityZLast) * sV;
+					mLateralEst = (mVelocityXEst - mVelocityXLast) * mFrameSkip;
+					mLongitudinalEst = (mVelocityYEst - mVelocityYLast) * mFrameSkip;
+					mVerticalEst = (mVelocityZEst - mVelocityZLast) * mFrameSkip;
 
 					mVelocityXLast = mVelocityXEst;
 					mVelocityYLast = mVelocityYEst;
