@@ -177,8 +177,8 @@ namespace TF2
 					}
 
 
-					long p = ProcessMemory.GetUInt(mScanPointer + 10250124);
-					long playerPointer = p + 656;
+					long playerBase = ProcessMemory.GetUInt(mScanPointer + 10250124);
+					long playerPointer = playerBase + 656;
 
 					// Polls per second derived from the gap since the last read, e.g. 20 ms gives
 					// 50; used below to turn velocity change per poll into change per second.
@@ -221,34 +221,34 @@ namespace TF2
 
 					// Peak damage over the last 20 samples scaled by 0.01 and capped at 1, so 30
 					// damage gives 0.3 times a sine of amplitude 2.
-					var g = (Math.Min(mHealthDeltaMax.Add(deltaLevelled) * 0.01, 1) * mSignalGenerator.Generate(EffectType.Sine, 400.0 / 60.0, 0, Environment.TickCount) * 2);
+					var damageShake = (Math.Min(mHealthDeltaMax.Add(deltaLevelled) * 0.01, 1) * mSignalGenerator.Generate(EffectType.Sine, 400.0 / 60.0, 0, Environment.TickCount) * 2);
 					// A shot gives 20 * 5 / 1000 = 0.1 times a sine of amplitude 2, timed from the
 					// last shot so each burst starts at the same phase.
-					var m = (Math.Min(mShootDeltaMax.Add(Math.Abs(shootDelta)) * 5.0 / 1000.0, 1) * mShootSignalGenerator.Generate(EffectType.Sine, 40.0 / 18.0, 0, mShootWatch.ElapsedMilliseconds) * 2);
+					var shotShake = (Math.Min(mShootDeltaMax.Add(Math.Abs(shootDelta)) * 5.0 / 1000.0, 1) * mShootSignalGenerator.Generate(EffectType.Sine, 40.0 / 18.0, 0, mShootWatch.ElapsedMilliseconds) * 2);
 
 					// Each block copies raw bytes into unmanaged memory and marshals them into the
 					// struct; the buffer is freed before the next read reuses the variable.
 					int sz = Marshal.SizeOf(mPosition);
-					byte[] t_posMemory = ProcessMemory.GetBytes(playerPointer, sz);
-					IntPtr p_pos = Marshal.AllocHGlobal(t_posMemory.Length);
-					Marshal.Copy(t_posMemory, 0, p_pos, t_posMemory.Length);
-					mPosition = (Vector3f)Marshal.PtrToStructure(p_pos, typeof(Vector3f));
-					Marshal.FreeHGlobal(p_pos);
+					byte[] bytes = ProcessMemory.GetBytes(playerPointer, sz);
+					IntPtr buffer = Marshal.AllocHGlobal(bytes.Length);
+					Marshal.Copy(bytes, 0, buffer, bytes.Length);
+					mPosition = (Vector3f)Marshal.PtrToStructure(buffer, typeof(Vector3f));
+					Marshal.FreeHGlobal(buffer);
 
 
 					sz = Marshal.SizeOf(mOri);
-					t_posMemory = ProcessMemory.GetBytes(playerPointer + 2780, sz);
-					p_pos = Marshal.AllocHGlobal(t_posMemory.Length);
-					Marshal.Copy(t_posMemory, 0, p_pos, t_posMemory.Length);
-					mOri = (Vector2f)Marshal.PtrToStructure(p_pos, typeof(Vector2f));
-					Marshal.FreeHGlobal(p_pos);
+					bytes = ProcessMemory.GetBytes(playerPointer + 2780, sz);
+					buffer = Marshal.AllocHGlobal(bytes.Length);
+					Marshal.Copy(bytes, 0, buffer, bytes.Length);
+					mOri = (Vector2f)Marshal.PtrToStructure(buffer, typeof(Vector2f));
+					Marshal.FreeHGlobal(buffer);
 
 					sz = Marshal.SizeOf(mSpeed);
-					t_posMemory = ProcessMemory.GetBytes(playerPointer + 12, sz);
-					p_pos = Marshal.AllocHGlobal(t_posMemory.Length);
-					Marshal.Copy(t_posMemory, 0, p_pos, t_posMemory.Length);
-					mSpeed = (Vector3f)Marshal.PtrToStructure(p_pos, typeof(Vector3f));
-					Marshal.FreeHGlobal(p_pos);
+					bytes = ProcessMemory.GetBytes(playerPointer + 12, sz);
+					buffer = Marshal.AllocHGlobal(bytes.Length);
+					Marshal.Copy(bytes, 0, buffer, bytes.Length);
+					mSpeed = (Vector3f)Marshal.PtrToStructure(buffer, typeof(Vector3f));
+					Marshal.FreeHGlobal(buffer);
 
 
 
@@ -274,12 +274,12 @@ namespace TF2
 
 					// X and Y are swapped when building the vector so the rotation below yields
 					// lateral and longitudinal axes.
-					Vector3D acc = new Vector3D(mSpeed.Y, mSpeed.X, mSpeed.Z);
+					Vector3D velocity = new Vector3D(mSpeed.Y, mSpeed.X, mSpeed.Z);
 
 
 					// The speed is put in as a translation and then rotated by the yaw angle in
 					// degrees, so the matrix offset holds the speed in the view frame.
-					transformMatrix.Children.Add(new TranslateTransform3D(acc));
+					transformMatrix.Children.Add(new TranslateTransform3D(velocity));
 					transformMatrix.Children.Add(new RotateTransform3D(pitchRotation));
 					transformMatrix.Children.Add(new RotateTransform3D(rollRotation));
 					transformMatrix.Children.Add(new RotateTransform3D(yawRotation));
@@ -310,8 +310,8 @@ namespace TF2
 					
 					// Damage shake feeds lateral and longitudinal; the shot shake only feeds
 					// longitudinal.
-					mNewInfo.Lateral = MS2ToGee(mLateralFilter.Add(mLateralEst * 0.5)) + g;
-					mNewInfo.Longitudinal = MS2ToGee(mLongitudinalFilter.Add(mLongitudinalEst * 0.5)) + m + g;
+					mNewInfo.Lateral = MS2ToGee(mLateralFilter.Add(mLateralEst * 0.5)) + damageShake;
+					mNewInfo.Longitudinal = MS2ToGee(mLongitudinalFilter.Add(mLongitudinalEst * 0.5)) + shotShake + damageShake;
 					mNewInfo.Vertical = MS2ToGee(mVerticalFilter.Add(mVerticalEst * 0.5));
 
 					
