@@ -159,7 +159,7 @@ namespace JC3
             {
               if (Options != null) Options.UpdateData(strDebug);
 
-              newInfo.IsOnTrack = (byte)(0);
+              newInfo.IsOnTrack = 0;
 
               return;
             }
@@ -168,7 +168,7 @@ namespace JC3
               strDebug += ptrSearch;
             }
 
-            long sessionPtr = result + (8608); // tick time
+            long sessionPtr = result + 8608; // tick time
             double sessionTime = ProcessMemory.GetFloat(sessionPtr, false);
 
             Boolean isOnTrack = true;
@@ -195,7 +195,7 @@ namespace JC3
             //
             // car info
             //
-            long carInfoPtr = result + (808); // Car Matrix    
+            long carInfoPtr = result + 808; // Car Matrix    
             mCarInfo = ProcessMemory.Get<RTCarInfo>(carInfoPtr);
 
 
@@ -207,7 +207,7 @@ namespace JC3
             newInfo.PositionY = mCarInfo.Matrix.m43;
             newInfo.PositionZ = mCarInfo.Matrix.m42;
 
-            long physInfoPtr = result + (1260); // Physics
+            long physInfoPtr = result + 1260; // Physics
             Vector3f vAccel = new Vector3f();
 
             mPhysInfo = ProcessMemory.Get<RTPhysInfo>(physInfoPtr);
@@ -235,7 +235,7 @@ namespace JC3
         }
         catch (Exception)
         {
-          newInfo.IsOnTrack = (byte)(0);
+          newInfo.IsOnTrack = 0;
         }
       }
       else
@@ -250,7 +250,7 @@ namespace JC3
 
         pointerLocked = false;
         newInfo.Reset();
-        newInfo.IsOnTrack = (Byte)(0);
+        newInfo.IsOnTrack = 0;
       }
 
       if (Options != null) Options.UpdateData(strDebug);
