@@ -222,15 +222,15 @@ namespace JC3
 
 
 
-            Vector3D vVecA = new Vector3D(
+            Vector3D carAccel = new Vector3D(
                 mCarInfo.Matrix.m11 * mPhysInfo.Accel.X + mCarInfo.Matrix.m12 * mPhysInfo.Accel.Y + mCarInfo.Matrix.m13 * mPhysInfo.Accel.Z,
                 mCarInfo.Matrix.m21 * mPhysInfo.Accel.X + mCarInfo.Matrix.m22 * mPhysInfo.Accel.Y + mCarInfo.Matrix.m23 * mPhysInfo.Accel.Z,
                 mCarInfo.Matrix.m31 * mPhysInfo.Accel.X + mCarInfo.Matrix.m32 * mPhysInfo.Accel.Y + mCarInfo.Matrix.m33 * mPhysInfo.Accel.Z
                 );
 
-            newInfo.Lateral = -TelemetryUtilities.MS2ToGee(vVecA.X);
-            newInfo.Longitudinal = -TelemetryUtilities.MS2ToGee(vVecA.Z);
-            newInfo.Vertical = TelemetryUtilities.MS2ToGee(vVecA.Y);
+            newInfo.Lateral = -TelemetryUtilities.MS2ToGee(carAccel.X);
+            newInfo.Longitudinal = -TelemetryUtilities.MS2ToGee(carAccel.Z);
+            newInfo.Vertical = TelemetryUtilities.MS2ToGee(carAccel.Y);
           }
         }
         catch (Exception)
