@@ -93,7 +93,7 @@ namespace NFSPayback
                         if (sigPointer1 > 0)
                         {
                             long add = sigPointer1 + ProcessMemory.HexLen(TimeSig);
-                            pointer = (add) + ProcessMemory.GetInt(add - 4);
+                            pointer = add + ProcessMemory.GetInt(add - 4);
 
                             if (sigPointer2 > 0)
                             {
@@ -155,7 +155,7 @@ namespace NFSPayback
                         bool sessionTimeTest = true;
                         newInfo.IsOnTrack = Convert.ToByte(sessionMoved & sessionTimeTest);
 
-                        double dt = (sessionTime) - sessionTimeLast;
+                        double dt = sessionTime - sessionTimeLast;
                         sessionTimeLast = sessionTime;
                         newInfo.PacketTime = (long)(sessionTime * 1000);
 
@@ -164,8 +164,7 @@ namespace NFSPayback
                             return;
                         }
 
-                        long carWrapperP = result;
-                        carInfo = ProcessMemory.Get<RTCarInfo>(carWrapperP);
+                        carInfo = ProcessMemory.Get<RTCarInfo>(result);
 
                         newInfo.Yaw = Math.Atan2(carInfo.Matrix.m11, carInfo.Matrix.m13);
                         newInfo.Roll = Math.Atan2(carInfo.Matrix.m12, Math.Sqrt(carInfo.Matrix.m11 * carInfo.Matrix.m11 + carInfo.Matrix.m13 * carInfo.Matrix.m13));
