@@ -180,7 +180,7 @@ namespace EVE {
             // Shake amplitude is the largest |delta| over the last 20 samples times 0.05, capped
             // at 1, times a sine at 4 and times 2. A delta of 10 gives 0.5 times the sine times 2,
             // so the sine at full scale.
-            double boostSpeed = Math.Min(healthDeltaMax.Add(Math.Abs(deltaShield)) * 0.05, 1.0) * signalGenerator.Generate(SignalGenerator.EffectType.SineWaveReal, 4, 0, Environment.TickCount)*2.0;
+            double shieldShake = Math.Min(healthDeltaMax.Add(Math.Abs(deltaShield)) * 0.05, 1.0) * signalGenerator.Generate(SignalGenerator.EffectType.SineWaveReal, 4, 0, Environment.TickCount)*2.0;
 
             ProcessMath.Vector3f velocity = new ProcessMath.Vector3f();
             {
@@ -292,8 +292,8 @@ namespace EVE {
             newInfo.VelocityY = velocityYEst;
             newInfo.VelocityZ = velocityZEst;
 
-            newInfo.Lateral = TelemetryUtilities.MS2ToGee((lateralFilter.Add(lateralEst) + boostSpeed));
-            newInfo.Vertical = TelemetryUtilities.MS2ToGee((verticalFilter.Add(verticalEst) + boostSpeed));
+            newInfo.Lateral = TelemetryUtilities.MS2ToGee((lateralFilter.Add(lateralEst) + shieldShake));
+            newInfo.Vertical = TelemetryUtilities.MS2ToGee((verticalFilter.Add(verticalEst) + shieldShake));
 
             if (launchTunnel) {
               double deltaMag = Math.Abs(Vector3D.Subtract(new Vector3D(startXPos, startYPos, 0), new Vector3D(newInfo.PositionX, newInfo.PositionY, 0)).Length);
@@ -312,7 +312,7 @@ namespace EVE {
               // After the tunnel, each frame's weight is moved toward 0.7 through liveFilter.
               // Longitudinal therefore eases back in instead of jumping.
               longitudinalFilter.SetWeight(liveFilter.Add(0.7));
-              newInfo.Longitudinal = TelemetryUtilities.MS2ToGee((longitudinalFilter.Add(longitudinalEst) + boostSpeed));
+              newInfo.Longitudinal = TelemetryUtilities.MS2ToGee((longitudinalFilter.Add(longitudinalEst) + shieldShake));
             }
             {
               Vector3D spin = new Vector3D(carInfo.spnX, carInfo.spnY, carInfo.spnZ);
