@@ -42,7 +42,7 @@ namespace Gravel
         {
             None
         };
-        GameVersion mGameVersion = 0;
+        GameVersion mGameVersion = GameVersion.None;
 
         private RTCarInfo carInfo = new RTCarInfo();
         public Options Options;
@@ -114,9 +114,7 @@ namespace Gravel
                         if (ptr1 > 0)
                         {
                             long ptr2 = ptr1 + p.Length + 4;
-                            long pointer_offset = ptr2 + ProcessMemory.GetInt(ptr2 - 4);
-
-                            pointer = pointer_offset;
+                            pointer = ptr2 + ProcessMemory.GetInt(ptr2 - 4);
                             result = 0;
                             pointerLocked = true;
                         }
@@ -128,8 +126,7 @@ namespace Gravel
                             var ptr1 = ProcessMemory.GetLong(pointer);
                             var ptr2 = ProcessMemory.GetLong(ptr1 + 0x008);
                             var ptr3 = ProcessMemory.GetLong(ptr2 + 0x018);
-                            var res = ProcessMemory.GetLong(ptr3 + 0x038);
-                            result = res;
+                            result = ProcessMemory.GetLong(ptr3 + 0x038);
 
                             ptrSearch = String.Empty;
                             ptrSearch += "Main Pointer: " + pointer.ToString("X")  + Environment.NewLine;
