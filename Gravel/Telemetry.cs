@@ -108,12 +108,12 @@ namespace Gravel
 
                     if (!pointerLocked)
                     {
-                        byte[] p = { 0x48, 0x8D, 0x54, 0x24, 0x58, 0x33, 0xFF, 0x48, 0x8D, 0x0D };
+                        byte[] pattern = { 0x48, 0x8D, 0x54, 0x24, 0x58, 0x33, 0xFF, 0x48, 0x8D, 0x0D };
 
-                        long ptr1 = ProcessMemory.FindKey(p, -1, -1, -1);
+                        long ptr1 = ProcessMemory.FindKey(pattern, -1, -1, -1);
                         if (ptr1 > 0)
                         {
-                            long ptr2 = ptr1 + p.Length + 4;
+                            long ptr2 = ptr1 + pattern.Length + 4;
                             pointer = ptr2 + ProcessMemory.GetInt(ptr2 - 4);
                             result = 0;
                             pointerLocked = true;
@@ -177,12 +177,12 @@ namespace Gravel
                         // Rot X Y Z
                         ProcessMath.Quaternionf wRqPlayerQuat = new ProcessMath.Quaternionf();
                         wRqPlayerQuat = ProcessMemory.Get<ProcessMath.Quaternionf>(ptr5 + 0x4F0);
-                        ProcessMath.Vector3f ang_in_deg = new ProcessMath.Vector3f();
-                        ProcessMath.quaternion2Euler(wRqPlayerQuat, ref ang_in_deg, ProcessMath.RotSeq.xyz);
+                        ProcessMath.Vector3f eulerAngles = new ProcessMath.Vector3f();
+                        ProcessMath.quaternion2Euler(wRqPlayerQuat, ref eulerAngles, ProcessMath.RotSeq.xyz);
 
-                        newInfo.Roll = - ang_in_deg.Y;
-                        newInfo.Pitch = - ang_in_deg.X;
-                        newInfo.Yaw = -ang_in_deg.Z;
+                        newInfo.Roll = - eulerAngles.Y;
+                        newInfo.Pitch = - eulerAngles.X;
+                        newInfo.Yaw = -eulerAngles.Z;
 
                         // PosX Y Z
                         ProcessMath.Vector3f wPlayerPos = new ProcessMath.Vector3f();
