@@ -168,15 +168,13 @@ namespace NFSUG2
             {
               var temp1 = ProcessMemory.GetUInt(pointerMain);
               var temp2 = ProcessMemory.GetUInt(temp1 + 52);
-              var temp3 = ProcessMemory.GetUInt(temp2);
 
-              this.result = temp3;
+              this.result = ProcessMemory.GetUInt(temp2);
               this.resultInfo1 = temp1;
 
               var temp4 = ProcessMemory.GetUInt(pointerRPM);
-              var temp5 = ProcessMemory.GetUInt(temp4);
 
-              this.resultInfo2 = temp5;
+              this.resultInfo2 = ProcessMemory.GetUInt(temp4);
 
               ptrSearch = string.Empty;
 
