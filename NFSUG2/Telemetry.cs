@@ -144,18 +144,18 @@ namespace NFSUG2
             // InfoPointer
             string rpmFind = "75 25 8D 85 C4 00 00 00 50 68";
 
-            var ptrGEarth = ProcessMemory.FindKey(patFind, -1L, -1, -1);
-            var ptrGEarth2 = ProcessMemory.FindKey(rpmFind, -1L, -1, -1);
+            var ptrMain = ProcessMemory.FindKey(patFind, -1L, -1, -1);
+            var ptrRPM = ProcessMemory.FindKey(rpmFind, -1L, -1, -1);
 
-            if (ptrGEarth > 0)
+            if (ptrMain > 0)
             {
-              long addrHex = ptrGEarth + ProcessMemory.HexLen(patFind);
+              long addrHex = ptrMain + ProcessMemory.HexLen(patFind);
 
               this.pointerMain = ProcessMemory.GetInt(addrHex);
 
-              if (ptrGEarth2 > 0)
+              if (ptrRPM > 0)
               {
-                long addrHex2 = ptrGEarth2 + ProcessMemory.HexLen(rpmFind);
+                long addrHex2 = ptrRPM + ProcessMemory.HexLen(rpmFind);
                 this.pointerRPM = ProcessMemory.GetInt(addrHex2);
 
                 pointerLocked = true;
@@ -166,15 +166,15 @@ namespace NFSUG2
           {
             if (resultWatch.Elapsed.TotalSeconds > 5.0)
             {
-              var temp1 = ProcessMemory.GetUInt(pointerMain);
-              var temp2 = ProcessMemory.GetUInt(temp1 + 52);
+              var info1 = ProcessMemory.GetUInt(pointerMain);
+              var resultPointer = ProcessMemory.GetUInt(info1 + 52);
 
-              this.result = ProcessMemory.GetUInt(temp2);
-              this.resultInfo1 = temp1;
+              this.result = ProcessMemory.GetUInt(resultPointer);
+              this.resultInfo1 = info1;
 
-              var temp4 = ProcessMemory.GetUInt(pointerRPM);
+              var info2Pointer = ProcessMemory.GetUInt(pointerRPM);
 
-              this.resultInfo2 = ProcessMemory.GetUInt(temp4);
+              this.resultInfo2 = ProcessMemory.GetUInt(info2Pointer);
 
               ptrSearch = string.Empty;
 
