@@ -159,7 +159,7 @@ namespace JC3
             {
               if (Options != null) Options.UpdateData(strDebug);
 
-              newInfo.IsOnTrack = (byte)(0);
+              newInfo.IsOnTrack = 0;
 
               return;
             }
@@ -168,7 +168,7 @@ namespace JC3
               strDebug += ptrSearch;
             }
 
-            long sessionPtr = result + (8608); // tick time
+            long sessionPtr = result + 8608; // tick time
             double sessionTime = ProcessMemory.GetFloat(sessionPtr, false);
 
             Boolean isOnTrack = true;
@@ -195,7 +195,7 @@ namespace JC3
             //
             // car info
             //
-            long carInfoPtr = result + (808); // Car Matrix    
+            long carInfoPtr = result + 808; // Car Matrix    
             mCarInfo = ProcessMemory.Get<RTCarInfo>(carInfoPtr);
 
 
@@ -207,7 +207,7 @@ namespace JC3
             newInfo.PositionY = mCarInfo.Matrix.m43;
             newInfo.PositionZ = mCarInfo.Matrix.m42;
 
-            long physInfoPtr = result + (1260); // Physics
+            long physInfoPtr = result + 1260; // Physics
             Vector3f vAccel = new Vector3f();
 
             mPhysInfo = ProcessMemory.Get<RTPhysInfo>(physInfoPtr);
@@ -222,20 +222,20 @@ namespace JC3
 
 
 
-            Vector3D vVecA = new Vector3D(
+            Vector3D carAccel = new Vector3D(
                 mCarInfo.Matrix.m11 * mPhysInfo.Accel.X + mCarInfo.Matrix.m12 * mPhysInfo.Accel.Y + mCarInfo.Matrix.m13 * mPhysInfo.Accel.Z,
                 mCarInfo.Matrix.m21 * mPhysInfo.Accel.X + mCarInfo.Matrix.m22 * mPhysInfo.Accel.Y + mCarInfo.Matrix.m23 * mPhysInfo.Accel.Z,
                 mCarInfo.Matrix.m31 * mPhysInfo.Accel.X + mCarInfo.Matrix.m32 * mPhysInfo.Accel.Y + mCarInfo.Matrix.m33 * mPhysInfo.Accel.Z
                 );
 
-            newInfo.Lateral = -TelemetryUtilities.MS2ToGee(vVecA.X);
-            newInfo.Longitudinal = -TelemetryUtilities.MS2ToGee(vVecA.Z);
-            newInfo.Vertical = TelemetryUtilities.MS2ToGee(vVecA.Y);
+            newInfo.Lateral = -TelemetryUtilities.MS2ToGee(carAccel.X);
+            newInfo.Longitudinal = -TelemetryUtilities.MS2ToGee(carAccel.Z);
+            newInfo.Vertical = TelemetryUtilities.MS2ToGee(carAccel.Y);
           }
         }
         catch (Exception)
         {
-          newInfo.IsOnTrack = (byte)(0);
+          newInfo.IsOnTrack = 0;
         }
       }
       else
@@ -250,7 +250,7 @@ namespace JC3
 
         pointerLocked = false;
         newInfo.Reset();
-        newInfo.IsOnTrack = (Byte)(0);
+        newInfo.IsOnTrack = 0;
       }
 
       if (Options != null) Options.UpdateData(strDebug);
