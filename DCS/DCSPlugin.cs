@@ -44,8 +44,8 @@ namespace DCS
 
         Telemetry mTelemetry;
 
-         public PlatformCommon.TelemetryInfo NewInfo { get { return Info; } }
-         public PlatformCommon.TelemetryInfo Info { get { return mTelemetry.Info; } }
+        public PlatformCommon.TelemetryInfo NewInfo { get { return Info; } }
+        public PlatformCommon.TelemetryInfo Info { get { return mTelemetry.Info; } }
 
         public bool IsInitialized { get { return mTelemetry.IsInitialized; } }
 

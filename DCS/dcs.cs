@@ -261,7 +261,7 @@ namespace DCS
                     // count.
                     mInfo.SlipAngle = 0;
 
-                    mInfo.IsOnTrack = (int)1;
+                    mInfo.IsOnTrack = 1;
 
                     // Reset the detection watch we use to figure out if the process is closed
                     mWatch.Restart();
@@ -273,7 +273,7 @@ namespace DCS
                     // data clears IsOnTrack.
                     if (mWatch.Elapsed > TimeSpan.FromSeconds(1))
                     {
-                        mInfo.IsOnTrack = (byte)0;
+                        mInfo.IsOnTrack = 0;
                     }
                 }
 
@@ -281,7 +281,7 @@ namespace DCS
             catch (Exception)
             {
                 // Mark the telemetry stream as not running
-                mInfo.IsOnTrack = (int)0;
+                mInfo.IsOnTrack = 0;
                 mIsInitialized = false;
             }
         }
