@@ -219,18 +219,18 @@ namespace DCS
                             System.Windows.Media.Media3D.Transform3DGroup m_ridingDevice = new System.Windows.Media.Media3D.Transform3DGroup();
                             // The angles go through ToDegrees because AxisAngleRotation3D takes
                             // degrees. Bank turns about X, yaw about Y and pitch about Z.
-                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dYaw = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(1, 0, 0), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.bank));
-                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dPitch = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(0, 1, 0), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.yaw));
-                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dRoll = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(0, 0, 1), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.pitch));
-                            System.Windows.Media.Media3D.Vector3D backLeftPosition = new System.Windows.Media.Media3D.Vector3D(0, -1, 0);
+                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dBank = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(1, 0, 0), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.bank));
+                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dYaw = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(0, 1, 0), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.yaw));
+                            System.Windows.Media.Media3D.AxisAngleRotation3D axisanglerotation3dPitch = new System.Windows.Media.Media3D.AxisAngleRotation3D(new System.Windows.Media.Media3D.Vector3D(0, 0, 1), PlatformCommon.TelemetryUtilities.RadToDeg(mCarInfo.pitch));
+                            System.Windows.Media.Media3D.Vector3D gravityVector = new System.Windows.Media.Media3D.Vector3D(0, -1, 0);
                             m_ridingDevice.Children.Clear();
                             // Children apply in order, so the composed matrix's offset is the
                             // point (0,-1,0) carried through the three rotations. With all angles
                             // zero the offset is (0,-1,0), and Vertical becomes acc_y - 1.
-                            m_ridingDevice.Children.Add(new System.Windows.Media.Media3D.TranslateTransform3D(backLeftPosition));
+                            m_ridingDevice.Children.Add(new System.Windows.Media.Media3D.TranslateTransform3D(gravityVector));
+                            m_ridingDevice.Children.Add(new System.Windows.Media.Media3D.RotateTransform3D(axisanglerotation3dBank));
                             m_ridingDevice.Children.Add(new System.Windows.Media.Media3D.RotateTransform3D(axisanglerotation3dYaw));
                             m_ridingDevice.Children.Add(new System.Windows.Media.Media3D.RotateTransform3D(axisanglerotation3dPitch));
-                            m_ridingDevice.Children.Add(new System.Windows.Media.Media3D.RotateTransform3D(axisanglerotation3dRoll));
 
                             // Position
                             mInfo.PositionX = mCarInfo.pos_z;
