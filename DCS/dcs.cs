@@ -141,74 +141,74 @@ namespace DCS
                         // Empty fields are dropped, so a packet such as "1,,2" shifts the later
                         // values and fails the count check below.
                         strArr = msg.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
-                        double counter;
+                        double value;
 
                         // Only packets with exactly 20 fields are used. Others are ignored, but
                         // they still reach the IsOnTrack and watch reset after this block. Parsing
                         // uses the invariant number format, with a dot as the decimal mark.
                         if (strArr != null && strArr.Count() == 20)
                         {
-                            if (Double.TryParse(strArr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.time = counter;
+                            if (Double.TryParse(strArr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.time = value;
 
-                            if (Double.TryParse(strArr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.altRad = counter;
+                            if (Double.TryParse(strArr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.altRad = value;
 
-                            if (Double.TryParse(strArr[2], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.altBar = counter;
+                            if (Double.TryParse(strArr[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.altBar = value;
 
-                            if (Double.TryParse(strArr[3], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.pos_x = counter;
+                            if (Double.TryParse(strArr[3], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.pos_x = value;
 
-                            if (Double.TryParse(strArr[4], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.pos_y = counter;
+                            if (Double.TryParse(strArr[4], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.pos_y = value;
 
-                            if (Double.TryParse(strArr[5], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.pos_z = counter;
+                            if (Double.TryParse(strArr[5], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.pos_z = value;
 
-                            if (Double.TryParse(strArr[6], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.pitch = counter;
+                            if (Double.TryParse(strArr[6], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.pitch = value;
 
-                            if (Double.TryParse(strArr[7], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.bank = counter;
+                            if (Double.TryParse(strArr[7], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.bank = value;
 
                             // Shifts yaw by π before it is negated for mInfo.Yaw. An incoming 3π/2
                             // is stored as π/2 and reported as -π/2.
-                            if (Double.TryParse(strArr[8], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.yaw = counter - Math.PI;
+                            if (Double.TryParse(strArr[8], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.yaw = value - Math.PI;
 
-                            if (Double.TryParse(strArr[9], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.acc_x = counter;
+                            if (Double.TryParse(strArr[9], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.acc_x = value;
 
-                            if (Double.TryParse(strArr[10], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.acc_y = counter;
+                            if (Double.TryParse(strArr[10], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.acc_y = value;
 
-                            if (Double.TryParse(strArr[11], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.acc_z = counter;
+                            if (Double.TryParse(strArr[11], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.acc_z = value;
 
-                            if (Double.TryParse(strArr[12], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.vel_x = counter;
+                            if (Double.TryParse(strArr[12], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.vel_x = value;
 
-                            if (Double.TryParse(strArr[13], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.vel_y = counter;
+                            if (Double.TryParse(strArr[13], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.vel_y = value;
 
-                            if (Double.TryParse(strArr[14], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.vel_z = counter;
+                            if (Double.TryParse(strArr[14], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.vel_z = value;
 
-                            if (Double.TryParse(strArr[15], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.spin_x = counter;
+                            if (Double.TryParse(strArr[15], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.spin_x = value;
 
-                            if (Double.TryParse(strArr[16], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.spin_y = counter;
+                            if (Double.TryParse(strArr[16], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.spin_y = value;
 
-                            if (Double.TryParse(strArr[17], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.spin_z = counter;
+                            if (Double.TryParse(strArr[17], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.spin_z = value;
 
-                            if (Double.TryParse(strArr[18], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.altVel = counter;
+                            if (Double.TryParse(strArr[18], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.altVel = value;
 
-                            if (Double.TryParse(strArr[19], NumberStyles.Float, CultureInfo.InvariantCulture, out counter))
-                                mCarInfo.trueairspeed = counter;
+                            if (Double.TryParse(strArr[19], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                                mCarInfo.trueairspeed = value;
 
                             // Rotation
                             mInfo.Pitch = mCarInfo.pitch; // left to right axis should be Pitch
