@@ -148,9 +148,7 @@ namespace CityCarDriving
                         if (resultWatch.Elapsed.TotalSeconds > 5.0)
                         {
                             var tempPtr = ProcessMemory.GetUInt(pointer);
-                            var tempVal = ProcessMemory.GetUInt(tempPtr + 0xF0);
-
-                            result = tempVal;
+                            result = ProcessMemory.GetUInt(tempPtr + 0xF0);
                             resultTime = tempPtr;
                             resultEngine = ProcessMemory.GetUInt(tempPtr + 0x1B4);
 
@@ -199,7 +197,6 @@ namespace CityCarDriving
                         if (sessionTimeInterval <= 0.0)
                             return;
 
-                        long addr = result + 0xF0;
                         mCarInfo = ProcessMemory.Get<RTCarInfo>(result + 0xF0);
 
                         // Orientation
