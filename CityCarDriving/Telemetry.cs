@@ -230,13 +230,13 @@ namespace CityCarDriving
 
 
                         // G-Forces
-                        Vector3D lastSpeed = (mCarInfo.Vel.ToVector3D() - lastSpd) / sessionTimeInterval;
+                        Vector3D acceleration = (mCarInfo.Vel.ToVector3D() - lastSpd) / sessionTimeInterval;
                         lastSpd = mCarInfo.Vel.ToVector3D();
                         Quaternion q = mCarInfo.Quat2.ToQuaternion();
                         q.Invert();
                         Matrix3D M = new Matrix3D();
                         M.Rotate(q);
-                        Vector3D accel = M.Transform(lastSpeed);
+                        Vector3D accel = M.Transform(acceleration);
 
                         newInfo.Lateral = -TelemetryUtilities.MS2ToGee(accel.X);
                         newInfo.Longitudinal = -TelemetryUtilities.MS2ToGee(accel.Z);
