@@ -121,13 +121,12 @@ namespace NFSHeat
 					}
 					else
 					{
-						if (resultWatch.Elapsed.TotalSeconds > Convert.ToDouble(5))
+						if (resultWatch.Elapsed.TotalSeconds > 5.0)
 						{
 							var Base = ProcessMemory.GetLong(physPointer);
 							var Offset1 = ProcessMemory.GetLong(Base + 0x28);
 							var Offset2 = ProcessMemory.GetLong(Offset1 + 24) + 0x30;
-							var Offset3 = ProcessMemory.GetLong(Offset2);
-							physResult = Offset3;
+							physResult = ProcessMemory.GetLong(Offset2);
 							ptrSearch = string.Empty;
 							ptrSearch += "Main Pointer: " + physPointer.ToString("X") + Environment.NewLine;
 							resultWatch.Restart();
@@ -223,7 +222,7 @@ namespace NFSHeat
 				debugString += "Process: Not Found" + Environment.NewLine;
 
 				// find the game process
-				if (findWatch.Elapsed.TotalSeconds > Convert.ToDouble(1))
+				if (findWatch.Elapsed.TotalSeconds > 1)
 				{
 					ProcessMemory.Find(_module.ProcessName);
 					findWatch.Restart();
