@@ -142,12 +142,12 @@ namespace NFSHeat
 						debugString += ptrSearch;
 
 						var sessionTime = ProcessMemory.GetFloat(physResult + 0xD30, false);
-						bool boolOnTrack1 = true;
+						bool isRunning = true;
 						if (sessionTime == this.sessionTimeLast)
 						{
 							if (this.sessionWatch.Elapsed.TotalSeconds > 1)
 							{
-								boolOnTrack1 = false;
+								isRunning = false;
 							}
 						}
 						else
@@ -155,7 +155,7 @@ namespace NFSHeat
 							this.sessionWatch.Restart();
 						}
 						bool boolOnTrack2 = true;
-						newInfo.IsOnTrack = Convert.ToByte(boolOnTrack1 && boolOnTrack2);
+						newInfo.IsOnTrack = Convert.ToByte(isRunning && boolOnTrack2);
 
 						var deltaTime = sessionTime - this.sessionTimeLast;
 						this.sessionTimeLast = sessionTime;
@@ -187,11 +187,11 @@ namespace NFSHeat
 						Vector3D addedVelocity = (velocity.ToVector3D() - lastSpd) / deltaTime;
 						lastSpd = velocity.ToVector3D();
 
-						Vector3D gravityAcceleration = matrixSimpleTransform(YPR.ToMatrix3D(), addedVelocity);
+						Vector3D localAcceleration = matrixSimpleTransform(YPR.ToMatrix3D(), addedVelocity);
 
-						newInfo.Lateral = TelemetryUtilities.MS2ToGee(gravityAcceleration.X);
-						newInfo.Longitudinal = TelemetryUtilities.MS2ToGee(gravityAcceleration.Z);
-						newInfo.Vertical = TelemetryUtilities.MS2ToGee(gravityAcceleration.Y);
+						newInfo.Lateral = TelemetryUtilities.MS2ToGee(localAcceleration.X);
+						newInfo.Longitudinal = TelemetryUtilities.MS2ToGee(localAcceleration.Z);
+						newInfo.Vertical = TelemetryUtilities.MS2ToGee(localAcceleration.Y);
 
 						// datatable [car_vars]
 						newInfo.WheelSpeedFL = ProcessMemory.GetFloat(physResult + 0xA00, false);
