@@ -10,7 +10,7 @@ namespace WAVEGEN
     [DesignTimeVisible(false)]
     public class Options : UserControl
     {
-        private double frequency = 31;
+        private double period = 31;
         private int mMagnitude = 50;
         private int mSignalType;
         private bool mPlaying;
@@ -41,11 +41,11 @@ namespace WAVEGEN
         private CheckBox checkBox7;
         private CheckBox checkBox8;
 
-        public double Frequency
+        public double Period
         {
             get
             {
-                return frequency;
+                return period;
             }
         }
 
@@ -141,7 +141,7 @@ namespace WAVEGEN
 
         private void trackBar1_ValueChanged(object sender, EventArgs e)
         {
-            frequency = trackBar1.Value;
+            period = trackBar1.Value;
         }
 
         private void button1_Click(object sender, EventArgs e)
@@ -166,8 +166,8 @@ namespace WAVEGEN
 
         private void updateFrequency()
         {
-            frequency = Filter.NonLinearScale(Math.Abs(trackBar1.Maximum - trackBar1.Value), Math.Abs(trackBar1.Maximum - trackBar1.Minimum), -47, 0, 0) + trackBar1.Minimum;
-            label1.Text = "Frequency: " + ((1000 / frequency)).ToString("0.00") + "Hz";
+            period = Filter.NonLinearScale(Math.Abs(trackBar1.Maximum - trackBar1.Value), Math.Abs(trackBar1.Maximum - trackBar1.Minimum), -47, 0, 0) + trackBar1.Minimum;
+            label1.Text = "Frequency: " + ((1000 / period)).ToString("0.00") + "Hz";
         }
 
         private void trackBar1_Scroll(object sender, EventArgs e)

@@ -67,7 +67,7 @@ namespace WAVEGEN
             {
                 ms += 1;
                 double time = ms;
-                double freq = 1 / (Options.Frequency * .001);
+                double freq = 1 / (Options.Period * .001);
                 double mag = Options.Magnitude;
                 SignalGenerator.EffectType type = (SignalGenerator.EffectType)Options.SignalType;
                 if (Options.IsPlaying)
