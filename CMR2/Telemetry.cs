@@ -191,8 +191,7 @@ namespace CMR2
                     {
                         if (resultWatch.Elapsed.TotalSeconds > 5.0d)
                         {
-                            long directResult = ProcessMemory.GetUInt(pointer);
-                            this.result = directResult;
+                            this.result = ProcessMemory.GetUInt(pointer);
 
                             resultTime = timePointer;
                             strResult = string.Empty;
@@ -257,9 +256,7 @@ namespace CMR2
                         carData = ProcessMemory.Get<RTCarData>(cd1Offset);
 
                         cd1Offset = result + 0x2D0;
-                        Vector3i v4 = new Vector3i();
-
-                        v4 = ProcessMemory.Get<Vector3i>(cd1Offset);
+                        Vector3i v4 = ProcessMemory.Get<Vector3i>(cd1Offset);
 
                         // this is the matrix
                         cd1Offset = result + 0x360;
