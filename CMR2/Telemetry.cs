@@ -152,19 +152,19 @@ namespace CMR2
         public void PollData()
         {
             int deltaMS = 0;
-            string strT = string.Empty;
+            string debugString = string.Empty;
 
             if (ProcessMemory.IsRunning)
             {
-                strT += "Process: Found" + Environment.NewLine;
+                debugString += "Process: Found" + Environment.NewLine;
                 
                 try
                 {
                     double interval = deltaWatch.Elapsed.TotalSeconds - watchTimeLast;
                     watchTimeLast = deltaWatch.Elapsed.TotalSeconds;
 
-                    strT += "Game Version: " + gameVersion.ToString() + Environment.NewLine;
-                    strT += "Pointer Locked: " + pointerLocked.ToString() +  Environment.NewLine;
+                    debugString += "Game Version: " + gameVersion.ToString() + Environment.NewLine;
+                    debugString += "Pointer Locked: " + pointerLocked.ToString() +  Environment.NewLine;
 
                     if (!pointerLocked)
                     {
@@ -200,13 +200,13 @@ namespace CMR2
                             resultWatch.Restart();
                         }
 
-                        strT += strResult;
+                        debugString += strResult;
 
                         if (result == 0)
                         {
                             if (this.Options != null)
                             {
-                                this.Options.UpdateData(strT);
+                                this.Options.UpdateData(debugString);
                             }
 
                             newInfo.IsOnTrack = 0;
@@ -246,7 +246,7 @@ namespace CMR2
                         {
                             if (this.Options != null)
                             {
-                                this.Options.UpdateData(strT);
+                                this.Options.UpdateData(debugString);
                             }
 
                             return;
@@ -256,7 +256,7 @@ namespace CMR2
                         carData = ProcessMemory.Get<RTCarData>(cd1Offset);
 
                         cd1Offset = result + 0x2D0;
-                        Vector3i v4 = ProcessMemory.Get<Vector3i>(cd1Offset);
+                        Vector3i rawPos = ProcessMemory.Get<Vector3i>(cd1Offset);
 
                         // this is the matrix
                         cd1Offset = result + 0x360;
@@ -268,7 +268,7 @@ namespace CMR2
                         Matrix3x3f mat2;
 
                         mat2 = carData2.Mat.ToMatrix3x3f(1.0f / (1 << 16));
-                        Vector3D pos = v4.ToVector3D((1.0f / (1 << 18)));
+                        Vector3D pos = rawPos.ToVector3D((1.0f / (1 << 18)));
                         newInfo.PositionX = pos.X;
                         newInfo.PositionY = pos.Z;
                         newInfo.PositionZ = pos.Y;
@@ -349,11 +349,11 @@ namespace CMR2
                         byte throttle = ProcessMemory.GetByte(this.result + 0x1d2);
                         byte brake = ProcessMemory.GetByte(this.result + 0x1d3);
 
-                        double scub = (1.0d / 63.0d);
+                        double inputScale = (1.0d / 63.0d);
 
-                        newInfo.Steering = -steer * scub + (steer2 * scub);
-                        newInfo.Throttle = throttle * scub;
-                        newInfo.Brake = brake * scub;
+                        newInfo.Steering = -steer * inputScale + (steer2 * inputScale);
+                        newInfo.Throttle = throttle * inputScale;
+                        newInfo.Brake = brake * inputScale;
                     }
                 }
                 catch (Exception)
@@ -363,7 +363,7 @@ namespace CMR2
             }
             else
             {
-                strT += "Process: Not Found" + Environment.NewLine;
+                debugString += "Process: Not Found" + Environment.NewLine;
 
                 if (findWatch.Elapsed.TotalSeconds > 1.0d)
                 {
@@ -378,7 +378,7 @@ namespace CMR2
 
             if (this.Options != null)
             {
-                this.Options.UpdateData(strT);
+                this.Options.UpdateData(debugString);
             }
         }
 
