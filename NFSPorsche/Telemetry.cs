@@ -92,8 +92,7 @@ namespace NFSPorsche {
                     }
                     else {
                         if (resultWatch.Elapsed.TotalSeconds > 5) {
-                            long res = ProcessMemory.GetUInt(pointer + 4);
-                            result = res;
+                            result = ProcessMemory.GetUInt(pointer + 4);
                             ptrSearch = string.Empty;
                             ptrSearch += "Main Pointer: " + pointer.ToString("X") + Environment.NewLine;
                             resultWatch.Restart();
@@ -130,11 +129,9 @@ namespace NFSPorsche {
                         long fOffset = result + 0x330;
                         carInfo = ProcessMemory.Get<RTCarInfo>(fOffset);
 
-                        ProcessMath.Vector3f accel = new ProcessMath.Vector3f();
-
                         long aOffset = result + 0xD40;
 
-                        accel = ProcessMemory.Get<ProcessMath.Vector3f>(aOffset);
+                        ProcessMath.Vector3f accel = ProcessMemory.Get<ProcessMath.Vector3f>(aOffset);
 
                         newInfo.Yaw = -System.Math.Atan2(carInfo.Matrix.m11, carInfo.Matrix.m13);
                         newInfo.Roll = -System.Math.Atan2(carInfo.Matrix.m12, System.Math.Sqrt(carInfo.Matrix.m11 * carInfo.Matrix.m11 + carInfo.Matrix.m13 * carInfo.Matrix.m13));
