@@ -82,10 +82,10 @@ namespace NFSPorsche {
 
                     if (!pointerLocked) {
                         string needle = "39 3D ? ? ? ? 75 0D 39 B8 C0 10 00 00 75 05";
-                        long result = ProcessMemory.FindKey(needle, -1, -1, -1);
+                        long needleAddress = ProcessMemory.FindKey(needle, -1, -1, -1);
 
-                        if (result > 0) {
-                            long pos = result + 6;
+                        if (needleAddress > 0) {
+                            long pos = needleAddress + 6;
                             this.pointer = ProcessMemory.GetInt(pos - 4);
                             this.pointerLocked = true;
                         }
