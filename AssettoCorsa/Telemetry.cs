@@ -125,7 +125,6 @@ namespace AssettoCorsa
             using (System.IO.MemoryStream memStream = new System.IO.MemoryStream())
             {
                 formatter.Serialize(memStream, source);
-                int num_bytes = (int)memStream.Length;
                 return memStream.ToArray();
             }
         }
