@@ -163,14 +163,13 @@ namespace AssettoCorsa
                     // Count the size of the incoming data structure.
                     size = System.Runtime.InteropServices.Marshal.SizeOf(mCarInfo);
 
-                    IntPtr ptr = new IntPtr();
                     byte[] aux = new byte[size];
 
                     // Read the binary data from the allocated shared memory
                     mFileMapView.ReadArray(0, aux, 0, size);
 
                     // Allocate memory for the incoming struct and copy the bytes into it
-                    ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
+                    IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
                     System.Runtime.InteropServices.Marshal.Copy(aux, 0, ptr, size);
 
                     // Assign the read struct over the current one.
