@@ -134,13 +134,12 @@ namespace DCS
                         // holds the bound endpoint after the first packet.
                         byte[] data = mUDPClient.Receive(ref mEndPoint);
                         string msg = Encoding.ASCII.GetString(data);
-                        String[] strArr = null;
 
                         char[] charSeparators = new char[] { ',' };
 
                         // Empty fields are dropped, so a packet such as "1,,2" shifts the later
                         // values and fails the count check below.
-                        strArr = msg.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
+                        String[] strArr = msg.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
                         double value;
 
                         // Only packets with exactly 20 fields are used. Others are ignored, but
