@@ -265,9 +265,7 @@ namespace CMR2
                         cd1Offset = result + 0x648;
                         carData3 = ProcessMemory.Get<RTCarData3>(cd1Offset);
 
-                        Matrix3x3f mat2;
-
-                        mat2 = carData2.Mat.ToMatrix3x3f(1.0f / (1 << 16));
+                        Matrix3x3f mat2 = carData2.Mat.ToMatrix3x3f(1.0f / (1 << 16));
                         Vector3D pos = rawPos.ToVector3D((1.0f / (1 << 18)));
                         newInfo.PositionX = pos.X;
                         newInfo.PositionY = pos.Z;
