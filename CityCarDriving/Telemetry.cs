@@ -148,9 +148,7 @@ namespace CityCarDriving
                         if (resultWatch.Elapsed.TotalSeconds > 5.0)
                         {
                             var tempPtr = ProcessMemory.GetUInt(pointer);
-                            var tempVal = ProcessMemory.GetUInt(tempPtr + 0xF0);
-
-                            result = tempVal;
+                            result = ProcessMemory.GetUInt(tempPtr + 0xF0);
                             resultTime = tempPtr;
                             resultEngine = ProcessMemory.GetUInt(tempPtr + 0x1B4);
 
@@ -199,7 +197,6 @@ namespace CityCarDriving
                         if (sessionTimeInterval <= 0.0)
                             return;
 
-                        long addr = result + 0xF0;
                         mCarInfo = ProcessMemory.Get<RTCarInfo>(result + 0xF0);
 
                         // Orientation
@@ -233,13 +230,13 @@ namespace CityCarDriving
 
 
                         // G-Forces
-                        Vector3D lastSpeed = (mCarInfo.Vel.ToVector3D() - lastSpd) / sessionTimeInterval;
+                        Vector3D acceleration = (mCarInfo.Vel.ToVector3D() - lastSpd) / sessionTimeInterval;
                         lastSpd = mCarInfo.Vel.ToVector3D();
                         Quaternion q = mCarInfo.Quat2.ToQuaternion();
                         q.Invert();
                         Matrix3D M = new Matrix3D();
                         M.Rotate(q);
-                        Vector3D accel = M.Transform(lastSpeed);
+                        Vector3D accel = M.Transform(acceleration);
 
                         newInfo.Lateral = -TelemetryUtilities.MS2ToGee(accel.X);
                         newInfo.Longitudinal = -TelemetryUtilities.MS2ToGee(accel.Z);

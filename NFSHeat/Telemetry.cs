@@ -121,13 +121,12 @@ namespace NFSHeat
 					}
 					else
 					{
-						if (resultWatch.Elapsed.TotalSeconds > Convert.ToDouble(5))
+						if (resultWatch.Elapsed.TotalSeconds > 5.0)
 						{
 							var Base = ProcessMemory.GetLong(physPointer);
 							var Offset1 = ProcessMemory.GetLong(Base + 0x28);
 							var Offset2 = ProcessMemory.GetLong(Offset1 + 24) + 0x30;
-							var Offset3 = ProcessMemory.GetLong(Offset2);
-							physResult = Offset3;
+							physResult = ProcessMemory.GetLong(Offset2);
 							ptrSearch = string.Empty;
 							ptrSearch += "Main Pointer: " + physPointer.ToString("X") + Environment.NewLine;
 							resultWatch.Restart();
@@ -143,12 +142,12 @@ namespace NFSHeat
 						debugString += ptrSearch;
 
 						var sessionTime = ProcessMemory.GetFloat(physResult + 0xD30, false);
-						bool boolOnTrack1 = true;
+						bool isRunning = true;
 						if (sessionTime == this.sessionTimeLast)
 						{
 							if (this.sessionWatch.Elapsed.TotalSeconds > 1)
 							{
-								boolOnTrack1 = false;
+								isRunning = false;
 							}
 						}
 						else
@@ -156,7 +155,7 @@ namespace NFSHeat
 							this.sessionWatch.Restart();
 						}
 						bool boolOnTrack2 = true;
-						newInfo.IsOnTrack = Convert.ToByte(boolOnTrack1 && boolOnTrack2);
+						newInfo.IsOnTrack = Convert.ToByte(isRunning && boolOnTrack2);
 
 						var deltaTime = sessionTime - this.sessionTimeLast;
 						this.sessionTimeLast = sessionTime;
@@ -188,11 +187,11 @@ namespace NFSHeat
 						Vector3D addedVelocity = (velocity.ToVector3D() - lastSpd) / deltaTime;
 						lastSpd = velocity.ToVector3D();
 
-						Vector3D gravityAcceleration = matrixSimpleTransform(YPR.ToMatrix3D(), addedVelocity);
+						Vector3D localAcceleration = matrixSimpleTransform(YPR.ToMatrix3D(), addedVelocity);
 
-						newInfo.Lateral = TelemetryUtilities.MS2ToGee(gravityAcceleration.X);
-						newInfo.Longitudinal = TelemetryUtilities.MS2ToGee(gravityAcceleration.Z);
-						newInfo.Vertical = TelemetryUtilities.MS2ToGee(gravityAcceleration.Y);
+						newInfo.Lateral = TelemetryUtilities.MS2ToGee(localAcceleration.X);
+						newInfo.Longitudinal = TelemetryUtilities.MS2ToGee(localAcceleration.Z);
+						newInfo.Vertical = TelemetryUtilities.MS2ToGee(localAcceleration.Y);
 
 						// datatable [car_vars]
 						newInfo.WheelSpeedFL = ProcessMemory.GetFloat(physResult + 0xA00, false);
@@ -223,7 +222,7 @@ namespace NFSHeat
 				debugString += "Process: Not Found" + Environment.NewLine;
 
 				// find the game process
-				if (findWatch.Elapsed.TotalSeconds > Convert.ToDouble(1))
+				if (findWatch.Elapsed.TotalSeconds > 1)
 				{
 					ProcessMemory.Find(_module.ProcessName);
 					findWatch.Restart();
