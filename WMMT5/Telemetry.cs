@@ -98,7 +98,7 @@ namespace WMMT5
 				try
 				{
 					// Calculate fps
-					double fps = 1000.0f / (double)mWatch.Elapsed.TotalMilliseconds;
+					double fps = 1000.0f / mWatch.Elapsed.TotalMilliseconds;
 					mWatch.Restart();
 
 					// These addresses are offsets from the main module base, so any change to the
