@@ -124,18 +124,18 @@ namespace Piboso
                     mInfo.Steering = BitConverter.ToSingle(data, 76);
 
                     {
-                        double speedXZ = Math.Sqrt(mInfo.VelocityX * mInfo.VelocityX + mInfo.VelocityY * mInfo.VelocityY + mInfo.VelocityZ * mInfo.VelocityZ);
+                        double speed = Math.Sqrt(mInfo.VelocityX * mInfo.VelocityX + mInfo.VelocityY * mInfo.VelocityY + mInfo.VelocityZ * mInfo.VelocityZ);
                         // At zero speed these are NaN, and the test below then sets slip to 0.
-                        double vectorXnorm = mInfo.VelocityX / speedXZ;
-                        double vectorZnorm = mInfo.VelocityZ / speedXZ;
+                        double vectorXnorm = mInfo.VelocityX / speed;
+                        double vectorZnorm = mInfo.VelocityZ / speed;
                         // Slip ramps in over the first 10 units of speed, so a speed of 4 scales
                         // it by 0.4.
-                        double normelizeSlipFactor = System.Math.Min(1, speedXZ * 0.1);
+                        double normelizeSlipFactor = System.Math.Min(1, speed * 0.1);
                         double angleOffset = TelemetryUtilities.SubractRadian(Math.Atan2(vectorXnorm, vectorZnorm), mInfo.Yaw);
 
                         // Slip is reported only above speed 1 and when travel is within 90 degrees
                         // of heading, so reversing gives 0.
-                        if (speedXZ > 1 && Math.Abs(angleOffset) < Math.PI / 2)
+                        if (speed > 1 && Math.Abs(angleOffset) < Math.PI / 2)
                         {
                             mInfo.SlipAngle = angleOffset * normelizeSlipFactor;
                         }
@@ -147,8 +147,8 @@ namespace Piboso
                     }
 
                     // Any nonzero float at offset 80 counts as on track.
-                    double R250 = BitConverter.ToSingle(data, 80);
-                    if (R250 == 0)
+                    double onTrack = BitConverter.ToSingle(data, 80);
+                    if (onTrack == 0)
                     {
                         mInfo.IsOnTrack = 0;
                     }
