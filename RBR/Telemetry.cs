@@ -88,7 +88,7 @@ namespace RBR
                     //ACCELERATION
                     mInfo.Longitudinal = -(float)(-Math.Sin(mInfo.Yaw) * mCarInfo.acc_x + Math.Cos(mInfo.Yaw) * mCarInfo.acc_y) * 0.010204081f * 9.81f;
                     mInfo.Lateral = (float)(Math.Cos(mInfo.Yaw) * mCarInfo.acc_x + Math.Sin(mInfo.Yaw) * mCarInfo.acc_y) * 0.010204081f * 9.81f;
-                    mInfo.Vertical = (float)(mCarInfo.acc_z) * 0.010204081f * 9.81f;
+                    mInfo.Vertical = mCarInfo.acc_z * 0.010204081f * 9.81f;
                     //WHEELSPEED
                     mInfo.WheelSpeedFL = mCarInfo.wheelspeed_fl;
                     mInfo.WheelSpeedFR = mCarInfo.wheelspeed_fr;
