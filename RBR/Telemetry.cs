@@ -62,11 +62,11 @@ namespace RBR
 
                     // The byte count comes from the RTCarInfo layout. The bytes are copied through
                     // an unmanaged buffer because PtrToStructure needs a pointer.
-                    int s = Marshal.SizeOf(mCarInfo);
-                    byte[] data = new byte[s];
-                    mFileMapView.ReadArray(0, data, 0, s);
-                    IntPtr ptr = Marshal.AllocHGlobal(s);
-                    Marshal.Copy(data, 0, ptr, s);
+                    int size = Marshal.SizeOf(mCarInfo);
+                    byte[] data = new byte[size];
+                    mFileMapView.ReadArray(0, data, 0, size);
+                    IntPtr ptr = Marshal.AllocHGlobal(size);
+                    Marshal.Copy(data, 0, ptr, size);
                     mCarInfo = (RTCarInfo)Marshal.PtrToStructure(ptr, typeof(RTCarInfo));
                     Marshal.FreeHGlobal(ptr);
 
@@ -111,20 +111,20 @@ namespace RBR
                     mInfo.Steering = mCarInfo.steering;
 
                     //SLIP ANGLE
-                    double r4 = Math.Sqrt(mInfo.VelocityX * mInfo.VelocityX +
+                    double speed = Math.Sqrt(mInfo.VelocityX * mInfo.VelocityX +
                                       mInfo.VelocityY * mInfo.VelocityY +
                                       mInfo.VelocityZ * mInfo.VelocityZ);
-                    double r = mInfo.VelocityX / r4;
-                    double r2 = mInfo.VelocityY / r4;
+                    double normVelocityX = mInfo.VelocityX / speed;
+                    double normVelocityY = mInfo.VelocityY / speed;
 
                     // Fades slip in linearly up to speed 10. At speed 5 the angle is halved.
-                    double multi = Math.Min(1, r4 * 0.1);
-                    double d = TelemetryUtilities.SubractRadian(Math.Atan2(r, r2), -mInfo.Yaw);
-                    // At or below speed 1 the slip is zero. This also covers r4 = 0, where the
+                    double multi = Math.Min(1, speed * 0.1);
+                    double deltaRadian = TelemetryUtilities.SubractRadian(Math.Atan2(normVelocityX, normVelocityY), -mInfo.Yaw);
+                    // At or below speed 1 the slip is zero. This also covers speed = 0, where the
                     // divisions above give NaN. Angles beyond ±90°, as when reversing, also report
                     // zero.
-                    if (r4 > 1.0 && Math.Abs(d) < Math.PI / 2)
-                        mInfo.SlipAngle = d * multi;
+                    if (speed > 1.0 && Math.Abs(deltaRadian) < Math.PI / 2)
+                        mInfo.SlipAngle = deltaRadian * multi;
                     else
                         mInfo.SlipAngle = 0.0;
                     mDate = DateTime.Now;
