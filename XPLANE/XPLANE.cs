@@ -129,9 +129,9 @@ namespace XPLANE
                         switch (mDataPacket.id)
                         {
                             case 4:
-                                gload.X = (double)mDataPacket.data5;
-                                gload.Y = (double)mDataPacket.data6;
-                                gload.Z = (double)mDataPacket.data7;
+                                gload.X = mDataPacket.data5;
+                                gload.Y = mDataPacket.data6;
+                                gload.Z = mDataPacket.data7;
                                 break;
                             case 16:
                                 mInfo.SpinX = mDataPacket.data1;
@@ -153,9 +153,9 @@ namespace XPLANE
                             case 21:
                                 // VelocityY takes data6 and VelocityZ takes data5, which swaps the
                                 // fourth and fifth values of the record's velocity group.
-                                mInfo.VelocityX = (float)mDataPacket.data4;
-                                mInfo.VelocityY = (float)mDataPacket.data6;
-                                mInfo.VelocityZ = (float)mDataPacket.data5;
+                                mInfo.VelocityX = mDataPacket.data4;
+                                mInfo.VelocityY = mDataPacket.data6;
+                                mInfo.VelocityZ = mDataPacket.data5;
                                 break;
                             default:
                                 break;
@@ -166,10 +166,10 @@ namespace XPLANE
                     // translation offset on each axis. That offset is added to the matching g-load
                     // component to give a gravity-like cue.
                     Transform3DGroup transform = new Transform3DGroup();
-                    transform.Children.Add(new TranslateTransform3D(new Vector3D(-(double)1, (double)0, (double)0)));
-                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D((double)1, (double)0, (double)0), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Yaw) }));
-                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(0, (double)1, 0), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Roll) }));
-                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(0, 0, (double)1), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Pitch) }));
+                    transform.Children.Add(new TranslateTransform3D(new Vector3D(-1, 0, 0)));
+                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(1, 0, 0), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Yaw) }));
+                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(0, 1, 0), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Roll) }));
+                    transform.Children.Add(new RotateTransform3D(new AxisAngleRotation3D { Axis = new Vector3D(0, 0, 1), Angle = PlatformCommon.TelemetryUtilities.RadToDeg(mInfo.Pitch) }));
                     // The lateral cue uses negated gload.Z, while longitudinal uses Y and vertical
                     // uses X unchanged.
                     mInfo.Lateral = -gload.Z + transform.Value.OffsetZ;
