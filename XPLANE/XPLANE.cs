@@ -105,7 +105,7 @@ namespace XPLANE
             {
                 if (mUDPClient.Available > 0)
                 {
-                    IntPtr myIntPtr;
+                    IntPtr recordPtr;
 
                     Byte[] receiveBytes = mUDPClient.Receive(ref mEndPoint);
 
@@ -114,17 +114,17 @@ namespace XPLANE
                     // read at offsets 5 and 41.
                     for (int i = 5; i < receiveBytes.Length; i += 36)
                     {
-                        myIntPtr = Marshal.AllocHGlobal(36);
+                        recordPtr = Marshal.AllocHGlobal(36);
 
                         // Marshal.Copy throws if fewer than 36 bytes remain after offset i, so a
                         // truncated final record lands in the catch below and stops the module.
-                        Marshal.Copy(receiveBytes, i, myIntPtr, 36);
+                        Marshal.Copy(receiveBytes, i, recordPtr, 36);
 
                         // Sequential layout makes the struct 36 bytes, matching the record stride,
                         // so each field lines up with its slot in the record.
-                        mDataPacket = (DATAPACKET)Marshal.PtrToStructure(myIntPtr, typeof(DATAPACKET));
+                        mDataPacket = (DATAPACKET)Marshal.PtrToStructure(recordPtr, typeof(DATAPACKET));
 
-                        Marshal.FreeHGlobal(myIntPtr);
+                        Marshal.FreeHGlobal(recordPtr);
 
                         switch (mDataPacket.id)
                         {
