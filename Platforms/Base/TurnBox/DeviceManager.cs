@@ -249,8 +249,7 @@ namespace Platforms.Base.TurnBox
 
             if (sendRequest)
             {
-                byte[] dummy = { };
-                SetConfig(ConfigType.CONFIG_POLL, dummy);
+                SetConfig(ConfigType.CONFIG_POLL, new byte[] { });
             }
 
             // Read blocks for up to 10 seconds, so callers waiting on this wait that long when the
@@ -274,7 +273,7 @@ namespace Platforms.Base.TurnBox
             byte[] outBuffer = new byte[size];
 
             // format as HID packet
-            outBuffer[0] = 90;
+            outBuffer[0] = (byte)ReportType.REPORT_SETCONFIG;
             outBuffer[1] = (byte)type;
             // Copies at most size - 2 bytes, since bytes 0 and 1 hold the marker and type. With a
             // 65-byte report, a 100-byte configdata is cut to 63 bytes and a shorter one is
@@ -300,7 +299,7 @@ namespace Platforms.Base.TurnBox
             byte[] outBuffer = new byte[size];
 
             // format as HID packet
-            outBuffer[0] = 0x63;
+            outBuffer[0] = (byte)ReportType.REPORT_SETPROFILE;
             IntPtr ptr = Marshal.AllocHGlobal(psize);
             Marshal.StructureToPtr(BinaryProfile, ptr, true);
 
