@@ -322,7 +322,7 @@ namespace Platforms.Base.TurnBox.Pages
                             // values, so a short history leaves older data at the right end.
                             if (i < mForceSamples.Count)
                             {
-                                var stateItem = (DeviceState)mForceSamples[i];
+                                var stateItem = mForceSamples[i];
                                 for (int j = 0; j < chart.SeriesItems.Count; j++)
                                 {
                                     // Each series j is lifted by j times a thousandth of a tenth
@@ -510,8 +510,8 @@ namespace Platforms.Base.TurnBox.Pages
                 case ScaleType.Drag:
                     //http://forums.msdn.microsoft.com/en-US/winformsarea/thread/1aa8ea8c-38d0-4a14-9939-f50a080e1224
 
-                    var tmpXStart = chart.Width * (chart.ChartAreas[0].Position.Width * 0.01);
-                    var tmpYStart = chart.Height * (chart.ChartAreas[0].Position.Height * 0.01);
+                    var areaPixelWidth = chart.Width * (chart.ChartAreas[0].Position.Width * 0.01);
+                    var areaPixelHeight = chart.Height * (chart.ChartAreas[0].Position.Height * 0.01);
 
                     // Moves without a preceding left-button press do nothing.
                     if (mDown)
@@ -520,12 +520,12 @@ namespace Platforms.Base.TurnBox.Pages
                         // over the chart area's pixel width. For example, a view of 0..1000 across
                         // 400 px is 2.5 units per pixel, so a 20 px drag to the right shifts the
                         // view 50 units left and the content follows the cursor.
-                        double newXStart = chart.ChartAreas[0].AxisX.ScaleView.Position - (mPoint.X - location.X) * ((positionXStart - positionXFinish) / tmpXStart);
+                        double newXStart = chart.ChartAreas[0].AxisX.ScaleView.Position - (mPoint.X - location.X) * ((positionXStart - positionXFinish) / areaPixelWidth);
                         chart.ChartAreas[0].AxisX.ScaleView.Position = newXStart;
 
                         // Pixel Y grows downward while values grow upward, hence + here where X
                         // uses -.
-                        double newYStart = chart.ChartAreas[0].AxisY.ScaleView.Position + (mPoint.Y - location.Y) * ((positionYStart - positionYFinish) / tmpYStart);
+                        double newYStart = chart.ChartAreas[0].AxisY.ScaleView.Position + (mPoint.Y - location.Y) * ((positionYStart - positionYFinish) / areaPixelHeight);
                         chart.ChartAreas[0].AxisY.ScaleView.Position = newYStart;
                         // Storing the point makes the next move incremental instead of cumulative
                         // from the press.

@@ -47,8 +47,7 @@ namespace Platforms.Base.TurnBox.Pages
                 return;
             }
             // The center command carries a 15-byte all-zero payload.
-            byte[] buffer = new byte[15];
-            mDevice.SetConfig(ConfigType.CONFIG_SETCENTER, buffer);
+            mDevice.SetConfig(ConfigType.CONFIG_SETCENTER, new byte[15]);
             mStatus.Add("Center Command Sent", LogType.Normal);
         }
 
@@ -66,8 +65,7 @@ namespace Platforms.Base.TurnBox.Pages
                 return;
             }
 
-            byte[] buffer = new byte[15];
-            mDevice.SetConfig(ConfigType.CONFIG_RESTART, buffer);
+            mDevice.SetConfig(ConfigType.CONFIG_RESTART, new byte[15]);
             mStatus.Add("Restart Command Sent", LogType.Normal);
         }
 
