@@ -88,23 +88,23 @@ namespace Platforms.Base.TurnBox
                     if (mUDPClient.Available > 0)
                     {
 
-                        int size2 = Marshal.SizeOf(mRCData);
-                        byte[] data = new byte[size2];
+                        int structSize = Marshal.SizeOf(mRCData);
+                        byte[] data = new byte[structSize];
                         // The sender's endpoint is taken apart from mEndPoint, so a later Start binds
                         // to the same port again.
                         IPEndPoint sender = null;
                         data = mUDPClient.Receive(ref sender);
                         // A datagram shorter than the struct is dropped and Poll returns false.
-                        // For a longer one, only the first size2 bytes are read.
-                        if (data == null || data.Length < size2)
+                        // For a longer one, only the first structSize bytes are read.
+                        if (data == null || data.Length < structSize)
                         {
                             break;
                         }
 
-                        IntPtr ptr2 = Marshal.AllocHGlobal(size2);
-                        Marshal.Copy(data, 0, ptr2, size2);
-                        mRCData = (TurnBoxRCRelayData)Marshal.PtrToStructure(ptr2, typeof(TurnBoxRCRelayData));
-                        Marshal.FreeHGlobal(ptr2);
+                        IntPtr structPtr = Marshal.AllocHGlobal(structSize);
+                        Marshal.Copy(data, 0, structPtr, structSize);
+                        mRCData = (TurnBoxRCRelayData)Marshal.PtrToStructure(structPtr, typeof(TurnBoxRCRelayData));
+                        Marshal.FreeHGlobal(structPtr);
 
                         rcInfo.Steering = mRCData.Steering;
                         rcInfo.Throttle = mRCData.Throttle;
