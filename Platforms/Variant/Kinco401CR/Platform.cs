@@ -56,24 +56,24 @@ namespace Platforms.Variant.Kinco401CR
             Configuration.ServoLinearBase.CountsPerInch = 33300;
             // The (long) cast truncates toward zero. For example, 100 * 3.33 gives 333, but 7 *
             // 3.33 = 23.31 gives 23, so small thresholds lose their fraction.
-            Configuration.ServoLinearBase.CountsThreshCommandEnc = (long)((double)Configuration.ServoLinearBase.CountsThreshCommandEnc * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsThreshCommandRef = (long)((double)Configuration.ServoLinearBase.CountsThreshCommandRef * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsThreshError = (long)((double)Configuration.ServoLinearBase.CountsThreshError * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsThreshErrorSafe = (long)((double)Configuration.ServoLinearBase.CountsThreshErrorSafe * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsThreshUnsync = (long)((double)Configuration.ServoLinearBase.CountsThreshUnsync * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsThreshUnsyncPS = (long)((double)Configuration.ServoLinearBase.CountsThreshUnsyncPS * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsThreshTolerance = (long)((double)Configuration.ServoLinearBase.CountsThreshTolerance * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsThreshTest = (long)((double)Configuration.ServoLinearBase.CountsThreshTest * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsTest = (long)((double)Configuration.ServoLinearBase.CountsTest * encoderscalefactor);
-            Configuration.ServoLinearBase.CountsTestSmall = (long)((double)Configuration.ServoLinearBase.CountsTestSmall * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsThreshCommandEnc = (long)(Configuration.ServoLinearBase.CountsThreshCommandEnc * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsThreshCommandRef = (long)(Configuration.ServoLinearBase.CountsThreshCommandRef * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsThreshError = (long)(Configuration.ServoLinearBase.CountsThreshError * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsThreshErrorSafe = (long)(Configuration.ServoLinearBase.CountsThreshErrorSafe * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsThreshUnsync = (long)(Configuration.ServoLinearBase.CountsThreshUnsync * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsThreshUnsyncPS = (long)(Configuration.ServoLinearBase.CountsThreshUnsyncPS * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsThreshTolerance = (long)(Configuration.ServoLinearBase.CountsThreshTolerance * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsThreshTest = (long)(Configuration.ServoLinearBase.CountsThreshTest * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsTest = (long)(Configuration.ServoLinearBase.CountsTest * encoderscalefactor);
+            Configuration.ServoLinearBase.CountsTestSmall = (long)(Configuration.ServoLinearBase.CountsTestSmall * encoderscalefactor);
             // Acceleration, deceleration and speed are expressed in encoder counts, so they scale
             // by the same factor as the position thresholds.
-            Configuration.ServoLinearBase.AccelActive = (long)((double)Configuration.ServoLinearBase.AccelActive * encoderscalefactor);
-            Configuration.ServoLinearBase.DecelActive = (long)((double)Configuration.ServoLinearBase.DecelActive * encoderscalefactor);
-            Configuration.ServoLinearBase.SpeedActive = (long)((double)Configuration.ServoLinearBase.SpeedActive * encoderscalefactor);
-            Configuration.ServoLinearBase.AccelSafe = (long)((double)Configuration.ServoLinearBase.AccelSafe * encoderscalefactor);
-            Configuration.ServoLinearBase.DecelSafe = (long)((double)Configuration.ServoLinearBase.DecelSafe * encoderscalefactor);
-            Configuration.ServoLinearBase.SpeedSafe = (long)((double)Configuration.ServoLinearBase.SpeedSafe * encoderscalefactor);
+            Configuration.ServoLinearBase.AccelActive = (long)(Configuration.ServoLinearBase.AccelActive * encoderscalefactor);
+            Configuration.ServoLinearBase.DecelActive = (long)(Configuration.ServoLinearBase.DecelActive * encoderscalefactor);
+            Configuration.ServoLinearBase.SpeedActive = (long)(Configuration.ServoLinearBase.SpeedActive * encoderscalefactor);
+            Configuration.ServoLinearBase.AccelSafe = (long)(Configuration.ServoLinearBase.AccelSafe * encoderscalefactor);
+            Configuration.ServoLinearBase.DecelSafe = (long)(Configuration.ServoLinearBase.DecelSafe * encoderscalefactor);
+            Configuration.ServoLinearBase.SpeedSafe = (long)(Configuration.ServoLinearBase.SpeedSafe * encoderscalefactor);
 
             // This factor equals 5830 / 1630, the ratio of the counts per degree set on the next
             // line to 1630. If CountsPerDegree changes, recompute the factor from the same ratio
@@ -82,22 +82,22 @@ namespace Platforms.Variant.Kinco401CR
             Configuration.ServoRotationBase.CountsPerDegree = 5830;
             // These use the rotation factor, not the linear one. ServoRotationBase is scaled
             // separately from ServoLinearBase.
-            Configuration.ServoRotationBase.CountsThreshCommandEnc = (long)((double)Configuration.ServoRotationBase.CountsThreshCommandEnc * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsThreshCommandRef = (long)((double)Configuration.ServoRotationBase.CountsThreshCommandRef * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsThreshError = (long)((double)Configuration.ServoRotationBase.CountsThreshError * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsThreshErrorSafe = (long)((double)Configuration.ServoRotationBase.CountsThreshErrorSafe * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsThreshUnsync = (long)((double)Configuration.ServoRotationBase.CountsThreshUnsync * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsThreshUnsyncPS = (long)((double)Configuration.ServoRotationBase.CountsThreshUnsyncPS * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsThreshTolerance = (long)((double)Configuration.ServoRotationBase.CountsThreshTolerance * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsThreshTest = (long)((double)Configuration.ServoRotationBase.CountsThreshTest * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsTest = (long)((double)Configuration.ServoRotationBase.CountsTest * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.CountsTestSmall = (long)((double)Configuration.ServoRotationBase.CountsTestSmall * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.AccelActive = (long)((double)Configuration.ServoRotationBase.AccelActive * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.DecelActive = (long)((double)Configuration.ServoRotationBase.DecelActive * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.SpeedActive = (long)((double)Configuration.ServoRotationBase.SpeedActive * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.AccelSafe = (long)((double)Configuration.ServoRotationBase.AccelSafe * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.DecelSafe = (long)((double)Configuration.ServoRotationBase.DecelSafe * rotationencoderscalefactor);
-            Configuration.ServoRotationBase.SpeedSafe = (long)((double)Configuration.ServoRotationBase.SpeedSafe * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsThreshCommandEnc = (long)(Configuration.ServoRotationBase.CountsThreshCommandEnc * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsThreshCommandRef = (long)(Configuration.ServoRotationBase.CountsThreshCommandRef * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsThreshError = (long)(Configuration.ServoRotationBase.CountsThreshError * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsThreshErrorSafe = (long)(Configuration.ServoRotationBase.CountsThreshErrorSafe * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsThreshUnsync = (long)(Configuration.ServoRotationBase.CountsThreshUnsync * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsThreshUnsyncPS = (long)(Configuration.ServoRotationBase.CountsThreshUnsyncPS * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsThreshTolerance = (long)(Configuration.ServoRotationBase.CountsThreshTolerance * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsThreshTest = (long)(Configuration.ServoRotationBase.CountsThreshTest * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsTest = (long)(Configuration.ServoRotationBase.CountsTest * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.CountsTestSmall = (long)(Configuration.ServoRotationBase.CountsTestSmall * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.AccelActive = (long)(Configuration.ServoRotationBase.AccelActive * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.DecelActive = (long)(Configuration.ServoRotationBase.DecelActive * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.SpeedActive = (long)(Configuration.ServoRotationBase.SpeedActive * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.AccelSafe = (long)(Configuration.ServoRotationBase.AccelSafe * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.DecelSafe = (long)(Configuration.ServoRotationBase.DecelSafe * rotationencoderscalefactor);
+            Configuration.ServoRotationBase.SpeedSafe = (long)(Configuration.ServoRotationBase.SpeedSafe * rotationencoderscalefactor);
         }
 
         public override void SetupServos()
