@@ -108,7 +108,7 @@ namespace NoLimits {
         }
 
         public void Poll() {
-            tsize = Marshal.SizeOf ((object)mCarInfo);
+            tsize = Marshal.SizeOf (mCarInfo);
             try{
                 reqID +=1;
                 // The id sent is the value before the increment, so requests are numbered from 0.

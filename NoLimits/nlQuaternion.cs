@@ -15,66 +15,66 @@ namespace NoLimits
 
 		public double toPitchFromYUp ()
 		{
-			double num = (double)(2f * (this.x * this.y + this.w * this.y));
-			double num2 = (double)(2f * (this.w * this.x - this.y * this.z));
-			double num3 = 1.0 - (double)(2f * (this.x * this.x + this.y * this.y));
+			double num = 2f * (this.x * this.y + this.w * this.y);
+			double num2 = 2f * (this.w * this.x - this.y * this.z);
+			double num3 = 1.0 - 2f * (this.x * this.x + this.y * this.y);
 			return Math.Atan2 (num2, Math.Sqrt (num * num + num3 * num3));
 		}
 		public double toYawFromYUp ()
 		{
-			return Math.Atan2 ((double)(2f * (this.x * this.y + this.w * this.y)), 1.0 - (double)(2f * (this.x * this.x + this.y * this.y)));
+			return Math.Atan2 (2f * (this.x * this.y + this.w * this.y), 1.0 - 2f * (this.x * this.x + this.y * this.y));
 		}
 		public double toRollFromYUp ()
 		{
-			double num = (double)(2f * (this.x * this.y + this.w * this.y));
-			double num2 = (double)(2f * (this.w * this.x - this.y * this.z));
-			double num3 = 1.0 - (double)(2f * (this.x * this.x + this.y * this.y));
+			double num = 2f * (this.x * this.y + this.w * this.y);
+			double num2 = 2f * (this.w * this.x - this.y * this.z);
+			double num3 = 1.0 - 2f * (this.x * this.x + this.y * this.y);
 			return Math.Atan2 (num, Math.Sqrt (num2 * num2 + num3 * num3));
 		}
 
 		public System.Windows.Media.Media3D.Vector3D toEuclidean2 ()
 		{
 			System.Windows.Media.Media3D.Vector3D result = default(System.Windows.Media.Media3D.Vector3D);
-			double num = (double)(this.w * this.w);
-			double num3 = (double)(this.y * this.y);
-			double num4 = (double)(this.z * this.z);
+			double num = this.w * this.w;
+			double num3 = this.y * this.y;
+			double num4 = this.z * this.z;
 			// Asin returns NaN if float rounding pushes the argument past 1; no clamp is applied.
-			result.X = Math.Asin ((double)(2f * (this.x * this.z + this.w * this.y)));
-			result.Y = Math.Atan2 ((double)(2f * (this.x * this.w + this.y * this.z)), 1.0 - 2.0 * (num4 + num));
-			result.Z = Math.Atan2 ((double)(2f * (this.x * this.y + this.z * this.w)), 1.0 - 2.0 * (num3 + num4));
+			result.X = Math.Asin (2f * (this.x * this.z + this.w * this.y));
+			result.Y = Math.Atan2 (2f * (this.x * this.w + this.y * this.z), 1.0 - 2.0 * (num4 + num));
+			result.Z = Math.Atan2 (2f * (this.x * this.y + this.z * this.w), 1.0 - 2.0 * (num3 + num4));
 			return result;
 		}
 
 		public System.Windows.Media.Media3D.Vector3D toEuclidean ()
 		{
 			System.Windows.Media.Media3D.Vector3D result = default(System.Windows.Media.Media3D.Vector3D);
-			double num = (double)(this.w * this.w);
-			double num2 = (double)(this.x * this.x);
-			double num3 = (double)(this.y * this.y);
-			double num4 = (double)(this.z * this.z);
+			double num = this.w * this.w;
+			double num2 = this.x * this.x;
+			double num3 = this.y * this.y;
+			double num4 = this.z * this.z;
 			// Squared norm; comparing against it lets an unnormalised quaternion still hit the
 			// pole test.
 			double num5 = num2 + num3 + num4 + num;
-			double num6 = (double)(this.x * this.y + this.z * this.w);
+			double num6 = this.x * this.y + this.z * this.w;
 
 			// Within 0.1% of a pole, the general formulas lose precision, so heading is taken from
 			// x and w alone and X is pinned to zero.
 			if (num6 > 0.499 * num5) {
-				result.Z = 2.0 * Math.Atan2 ((double)this.x, (double)this.w);
+				result.Z = 2.0 * Math.Atan2 (this.x, this.w);
 				result.Y = 1.5707963267948966;
 				result.X = 0.0;
 				return result;
 			}
 			if (num6 < -0.499 * num5) {
-				result.Z = -2.0 * Math.Atan2 ((double)this.x, (double)this.w);
+				result.Z = -2.0 * Math.Atan2 (this.x, this.w);
 				result.Y = -1.5707963267948966;
 				result.X = 0.0;
 				return result;
 			}
-			result.Z = Math.Atan2 ((double)(2f * this.y * this.w - 2f * this.x * this.z), num2 - num3 - num4 + num);
+			result.Z = Math.Atan2 (2f * this.y * this.w - 2f * this.x * this.z, num2 - num3 - num4 + num);
 			// 2*num6/num5 stays in [-1, 1] here because the pole branches already returned.
 			result.Y = Math.Asin (2.0 * num6 / num5);
-			result.X = Math.Atan2 ((double)(2f * this.x * this.w - 2f * this.y * this.z), -num2 + num3 - num4 + num);
+			result.X = Math.Atan2 (2f * this.x * this.w - 2f * this.y * this.z, -num2 + num3 - num4 + num);
 			return result;
 		}
 
@@ -83,7 +83,7 @@ namespace NoLimits
 			System.Windows.Media.Media3D.Vector3D result = default(System.Windows.Media.Media3D.Vector3D);
 			// The Media3D constructor takes (x, y, z, w), so components are passed in that order
 			// regardless of field layout.
-			System.Windows.Media.Media3D.Quaternion quaternion = new System.Windows.Media.Media3D.Quaternion ((double)this.x, (double)this.y, (double)this.z, (double)this.w);
+			System.Windows.Media.Media3D.Quaternion quaternion = new System.Windows.Media.Media3D.Quaternion (this.x, this.y, this.z, this.w);
 			double num = 2.0 * (quaternion.W * quaternion.Y - quaternion.X * quaternion.Z);
 
 			// Asin only accepts [-1, 1]; values at or beyond either end take the gimbal-lock
