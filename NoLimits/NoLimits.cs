@@ -17,10 +17,10 @@ namespace NoLimits {
         public double toPitchFromYUp(){
             // Pitch is asin of 2(wx - yz), computed via Atan2 against the magnitude of the yaw
             // terms to stay in range near ±90 degrees.
-            double sinp=2*(x*z+w*y);
-            double pitch=2*(w*x-y*z);
-            double cosp=1-2*(x*x+y*y);
-            return Math.Atan2(pitch,Math.Sqrt(sinp*sinp+cosp*cosp));
+            double siny=2*(x*z+w*y);
+            double sinp=2*(w*x-y*z);
+            double cosy=1-2*(x*x+y*y);
+            return Math.Atan2(sinp,Math.Sqrt(siny*siny+cosy*cosy));
         }
         public double toYawFromYUp(){
             return Math.Atan2(2*(x*z+w*y),1-2*(x*x+y*y));
