@@ -185,11 +185,11 @@ namespace OFFROADDRIVE
                         mInfo.PositionZ = mCarInfo.matrix.m43;
 
 
-                        const double ms_kmh = 0.1;
+                        const double velocityScale = 0.1;
 
-                        mInfo.VelocityX = mCarInfo.vel.X * ms_kmh;
-                        mInfo.VelocityY = mCarInfo.vel.Y * ms_kmh;
-                        mInfo.VelocityZ = mCarInfo.vel.Z * ms_kmh;
+                        mInfo.VelocityX = mCarInfo.vel.X * velocityScale;
+                        mInfo.VelocityY = mCarInfo.vel.Y * velocityScale;
+                        mInfo.VelocityZ = mCarInfo.vel.Z * velocityScale;
 
 
                         // Acceleration is the velocity difference over the game-time step. After
@@ -209,12 +209,12 @@ namespace OFFROADDRIVE
 
                             );
 
-                        const double ms_gee = 0.01;
+                        const double accelScale = 0.01;
 
                         // Lateral is negated, so its sign is the reverse of local Y.
-                        mInfo.Lateral = -TelemetryUtilities.MS2ToGee(localAccel.Y * ms_gee);
-                        mInfo.Longitudinal = TelemetryUtilities.MS2ToGee(localAccel.X * ms_gee);
-                        mInfo.Vertical = TelemetryUtilities.MS2ToGee(localAccel.Z * ms_gee);
+                        mInfo.Lateral = -TelemetryUtilities.MS2ToGee(localAccel.Y * accelScale);
+                        mInfo.Longitudinal = TelemetryUtilities.MS2ToGee(localAccel.X * accelScale);
+                        mInfo.Vertical = TelemetryUtilities.MS2ToGee(localAccel.Z * accelScale);
 
                     }
 
