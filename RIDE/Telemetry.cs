@@ -168,9 +168,7 @@ namespace RIDE
 
                             var phyClass2 = ProcessMemory.GetLong(level4_A + 0xA0);
 
-                            var phyPointer2 = ProcessMemory.GetLong(phyClass2 + 0x738);
-
-                            physPointer2 = phyPointer2;
+                            physPointer2 = ProcessMemory.GetLong(phyClass2 + 0x738);
 
                             var level4_B = ProcessMemory.GetLong(level3 + 0xE0);
 
@@ -285,12 +283,12 @@ namespace RIDE
                         newInfo.SpinY = -TelemetryUtilities.DegToRad(carInfo.Spin.Y);
                         newInfo.SpinZ = -TelemetryUtilities.DegToRad(carInfo.Spin.Z);
 
-                        newInfo.Throttle = (double)ProcessMemory.GetFloat(enginePointer + 0x268);
-                        newInfo.Brake = (double)ProcessMemory.GetFloat(enginePointer + 0x26C);
+                        newInfo.Throttle = ProcessMemory.GetFloat(enginePointer + 0x268);
+                        newInfo.Brake = ProcessMemory.GetFloat(enginePointer + 0x26C);
                         // The raw gear value is offset by one before it is stored. For example, a
                         // stored 0 becomes 1.
                         newInfo.Gear = ProcessMemory.GetInt(enginePointer + 0x28C) + 1;
-                        newInfo.RPM = (double)ProcessMemory.GetFloat(enginePointer + 0x27C);
+                        newInfo.RPM = ProcessMemory.GetFloat(enginePointer + 0x27C);
                         newInfo.Speed = TelemetryUtilities.KMHToMS2(ProcessMemory.GetFloat(enginePointer + 0x284));
                         // Any non-zero ABS byte becomes its numeric value as a double. It is not
                         // clamped to 0 or 1.
