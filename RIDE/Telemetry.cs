@@ -155,8 +155,8 @@ namespace RIDE
                             controlPointer = ProcessMemory.GetLong(level3 + 0xD8);
 
                             // The chain branches at level3 + 0xE0. One branch leads to the pose
-                            // and velocity block, one to the angular source, and one to the engine
-                            // block.
+                            // and velocity block, one to the acceleration source, and one to the
+                            // engine block.
                             var level4_A = ProcessMemory.GetLong(level3 + 0xE0);
 
                             var wmPointer = ProcessMemory.GetLong(level4_A + 0x9B0);
@@ -242,8 +242,8 @@ namespace RIDE
 
                         carInfo = ProcessMemory.Get<RTCarInfo>(physPointer + 0x90);
 
-                        var angVel = new Vector3f();
-                        angVel = ProcessMemory.Get<Vector3f>(physPointer2 + 0x934);
+                        var worldAccel = new Vector3f();
+                        worldAccel = ProcessMemory.Get<Vector3f>(physPointer2 + 0x934);
 
                         var rot = new Vector3f();
                         // The game's quaternion is converted with the z-x-y sequence. The sign
@@ -269,9 +269,9 @@ namespace RIDE
                         // follow the vehicle's axes.
                         var quat = carInfo.Quat.ToQuaternion();
                         quat.Invert();
-                        var pitchmat = new Matrix3D();
-                        pitchmat.Rotate(quat);
-                        var localAccel = pitchmat.Transform(angVel.ToVector3D() * 0.0001331974176010873);
+                        var inverseRotation = new Matrix3D();
+                        inverseRotation.Rotate(quat);
+                        var localAccel = inverseRotation.Transform(worldAccel.ToVector3D() * 0.0001331974176010873);
 
                         newInfo.Lateral = -TelemetryUtilities.MS2ToGee(localAccel.Y);
                         newInfo.Longitudinal = TelemetryUtilities.MS2ToGee(localAccel.X);
