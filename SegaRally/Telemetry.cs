@@ -163,7 +163,7 @@ namespace SegaRally
                                 // The time pattern ends with two opcode bytes, so it steps back 2
                                 // more before reading the 4-byte operand that comes before them.
                                 long tptr = foundTimePointerPtr + ProcessMemory.HexLen(findTimePointer) - 2;
-                                timePointer = (long)ProcessMemory.GetInt(tptr - 4);
+                                timePointer = ProcessMemory.GetInt(tptr - 4);
 
                                 pointerLocked = true;
                             }
@@ -181,11 +181,9 @@ namespace SegaRally
                             long result1 = ProcessMemory.GetUInt(pointer);
                             long result2 = ProcessMemory.GetUInt(result1 + 4);
                             long result3 = ProcessMemory.GetUInt(result2 + 4);
-                            long result4 = ProcessMemory.GetUInt(result3 + 8);
-                            result = result4;
+                            result = ProcessMemory.GetUInt(result3 + 8);
 
-                            long tResult3 = ProcessMemory.GetUInt(timePointer + 124);
-                            resultTime = tResult3;
+                            resultTime = ProcessMemory.GetUInt(timePointer + 124);
 
                             ptrSearch = string.Empty;
                             ptrSearch += "Time Pointer: " + timePointer.ToString("X") + Environment.NewLine;
@@ -208,9 +206,7 @@ namespace SegaRally
                             return;
                         }
 
-                        long queryLong = resultTime + 0x80;
-
-                        double sessionTime = ProcessMemory.GetFloat(queryLong, false);
+                        double sessionTime = ProcessMemory.GetFloat(resultTime + 0x80, false);
                         bool isValid = true;
 
                         // A session clock that has not moved for more than a second marks the car
@@ -250,8 +246,7 @@ namespace SegaRally
                             return;
                         }
 
-                        long query = result + 0x88;
-                        mCarData = ProcessMemory.Get<RTCarData>(query);
+                        mCarData = ProcessMemory.Get<RTCarData>(result + 0x88);
 
                         // Yaw, roll and pitch are taken from rows of Mat1 with Atan2. Roll and
                         // pitch divide by the length in the other two axes, so they stay within
