@@ -184,8 +184,8 @@ namespace Speedboats
                 {
                     if (mFileMapView != null)
                     {
-                        int IntPtrSize = Marshal.SizeOf(mBoatInfo);
-                        byte[] bytes = new byte[IntPtrSize];
+                        int size = Marshal.SizeOf(mBoatInfo);
+                        byte[] bytes = new byte[size];
 
                         mFileMapView.ReadArray(0, bytes, 0, bytes.Length);
 
@@ -196,7 +196,7 @@ namespace Speedboats
 
                         Marshal.FreeHGlobal(ptr);
 
-                        Console.WriteLine((int)bytes[0]);
+                        Console.WriteLine(bytes[0]);
 
                         var latacc = mBoatInfo.Matrix.m11 * mBoatInfo.Acceleration.X +
              mBoatInfo.Matrix.m12 * mBoatInfo.Acceleration.Y +
