@@ -127,15 +127,14 @@ namespace StarCitizen
                         // result is cached in mainPointer until the process is lost or ShutDown
                         // runs.
                         byte[] pattern = { 0x4C, 0x89, 0x74, 0x24, 0x38, 0x4C, 0x8D, 0x73, 0x10, 0x66, 0x90 };
-                        var k = ProcessMemory.FindKey(pattern);
-                        if (k > 0)
+                        var match = ProcessMemory.FindKey(pattern);
+                        if (match > 0)
                         {
-                            long key = k;
                             // The four bytes just before the match are read as a displacement and
                             // added to the match address. That sum is the address that holds the
                             // craft object pointer.
-                            mainPointer = ProcessMemory.GetInt(key - 4);
-                            mainPointer = mainPointer + key;
+                            mainPointer = ProcessMemory.GetInt(match - 4);
+                            mainPointer = mainPointer + match;
                             pointerLocked = true;
                         }
                     }
