@@ -143,14 +143,14 @@ namespace StarCitizen
                         // Polls per second since the previous read. For example, 10 ms elapsed
                         // gives 100. On the first locked poll it is measured from construction or
                         // the last restart.
-                        double timer = (1000.0 / mWatch.Elapsed.TotalMilliseconds);
+                        double pollRate = (1000.0 / mWatch.Elapsed.TotalMilliseconds);
 
                         mWatch.Restart();
 
-                        long offset = ProcessMemory.GetLong(mainPointer);
+                        long craftPointer = ProcessMemory.GetLong(mainPointer);
                         // A null object pointer means no craft is loaded. The craft is reported as
                         // off track, and the filters and last-velocity state are left untouched.
-                        if (offset == 0)
+                        if (craftPointer == 0)
                         {
                             newInfo.IsOnTrack = 0;
                             return;
@@ -159,30 +159,30 @@ namespace StarCitizen
                         ProcessMath.Vector3f vel = new ProcessMath.Vector3f();
                         // The read length comes from the marshalled struct size, so the copied
                         // bytes fill exactly one Vector3f.
-                        int rtCarInfoSize = Marshal.SizeOf(vel);
-                        byte[] b = ProcessMemory.GetBytes(offset + 0x4BC, rtCarInfoSize);
-                        IntPtr m_ptr = Marshal.AllocHGlobal(b.Length);
-                        Marshal.Copy(b, 0, m_ptr, b.Length);
-                        vel = (ProcessMath.Vector3f)Marshal.PtrToStructure(m_ptr, typeof(ProcessMath.Vector3f));
+                        int size = Marshal.SizeOf(vel);
+                        byte[] bytes = ProcessMemory.GetBytes(craftPointer + 0x4BC, size);
+                        IntPtr ptr = Marshal.AllocHGlobal(bytes.Length);
+                        Marshal.Copy(bytes, 0, ptr, bytes.Length);
+                        vel = (ProcessMath.Vector3f)Marshal.PtrToStructure(ptr, typeof(ProcessMath.Vector3f));
                         // Each unmanaged buffer is freed right after marshalling. An exception
                         // between AllocHGlobal and here would skip the free.
-                        Marshal.FreeHGlobal(m_ptr);
+                        Marshal.FreeHGlobal(ptr);
 
                         ProcessMath.Vector3f pos = new ProcessMath.Vector3f();
-                        rtCarInfoSize = Marshal.SizeOf(pos);
-                        b = ProcessMemory.GetBytes(offset + 0x4B0, rtCarInfoSize);
-                        m_ptr = Marshal.AllocHGlobal(b.Length);
-                        Marshal.Copy(b, 0, m_ptr, b.Length);
-                        pos = (ProcessMath.Vector3f)Marshal.PtrToStructure(m_ptr, typeof(ProcessMath.Vector3f));
-                        Marshal.FreeHGlobal(m_ptr);
+                        size = Marshal.SizeOf(pos);
+                        bytes = ProcessMemory.GetBytes(craftPointer + 0x4B0, size);
+                        ptr = Marshal.AllocHGlobal(bytes.Length);
+                        Marshal.Copy(bytes, 0, ptr, bytes.Length);
+                        pos = (ProcessMath.Vector3f)Marshal.PtrToStructure(ptr, typeof(ProcessMath.Vector3f));
+                        Marshal.FreeHGlobal(ptr);
 
                         ProcessMath.Quaternionf quat = new ProcessMath.Quaternionf();
-                        rtCarInfoSize = Marshal.SizeOf(quat);
-                        b = ProcessMemory.GetBytes(offset + 0x338, rtCarInfoSize);
-                        m_ptr = Marshal.AllocHGlobal(b.Length);
-                        Marshal.Copy(b, 0, m_ptr, b.Length);
-                        quat = (ProcessMath.Quaternionf)Marshal.PtrToStructure(m_ptr, typeof(ProcessMath.Quaternionf));
-                        Marshal.FreeHGlobal(m_ptr);
+                        size = Marshal.SizeOf(quat);
+                        bytes = ProcessMemory.GetBytes(craftPointer + 0x338, size);
+                        ptr = Marshal.AllocHGlobal(bytes.Length);
+                        Marshal.Copy(bytes, 0, ptr, bytes.Length);
+                        quat = (ProcessMath.Quaternionf)Marshal.PtrToStructure(ptr, typeof(ProcessMath.Quaternionf));
+                        Marshal.FreeHGlobal(ptr);
 
                         ProcessMath.Vector3f euler = new ProcessMath.Vector3f();
                         // With the zyx sequence, euler.X carries yaw, Y carries roll and Z carries
@@ -230,9 +230,9 @@ namespace StarCitizen
                         // Acceleration is the change in filtered velocity times the poll rate. For
                         // example, a change of 0.5 at 100 polls per second gives 50 per second
                         // squared before conversion to g.
-                        mLateralEst = (mVelocityXEst - mVelocityXLast) * timer;
-                        mLongitudinalEst = (mVelocityYEst - mVelocityYLast) * timer;
-                        mVerticalEst = (mVelocityZEst - mVelocityZLast) * timer;
+                        mLateralEst = (mVelocityXEst - mVelocityXLast) * pollRate;
+                        mLongitudinalEst = (mVelocityYEst - mVelocityYLast) * pollRate;
+                        mVerticalEst = (mVelocityZEst - mVelocityZLast) * pollRate;
 
                         // These must be stored after the differences above, or every acceleration
                         // would read zero.
