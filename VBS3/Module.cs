@@ -20,15 +20,14 @@ namespace VBS3
     {
       get
       {
-        string description = "==Supported Games==\r\n\r\n" +
+        return ("==Supported Games==\r\n\r\n" +
           "Virtual Battlespace 3" + "\r\n\r\n" +
           "==Instructions==\r\n\r\n" +
           "Requires supplied plugin files from 'VBS3_Plugin' folder." + "\r\n\r\n" +
           "==Automatic Method==\r\n\r\n" +
           "Use Install VBS3 Plugin button below." + "\r\n\r\n" +
           "==Manual Method==\r\n\r\n" +
-          "Install supplied plugin into '[gamepath]\\plugins' folder." + "\r\n\r\n";
-        return(description);
+          "Install supplied plugin into '[gamepath]\\plugins' folder." + "\r\n\r\n");
       }
     }
     public string[] ProcessName
