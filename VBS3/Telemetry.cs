@@ -83,10 +83,10 @@ namespace VBS3
         if (mFileMapView != null)
         {
           int size = Marshal.SizeOf(mCarInfo);
-          byte[] arr = new byte[size];
-          mFileMapView.ReadArray(0, arr, 0, size);
+          byte[] bytes = new byte[size];
+          mFileMapView.ReadArray(0, bytes, 0, size);
           IntPtr ptr = Marshal.AllocHGlobal(size);
-          Marshal.Copy(arr, 0, ptr, size);
+          Marshal.Copy(bytes, 0, ptr, size);
           mCarInfo = (RTCarInfo)Marshal.PtrToStructure(ptr, typeof(RTCarInfo));
           Marshal.FreeHGlobal(ptr);
 
@@ -134,10 +134,10 @@ namespace VBS3
 
           var minVelocityMultiplier = Math.Min(1.0, mag * 0.1);
 
-          var v = TelemetryUtilities.SubractRadian(-mInfo.Yaw, Math.Atan2(x, y));
-          if (mag > 1.0 && Math.Abs(v) < (Math.PI / 2))
+          var slipAngle = TelemetryUtilities.SubractRadian(-mInfo.Yaw, Math.Atan2(x, y));
+          if (mag > 1.0 && Math.Abs(slipAngle) < (Math.PI / 2))
           {
-            mInfo.SlipAngle = v * minVelocityMultiplier;
+            mInfo.SlipAngle = slipAngle * minVelocityMultiplier;
           }
           else
           {
