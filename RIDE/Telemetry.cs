@@ -155,8 +155,8 @@ namespace RIDE
                             controlPointer = ProcessMemory.GetLong(level3 + 0xD8);
 
                             // The chain branches at level3 + 0xE0. One branch leads to the pose
-                            // and velocity block, one to the angular source, and one to the engine
-                            // block.
+                            // and velocity block, one to the acceleration source, and one to the
+                            // engine block.
                             var level4_A = ProcessMemory.GetLong(level3 + 0xE0);
 
                             var wmPointer = ProcessMemory.GetLong(level4_A + 0x9B0);
@@ -168,9 +168,7 @@ namespace RIDE
 
                             var phyClass2 = ProcessMemory.GetLong(level4_A + 0xA0);
 
-                            var phyPointer2 = ProcessMemory.GetLong(phyClass2 + 0x738);
-
-                            physPointer2 = phyPointer2;
+                            physPointer2 = ProcessMemory.GetLong(phyClass2 + 0x738);
 
                             var level4_B = ProcessMemory.GetLong(level3 + 0xE0);
 
@@ -244,8 +242,8 @@ namespace RIDE
 
                         carInfo = ProcessMemory.Get<RTCarInfo>(physPointer + 0x90);
 
-                        var angVel = new Vector3f();
-                        angVel = ProcessMemory.Get<Vector3f>(physPointer2 + 0x934);
+                        var worldAccel = new Vector3f();
+                        worldAccel = ProcessMemory.Get<Vector3f>(physPointer2 + 0x934);
 
                         var rot = new Vector3f();
                         // The game's quaternion is converted with the z-x-y sequence. The sign
@@ -271,9 +269,9 @@ namespace RIDE
                         // follow the vehicle's axes.
                         var quat = carInfo.Quat.ToQuaternion();
                         quat.Invert();
-                        var pitchmat = new Matrix3D();
-                        pitchmat.Rotate(quat);
-                        var localAccel = pitchmat.Transform(angVel.ToVector3D() * 0.0001331974176010873);
+                        var inverseRotation = new Matrix3D();
+                        inverseRotation.Rotate(quat);
+                        var localAccel = inverseRotation.Transform(worldAccel.ToVector3D() * 0.0001331974176010873);
 
                         newInfo.Lateral = -TelemetryUtilities.MS2ToGee(localAccel.Y);
                         newInfo.Longitudinal = TelemetryUtilities.MS2ToGee(localAccel.X);
@@ -285,12 +283,12 @@ namespace RIDE
                         newInfo.SpinY = -TelemetryUtilities.DegToRad(carInfo.Spin.Y);
                         newInfo.SpinZ = -TelemetryUtilities.DegToRad(carInfo.Spin.Z);
 
-                        newInfo.Throttle = (double)ProcessMemory.GetFloat(enginePointer + 0x268);
-                        newInfo.Brake = (double)ProcessMemory.GetFloat(enginePointer + 0x26C);
+                        newInfo.Throttle = ProcessMemory.GetFloat(enginePointer + 0x268);
+                        newInfo.Brake = ProcessMemory.GetFloat(enginePointer + 0x26C);
                         // The raw gear value is offset by one before it is stored. For example, a
                         // stored 0 becomes 1.
                         newInfo.Gear = ProcessMemory.GetInt(enginePointer + 0x28C) + 1;
-                        newInfo.RPM = (double)ProcessMemory.GetFloat(enginePointer + 0x27C);
+                        newInfo.RPM = ProcessMemory.GetFloat(enginePointer + 0x27C);
                         newInfo.Speed = TelemetryUtilities.KMHToMS2(ProcessMemory.GetFloat(enginePointer + 0x284));
                         // Any non-zero ABS byte becomes its numeric value as a double. It is not
                         // clamped to 0 or 1.
