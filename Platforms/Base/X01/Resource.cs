@@ -9,7 +9,7 @@ namespace Platforms.Base.X01
     /// </summary>
     public class Resource
     {
-        private const string Folder = "051_PlatformsBaseX01/src/";
+        private const string Folder = "Platforms/Base/X01/";
 
         private static Stream Open(string file)
         {
