@@ -46,14 +46,14 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 			}
 			// Rate limit in degrees per period: linear speed over inches per degree, times a
 			// percentage; with speed 10, 0.5 inch per degree and 50 percent this gives 10.
-			double angleInchesPerAngleTime = mLinearSpeed / Cueing.PitchInchPerDegree * (mPitchAngleRateLimiter * 0.01);
-			Cueing.PitchAngleRateLimiter.Configure(angleInchesPerAngleTime);
-			double angleInchesPerAngleTime2 = mLinearSpeed / Cueing.RollInchPerDegree * (mRollAngleRateLimiter * 0.01);
-			Cueing.RollAngleRateLimiter.Configure(angleInchesPerAngleTime2);
+			double pitchAngleRateLimit = mLinearSpeed / Cueing.PitchInchPerDegree * (mPitchAngleRateLimiter * 0.01);
+			Cueing.PitchAngleRateLimiter.Configure(pitchAngleRateLimit);
+			double rollAngleRateLimit = mLinearSpeed / Cueing.RollInchPerDegree * (mRollAngleRateLimiter * 0.01);
+			Cueing.RollAngleRateLimiter.Configure(rollAngleRateLimit);
 			// Yaw uses rotation speed directly since the rotation actuator already works in
 			// degrees.
-			double angleInchesPerAngleTime3 = mRotationSpeed / 1.0 * (mYawAngleRateLimiter * 0.01);
-			Cueing.YawAngleRateLimiter.Configure(angleInchesPerAngleTime3, useRotation: true);
+			double yawAngleRateLimit = mRotationSpeed / 1.0 * (mYawAngleRateLimiter * 0.01);
+			Cueing.YawAngleRateLimiter.Configure(yawAngleRateLimit, useRotation: true);
 			// Order matters: washout, then smoothing, then rate limiting, so the limiter bounds
 			// the final angle change.
 			Cueing.Info.PitchAngleFiltered = Cueing.PitchAngleRateLimiter.AddDegree(Cueing.PitchAngleSmooth.AddDegree(Cueing.PitchAngleWashout.Add(Cueing.Info.PitchAngle)));
@@ -118,11 +118,11 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 			{
 				Cueing.Info.SpeedFadeFactor = 1.0;
 			}
-			double[] array = TelemetryUtilities.SuspensionKinematic(Cueing.Telemetry);
-			Cueing.Info.PitchSuspensionAngle = Filter.DegreeInversion(array[0]) * mSuspensionPitchAngleScale;
-			Cueing.Info.RollSuspensionAngle = Filter.DegreeInversion(array[1]) * mSuspensionRollAngleScale;
+			double[] suspension = TelemetryUtilities.SuspensionKinematic(Cueing.Telemetry);
+			Cueing.Info.PitchSuspensionAngle = Filter.DegreeInversion(suspension[0]) * mSuspensionPitchAngleScale;
+			Cueing.Info.RollSuspensionAngle = Filter.DegreeInversion(suspension[1]) * mSuspensionRollAngleScale;
 			// Only the vertical suspension term is faded by speed; the suspension angles are not.
-			Cueing.Info.HeaveSuspensionVertical = array[2] * mSuspensionVerticalScale * Cueing.Info.SpeedFadeFactor;
+			Cueing.Info.HeaveSuspensionVertical = suspension[2] * mSuspensionVerticalScale * Cueing.Info.SpeedFadeFactor;
 			if (mSuspensionAngleEnabled)
 			{
 				Cueing.Info.PitchSuspensionAngleFiltered = Cueing.SuspensionPitchAngleSmooth.AddDegree(Cueing.Info.PitchSuspensionAngle);
@@ -137,29 +137,29 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 				Cueing.Info.HeaveSuspensionVerticalFiltered = Cueing.SuspensionVerticalSmooth.Add(Cueing.SuspensionVerticalWashout.Add(Cueing.Info.HeaveSuspensionVertical)) + Cueing.SuspensionVerticalHigh.Add(Cueing.Info.HeaveSuspensionVertical);
 				Cueing.Info.HeaveGeometry += Cueing.Info.HeaveSuspensionVerticalFiltered;
 			}
-			double num = TelemetryUtilities.MToIn(Cueing.Telemetry.PositionZ) * mHeaveVerticalPositionScale;
-			double angleInchesPerAngleTime4 = mLinearSpeed / Cueing.HeaveInchPerInch * (mHeaveVerticalPositionRateLimiter * 0.01);
-			Cueing.VerticalPositionRateLimiter.Configure(angleInchesPerAngleTime4);
-			Cueing.Info.HeaveVerticalPosition = Cueing.VerticalPositionRateLimiter.Add(Cueing.VerticalPositionWashout.Add(num));
+			double verticalPositionInput = TelemetryUtilities.MToIn(Cueing.Telemetry.PositionZ) * mHeaveVerticalPositionScale;
+			double verticalPositionRateLimit = mLinearSpeed / Cueing.HeaveInchPerInch * (mHeaveVerticalPositionRateLimiter * 0.01);
+			Cueing.VerticalPositionRateLimiter.Configure(verticalPositionRateLimit);
+			Cueing.Info.HeaveVerticalPosition = Cueing.VerticalPositionRateLimiter.Add(Cueing.VerticalPositionWashout.Add(verticalPositionInput));
 			Cueing.Info.HeaveVerticalPositionFiltered = Cueing.VerticalPositionSmooth.Add(Cueing.Info.HeaveVerticalPosition);
 			Cueing.Info.HeaveGeometry += Cueing.Info.HeaveVerticalPositionFiltered;
 			// Vertical velocity is converted to inches and scaled twice, by the setting and by the
 			// runtime VerticalRateScale.
-			double num2 = TelemetryUtilities.MToIn(Cueing.Telemetry.VelocityZ) * mHeaveVerticalRateScale * Cueing.VerticalRateScale;
+			double verticalRateInput = TelemetryUtilities.MToIn(Cueing.Telemetry.VelocityZ) * mHeaveVerticalRateScale * Cueing.VerticalRateScale;
 			if (mHeaveVerticalRateWashout > 0.0)
 			{
 				// With washout on, the per-cycle change in rate is clamped to plus or minus
 				// VerticalRateDeltaLimit and accumulated, so a sudden jump is spread across
 				// cycles; VerticalRatePrev keeps the unclamped value.
-				Cueing.VerticalRateDelta = num2 - Cueing.VerticalRatePrev;
+				Cueing.VerticalRateDelta = verticalRateInput - Cueing.VerticalRatePrev;
 				Cueing.VerticalRateDeltaLimited = Math.Min(Cueing.VerticalRateDeltaLimit, Math.Max(0.0 - Cueing.VerticalRateDeltaLimit, Cueing.VerticalRateDelta));
 				Cueing.VerticalRate += Cueing.VerticalRateDeltaLimited;
-				Cueing.VerticalRatePrev = num2;
+				Cueing.VerticalRatePrev = verticalRateInput;
 				Cueing.Info.HeaveVerticalRate = Cueing.VerticalRateWashout.Add(Cueing.VerticalRate);
 			}
 			else
 			{
-				Cueing.Info.HeaveVerticalRate = Cueing.VerticalRateWashout.Add(num2);
+				Cueing.Info.HeaveVerticalRate = Cueing.VerticalRateWashout.Add(verticalRateInput);
 			}
 			Cueing.Info.HeaveVerticalRateFiltered = Cueing.VerticalRateSmooth.Add(Cueing.Info.HeaveVerticalRate);
 			Cueing.Info.HeaveGeometry += Cueing.Info.HeaveVerticalRateFiltered;
@@ -175,42 +175,42 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 			Cueing.Info.HeaveVertical = Cueing.Info.HeaveVerticalLinearity * Cueing.Info.SpeedFadeFactor * mHeaveVerticalScale;
 			Cueing.Info.SurgeLongitudinal = Cueing.Info.SurgeLongitudinalLinearity * Cueing.Info.SpeedFadeFactor * mSurgeLongitudinalScale;
 			Cueing.Info.SwayLateral = Cueing.Info.SwayLateralLinearity * Cueing.Info.SpeedFadeFactor * mSwayLateralScale;
-			double angleInchesPerAngleTime5 = mLinearSpeed / Cueing.PitchInchPerDegree * (mPitchLongitudinalAccelRateLimiter * 0.01);
-			double angleInchesPerAngleTime6 = mLinearSpeed / Cueing.PitchInchPerDegree * (mPitchLongitudinalDecelRateLimiter * 0.01);
-			Cueing.LongitudinalRateLimiter.Configure(angleInchesPerAngleTime5, angleInchesPerAngleTime6);
-			double angleInchesPerAngleTime7 = mLinearSpeed / Cueing.RollInchPerDegree * (mRollLateralRateLimiter * 0.01);
-			Cueing.LateralRateLimiter.Configure(angleInchesPerAngleTime7, angleInchesPerAngleTime7);
-			double angleInchesPerAngleTime8 = mLinearSpeed / Cueing.HeaveInchPerInch * (mHeaveVerticalRateLimiter * 0.01);
-			Cueing.VerticalRateLimiter.Configure(angleInchesPerAngleTime8, angleInchesPerAngleTime8);
-			double num3 = Cueing.LongitudinalSmooth.Add(Cueing.LongitudinalWashout.Add(Cueing.Info.PitchLongitudinal, isInverted: false));
+			double longitudinalAccelRateLimit = mLinearSpeed / Cueing.PitchInchPerDegree * (mPitchLongitudinalAccelRateLimiter * 0.01);
+			double longitudinalDecelRateLimit = mLinearSpeed / Cueing.PitchInchPerDegree * (mPitchLongitudinalDecelRateLimiter * 0.01);
+			Cueing.LongitudinalRateLimiter.Configure(longitudinalAccelRateLimit, longitudinalDecelRateLimit);
+			double lateralRateLimit = mLinearSpeed / Cueing.RollInchPerDegree * (mRollLateralRateLimiter * 0.01);
+			Cueing.LateralRateLimiter.Configure(lateralRateLimit, lateralRateLimit);
+			double verticalRateLimit = mLinearSpeed / Cueing.HeaveInchPerInch * (mHeaveVerticalRateLimiter * 0.01);
+			Cueing.VerticalRateLimiter.Configure(verticalRateLimit, verticalRateLimit);
+			double longitudinalLow = Cueing.LongitudinalSmooth.Add(Cueing.LongitudinalWashout.Add(Cueing.Info.PitchLongitudinal, isInverted: false));
 			// Bias only enlarges one direction: a positive bias of 0.5 makes positive output 1.5
 			// times larger, a negative bias of -0.5 makes negative output 1.5 times larger; the
 			// other sign is unchanged.
-			if (num3 > 0.0 && mPitchLongitudinalBias > 0.0)
+			if (longitudinalLow > 0.0 && mPitchLongitudinalBias > 0.0)
 			{
-				num3 *= 1.0 + mPitchLongitudinalBias;
+				longitudinalLow *= 1.0 + mPitchLongitudinalBias;
 			}
-			if (num3 < 0.0 && mPitchLongitudinalBias < 0.0)
+			if (longitudinalLow < 0.0 && mPitchLongitudinalBias < 0.0)
 			{
-				num3 *= 1.0 - mPitchLongitudinalBias;
+				longitudinalLow *= 1.0 - mPitchLongitudinalBias;
 			}
-			double num4 = Cueing.LongitudinalHigh.Add(Cueing.Info.PitchLongitudinal);
+			double longitudinalHigh = Cueing.LongitudinalHigh.Add(Cueing.Info.PitchLongitudinal);
 			// The rate limiter acts on the sum of both bands, so both bands share one rate budget.
-			Cueing.Info.PitchLongitudinalFiltered = Cueing.LongitudinalRateLimiter.Add(num3 + num4);
-			double num5 = Cueing.LateralSmooth.Add(Cueing.LateralWashout.Add(Cueing.Info.RollLateral, isInverted: false));
-			double num6 = Cueing.LateralHigh.Add(Cueing.Info.RollLateral);
-			Cueing.Info.RollLateralFiltered = Cueing.LateralRateLimiter.Add(num5 + num6);
-			double num7 = Cueing.VerticalSmooth.Add(Cueing.VerticalWashout.Add(Cueing.Info.HeaveVertical));
-			if (num7 > 0.0 && mHeaveVerticalBias > 0.0)
+			Cueing.Info.PitchLongitudinalFiltered = Cueing.LongitudinalRateLimiter.Add(longitudinalLow + longitudinalHigh);
+			double lateralLow = Cueing.LateralSmooth.Add(Cueing.LateralWashout.Add(Cueing.Info.RollLateral, isInverted: false));
+			double lateralHigh = Cueing.LateralHigh.Add(Cueing.Info.RollLateral);
+			Cueing.Info.RollLateralFiltered = Cueing.LateralRateLimiter.Add(lateralLow + lateralHigh);
+			double verticalLow = Cueing.VerticalSmooth.Add(Cueing.VerticalWashout.Add(Cueing.Info.HeaveVertical));
+			if (verticalLow > 0.0 && mHeaveVerticalBias > 0.0)
 			{
-				num7 *= 1.0 + mHeaveVerticalBias;
+				verticalLow *= 1.0 + mHeaveVerticalBias;
 			}
-			if (num7 < 0.0 && mHeaveVerticalBias < 0.0)
+			if (verticalLow < 0.0 && mHeaveVerticalBias < 0.0)
 			{
-				num7 *= 1.0 - mHeaveVerticalBias;
+				verticalLow *= 1.0 - mHeaveVerticalBias;
 			}
-			double num8 = Cueing.VerticalHigh.Add(Cueing.Info.HeaveVertical);
-			Cueing.Info.HeaveVerticalFiltered = Cueing.VerticalRateLimiter.Add(num7 + num8);
+			double verticalHigh = Cueing.VerticalHigh.Add(Cueing.Info.HeaveVertical);
+			Cueing.Info.HeaveVerticalFiltered = Cueing.VerticalRateLimiter.Add(verticalLow + verticalHigh);
 			if (Cueing.LongitudinalSurgeIntegralWashout.GetWeight() == 0.0)
 			{
 				Cueing.Info.SurgeLongitudinalIntegral = Cueing.Info.SurgeLongitudinal;
@@ -230,43 +230,43 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 				Cueing.Info.SwayLateralIntegral += Cueing.LateralSwayIntegralWashout.Add(Cueing.Info.SwayLateral, isInverted: false);
 				Cueing.Info.SwayLateralIntegral = Math.Min(30.0, Math.Max(-30.0, Cueing.Info.SwayLateralIntegral));
 			}
-			double num9 = Cueing.LongitudinalSurgeSmooth.Add(Cueing.LongitudinalSurgeWashout.Add(Cueing.Info.SurgeLongitudinalIntegral, isInverted: false));
-			if (num9 > 0.0 && mSurgeLongitudinalBias > 0.0)
+			double surgeLow = Cueing.LongitudinalSurgeSmooth.Add(Cueing.LongitudinalSurgeWashout.Add(Cueing.Info.SurgeLongitudinalIntegral, isInverted: false));
+			if (surgeLow > 0.0 && mSurgeLongitudinalBias > 0.0)
 			{
-				num9 *= 1.0 + mSurgeLongitudinalBias;
+				surgeLow *= 1.0 + mSurgeLongitudinalBias;
 			}
-			if (num9 < 0.0 && mSurgeLongitudinalBias < 0.0)
+			if (surgeLow < 0.0 && mSurgeLongitudinalBias < 0.0)
 			{
-				num9 *= 1.0 - mSurgeLongitudinalBias;
+				surgeLow *= 1.0 - mSurgeLongitudinalBias;
 			}
-			double num10 = Cueing.LongitudinalSurgeHigh.Add(Cueing.Info.SurgeLongitudinal);
+			double surgeHigh = Cueing.LongitudinalSurgeHigh.Add(Cueing.Info.SurgeLongitudinal);
 			// Surge and sway have no rate limiter, unlike pitch, roll and heave.
-			Cueing.Info.SurgeLongitudinalFiltered = num9 + num10;
-			double num11 = Cueing.LateralSwaySmooth.Add(Cueing.LateralSwayWashout.Add(Cueing.Info.SwayLateralIntegral, isInverted: false));
-			double num12 = Cueing.LateralSwayHigh.Add(Cueing.Info.SwayLateral);
-			Cueing.Info.SwayLateralFiltered = num11 + num12;
+			Cueing.Info.SurgeLongitudinalFiltered = surgeLow + surgeHigh;
+			double swayLow = Cueing.LateralSwaySmooth.Add(Cueing.LateralSwayWashout.Add(Cueing.Info.SwayLateralIntegral, isInverted: false));
+			double swayHigh = Cueing.LateralSwayHigh.Add(Cueing.Info.SwayLateral);
+			Cueing.Info.SwayLateralFiltered = swayLow + swayHigh;
 			Cueing.Info.PitchGeometry += Cueing.Info.PitchLongitudinalFiltered;
 			Cueing.Info.RollGeometry += Cueing.Info.RollLateralFiltered;
 			Cueing.Info.SurgeGeometry += Cueing.Info.SurgeLongitudinalFiltered;
 			Cueing.Info.SwayGeometry += Cueing.Info.SwayLateralFiltered;
 			Cueing.Info.HeaveGeometry += Cueing.Info.HeaveVerticalFiltered;
 			double elapsedMilliseconds = Cueing.SignalWatch.ElapsedMilliseconds;
-			double num13 = SignalGenerator.Generate(SignalGenerator.EffectType.Position, mSlipRollFrequency, 0.0, elapsedMilliseconds);
-			double num14 = SignalGenerator.Generate(SignalGenerator.EffectType.Position, mABSPitchFrequency, 0.0, elapsedMilliseconds);
+			double slipRollSignal = SignalGenerator.Generate(SignalGenerator.EffectType.Position, mSlipRollFrequency, 0.0, elapsedMilliseconds);
+			double absPitchSignal = SignalGenerator.Generate(SignalGenerator.EffectType.Position, mABSPitchFrequency, 0.0, elapsedMilliseconds);
 			// RPM is clamped into the engine input range and mapped to the output range; below the
 			// minimum the effect is forced to 0 rather than held at mEngineOutMin.
-			double value = Utilities.Map(Math.Max(Math.Min(Cueing.Telemetry.RPM, mEngineInMax), mEngineInMin), mEngineInMin, mEngineInMax, mEngineOutMin, mEngineOutMax);
+			double engineFrequency = Utilities.Map(Math.Max(Math.Min(Cueing.Telemetry.RPM, mEngineInMax), mEngineInMin), mEngineInMin, mEngineInMax, mEngineOutMin, mEngineOutMax);
 			if (Cueing.Telemetry.RPM < mEngineInMin)
 			{
-				value = 0.0;
+				engineFrequency = 0.0;
 			}
-			double num15 = Cueing.EngineSignal.Generate(SignalGenerator.EffectType.Position, value, 0.0, elapsedMilliseconds);
-			double num16 = Utilities.Map(Math.Max(Math.Min(Cueing.Telemetry.Speed, mRoadInSpeedMax), mRoadInSpeedMin), mRoadInSpeedMin, mRoadInSpeedMax, 0.0, 1.0);
+			double engineSignal = Cueing.EngineSignal.Generate(SignalGenerator.EffectType.Position, engineFrequency, 0.0, elapsedMilliseconds);
+			double roadSpeedShare = Utilities.Map(Math.Max(Math.Min(Cueing.Telemetry.Speed, mRoadInSpeedMax), mRoadInSpeedMin), mRoadInSpeedMin, mRoadInSpeedMax, 0.0, 1.0);
 			if (Cueing.Telemetry.Speed < mRoadInSpeedMin)
 			{
-				num16 = 0.0;
+				roadSpeedShare = 0.0;
 			}
-			double num17 = SignalGenerator.Generate(SignalGenerator.EffectType.Sweep, 0.0, 0.0, elapsedMilliseconds) * num16;
+			double roadSignal = SignalGenerator.Generate(SignalGenerator.EffectType.Sweep, 0.0, 0.0, elapsedMilliseconds) * roadSpeedShare;
 			if (Cueing.Telemetry.Gear != Cueing.GearPrev)
 			{
 				// Gear 1 never starts a rumble; downshifts start it with a phase of pi so the
@@ -282,26 +282,26 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 			}
 			// Must update after the comparison so the next cycle can see a gear change.
 			Cueing.GearPrev = Cueing.Telemetry.Gear;
-			double num18 = Cueing.ShiftRumble.Process();
-			double num19 = TelemetryUtilities.DegToRad(mSlipRollStart);
-			double val = Math.PI / 2.0;
+			double shiftRumble = Cueing.ShiftRumble.Process();
+			double slipRollStartRadians = TelemetryUtilities.DegToRad(mSlipRollStart);
+			double maxSlipRadians = Math.PI / 2.0;
 			// Slip weight rises linearly from 0 at mSlipRollStart to 1 at pi/2 radians; with a
 			// start of 45 degrees, a 67.5 degree slip gives 0.5.
-			double val2 = Math.Min(val, Math.Max(0.0, Math.Abs(Cueing.Telemetry.SlipAngle) - num19) * (val / (val - num19))) * (1.0 / val);
-			double num20 = num13 * val2 * mSlipRollMagnitude;
+			double slipWeight = Math.Min(maxSlipRadians, Math.Max(0.0, Math.Abs(Cueing.Telemetry.SlipAngle) - slipRollStartRadians) * (maxSlipRadians / (maxSlipRadians - slipRollStartRadians))) * (1.0 / maxSlipRadians);
+			double slipRoll = slipRollSignal * slipWeight * mSlipRollMagnitude;
 			// ABS gives a plain on or off gain: 1 when ABS is above zero, else 0.
-			double num21 = num14 * Math.Min(1.0, Math.Max(0.0, (Cueing.Telemetry.ABS > 0.0) ? 1 : 0)) * mABSPitchMagnitude;
-			double num22 = num15 * mEngineMagnitude;
-			double num23 = num17 * mRoadMagnitude;
+			double absPitch = absPitchSignal * Math.Min(1.0, Math.Max(0.0, (Cueing.Telemetry.ABS > 0.0) ? 1 : 0)) * mABSPitchMagnitude;
+			double engine = engineSignal * mEngineMagnitude;
+			double road = roadSignal * mRoadMagnitude;
 			// Effects are always computed so signal state advances even while effects are muted.
 			if (Cueing.EffectsPlaying)
 			{
-				Cueing.Info.PitchGeometry += num21;
-				Cueing.Info.RollGeometry += num20;
-				Cueing.Info.HeaveGeometry += num22;
-				Cueing.Info.PitchGeometry += num23;
-				Cueing.Info.RollGeometry += num23;
-				Cueing.Info.PitchGeometry += num18;
+				Cueing.Info.PitchGeometry += absPitch;
+				Cueing.Info.RollGeometry += slipRoll;
+				Cueing.Info.HeaveGeometry += engine;
+				Cueing.Info.PitchGeometry += road;
+				Cueing.Info.RollGeometry += road;
+				Cueing.Info.PitchGeometry += shiftRumble;
 			}
 			Cueing.Info.PitchGeometry += mPitchOffset;
 			Cueing.Info.RollGeometry += mRollOffset;
@@ -400,11 +400,11 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 		// Speed ratio is clamped to 0.1 through 1, so the struts never get less than a tenth of
 		// linear speed.
 		Cueing.LinearVelocityRatio = Math.Min(1.0, Math.Max(0.1, Filter.NonLinearFilter(GetLinearSpeedRatio(Cueing.Geometry.PitchDegrees, Cueing.Geometry.RollDegrees, Cueing.Geometry.HeaveInches) - Configuration.LinearLimiterVelocityOffset, (long)Configuration.LinearLimiterVelocityLinear, (long)Configuration.LinearLimiterVelocityLinearOffset)));
-		double num = Cueing.LinearVelocityRatio * mLinearSpeed;
+		double linearSpeedTarget = Cueing.LinearVelocityRatio * mLinearSpeed;
 		// When the target speed falls below what is available, the LinearLimiterVelocity profile
 		// is used; when it rises back, LinearLimiterVelocityReturn is used, so reduction and
 		// recovery can run at different rates.
-		if (num < Cueing.LinearSpeedAvailable)
+		if (linearSpeedTarget < Cueing.LinearSpeedAvailable)
 		{
 			Cueing.GeometryLimiterTrajectory.Configure(Configuration.LinearLimiterVelocity, Configuration.LinearLimiterAccel, Configuration.LinearLimiterAccel, pitch: true, roll: true, heave: true);
 		}
@@ -412,40 +412,40 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 		{
 			Cueing.GeometryLimiterTrajectory.Configure(Configuration.LinearLimiterVelocityReturn, Configuration.LinearLimiterAccel, Configuration.LinearLimiterAccel, pitch: true, roll: true, heave: true);
 		}
-		Cueing.LinearSpeedAvailable = Cueing.GeometryLimiterTrajectory.Update(num);
+		Cueing.LinearSpeedAvailable = Cueing.GeometryLimiterTrajectory.Update(linearSpeedTarget);
 		Cueing.ThermalProtection = mThermalProtection;
 		Cueing.ThermalCelsius = Servo.GetAllTemperatureMax();
 		// Thermal ramp goes from 0 at ThermalLimitStart to 1 at ThermalLimitEnd; with 60 and 80,
 		// 70 degrees gives 0.5 and a ramp delta of 0.5. Equal start and end divides by zero.
-		double num2 = Math.Min(1.0, Math.Max(0.0, Cueing.ThermalCelsius - Cueing.ThermalLimitStart) * (1.0 / (Cueing.ThermalLimitEnd - Cueing.ThermalLimitStart)));
+		double thermalShare = Math.Min(1.0, Math.Max(0.0, Cueing.ThermalCelsius - Cueing.ThermalLimitStart) * (1.0 / (Cueing.ThermalLimitEnd - Cueing.ThermalLimitStart)));
 		if (Cueing.ThermalProtection)
 		{
-			Cueing.ThermalRampDelta = 1.0 - num2;
+			Cueing.ThermalRampDelta = 1.0 - thermalShare;
 		}
 		else
 		{
 			Cueing.ThermalRampDelta = 1.0;
 		}
-		double num3 = 0.0;
+		double pretensionInches = 0.0;
 		if (Configuration.HasPretension)
 		{
 			// Pretension adds a fixed 0.325 inch to every strut command.
-			num3 = 0.325;
+			pretensionInches = 0.325;
 		}
 		for (int i = 0; i < Cueing.StrutPosition.Count(); i++)
 		{
 			Cueing.StrutPosition[i] = Geometry.StrutPosition[i];
-			Servo.GetTypeByIndex(i, ServoType.Linear, Configuration.ReverseServoOrder).SetLinearAbsoluteInches(Cueing.StrutPosition[i] + num3, platformWatch.Elapsed.TotalSeconds);
+			Servo.GetTypeByIndex(i, ServoType.Linear, Configuration.ReverseServoOrder).SetLinearAbsoluteInches(Cueing.StrutPosition[i] + pretensionInches, platformWatch.Elapsed.TotalSeconds);
 		}
-		bool isInitial = Cueing.GeometryYawSmooth.IsInitial;
+		bool yawAngleInitial = Cueing.GeometryYawSmooth.IsInitial;
 		Cueing.Info.YawGeometryFiltered = Cueing.GeometryYawSmooth.AddDegree(Cueing.Info.YawGeometry);
 		// The first sample after a filter reset gives a zero delta, which avoids a jump from a
 		// stale previous angle.
-		Cueing.YawAngleDelta = ((!isInitial) ? (TelemetryUtilities.SubtractDegree(Cueing.Info.YawGeometryFiltered, Cueing.YawAnglePrev) * mYawAngleScale) : 0.0);
+		Cueing.YawAngleDelta = ((!yawAngleInitial) ? (TelemetryUtilities.SubtractDegree(Cueing.Info.YawGeometryFiltered, Cueing.YawAnglePrev) * mYawAngleScale) : 0.0);
 		Cueing.YawAnglePrev = Cueing.Info.YawGeometryFiltered;
-		bool isInitial2 = Cueing.GeometryYawRateSmooth.IsInitial;
+		bool yawRateInitial = Cueing.GeometryYawRateSmooth.IsInitial;
 		Cueing.Info.YawRateGeometryFiltered = Cueing.GeometryYawRateSmooth.AddDegree(Cueing.Info.YawRateGeometry);
-		Cueing.YawRateDelta = ((!isInitial2) ? TelemetryUtilities.SubtractDegree(Cueing.Info.YawRateGeometryFiltered, Cueing.YawRatePrev) : 0.0);
+		Cueing.YawRateDelta = ((!yawRateInitial) ? TelemetryUtilities.SubtractDegree(Cueing.Info.YawRateGeometryFiltered, Cueing.YawRatePrev) : 0.0);
 		Cueing.YawRatePrev = Cueing.Info.YawRateGeometryFiltered;
 		// The combined yaw step is clamped to one period's worth of the rotation speed left from
 		// the previous cycle, because RotationSpeedAvailable is only refreshed below.
