@@ -201,7 +201,7 @@ namespace Platforms.Base.X01
                     Cueing.IsAccelRamping = false;
                 }
 
-                Cueing.AccelRampDeltaNonLinear = Filter.NonLinearFilter(Cueing.AccelRampDelta, 0-40, -40, 0);
+                Cueing.AccelRampDeltaNonLinear = Filter.NonLinearFilter(Cueing.AccelRampDelta, -40, -40, 0);
 
 
                 // During the accel ramp all axes are driven by the shaped delta and category
@@ -564,7 +564,7 @@ namespace Platforms.Base.X01
             {
                 if (Log != null)
                 {
-                    Log.Add("Exception: " + e.Message.ToString(), LogType.Error);
+                    Log.Add("Exception: " + e.Message, LogType.Error);
                 }
 
                 throw e;

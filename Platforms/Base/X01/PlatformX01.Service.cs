@@ -201,8 +201,7 @@ namespace Platforms.Base.X01
 
             try
             {
-                int stateIdx = State.StateSequence.Step;
-                switch (stateIdx)
+                switch (State.StateSequence.Step)
                 {
                     case 1:
                         if (State.Parameters.TestBypassFault)
@@ -456,8 +455,7 @@ namespace Platforms.Base.X01
 
             try
             {
-                int stateIdx = State.StateSequence.Step;
-                switch (stateIdx)
+                switch (State.StateSequence.Step)
                 {
                     case 1:
                         Log.Add(me + ": Abort Motion", LogType.Info);
@@ -762,8 +760,7 @@ namespace Platforms.Base.X01
 
             try
             {
-                int stateIdx = State.StateSequence.Step;
-                switch (stateIdx)
+                switch (State.StateSequence.Step)
                 {
                     case 1:
                         // These configuration guards apply only to an operator-started
