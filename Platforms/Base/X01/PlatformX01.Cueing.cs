@@ -460,7 +460,7 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 		// With a tether, yaw is only commanded once rotation is calibrated.
 		if (!Configuration.HasTether || (Configuration.HasTether && Parameter.RotationCalibrated))
 		{
-			Servo.GetTypeByIndex(0, ServoType.Roll)?.SetRotationAbsoluteDegrees(Cueing.RotationGeometryFinal, platformWatch.Elapsed.TotalSeconds);
+			Servo.GetTypeByIndex(0, ServoType.Rotation)?.SetRotationAbsoluteDegrees(Cueing.RotationGeometryFinal, platformWatch.Elapsed.TotalSeconds);
 		}
 		Cueing.AddSample();
 	}

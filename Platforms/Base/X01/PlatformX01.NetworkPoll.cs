@@ -367,21 +367,21 @@ namespace Platforms.Base.X01
                         {                            
                             if (Settings.GetBool(SettingsX01.AutoThrottle) && IsWindows10())
                             {
-                                Log.Add(tag + ": Checking Throttle Info...", LogType.NORMAL);
+                                Log.Add(tag + ": Checking Throttle Info...", LogType.Normal);
 
                                 var fixes = CheckTCPThrottling(ipAddress.ToString());
 
                                 if(fixes > 0)
                                 {
-                                    Log.Add(tag + ": " + fixes + " Throttle Fixes Applied (Restart Recommended)", LogType.NORMAL);
+                                    Log.Add(tag + ": " + fixes + " Throttle Fixes Applied (Restart Recommended)", LogType.Normal);
                                 }
                                 else if (fixes == 0)
                                 {
-                                    Log.Add(tag + ": Throttle Fixes Already Applied", LogType.NORMAL);
+                                    Log.Add(tag + ": Throttle Fixes Already Applied", LogType.Normal);
                                 }
                                 else
                                 {
-                                    Log.Add(tag + ": Throttle Check Failed", LogType.WARNING);
+                                    Log.Add(tag + ": Throttle Check Failed", LogType.Warning);
                                 }
                             }
 
@@ -400,7 +400,7 @@ namespace Platforms.Base.X01
                         }
                         else
                         {
-                            Log.Add(tag + ": Malformed Controller IP Address", LogType.NORMAL);
+                            Log.Add(tag + ": Malformed Controller IP Address", LogType.Normal);
                             Network.NetworkSequence.Complete();
                             Network.NetworkSequence.Stop();
                             return;
@@ -408,7 +408,7 @@ namespace Platforms.Base.X01
                     }
                     else
                     {
-                        Log.Add(tag + ": Malformed Controller IP Address", LogType.NORMAL);
+                        Log.Add(tag + ": Malformed Controller IP Address", LogType.Normal);
                         Network.NetworkSequence.Complete();
                         Network.NetworkSequence.Stop();
                         return;
@@ -416,14 +416,14 @@ namespace Platforms.Base.X01
                 }
                 else if (Network.NetworkSequence.Step == 2)
                 {
-                    Log.Add(tag + ": Attempting Connection to " + Settings.GetString(SettingsX01.ControllerAddress) + "...", LogType.NORMAL);
+                    Log.Add(tag + ": Attempting Connection to " + Settings.GetString(SettingsX01.ControllerAddress) + "...", LogType.Normal);
                     Galil.Connect(Settings.GetString(SettingsX01.ControllerAddress));
                     Network.NetworkSequence.NextMS(10);
                 }
                 else if (Network.NetworkSequence.Step == 3)
                 {
                     Network.ConnectionInfo = Galil.GetInfo();
-                    Log.Add(tag + ": Connected to " + Network.ConnectionInfo + "...", LogType.NORMAL);
+                    Log.Add(tag + ": Connected to " + Network.ConnectionInfo + "...", LogType.Normal);
 
                     if(Network.ConnectionInfo != null && Network.ConnectionInfo != string.Empty)
                     {
@@ -439,7 +439,7 @@ namespace Platforms.Base.X01
                                 // shorter than four characters gives no warning.
                                 if (parts[1].Length > p + 7 && parts[1].Substring(p + 4).ToCharArray()[3] < 'r')
                                 {
-                                    Log.Add(tag + ": Old Galil Firmware Detected, Upgrade Recommended...", LogType.WARNING);
+                                    Log.Add(tag + ": Old Galil Firmware Detected, Upgrade Recommended...", LogType.Warning);
                                 }
                             }
                         }
@@ -467,7 +467,7 @@ namespace Platforms.Base.X01
                 }
                 else if (Network.NetworkSequence.Step == 5)
                 {
-                    Log.Add(tag + ": Stopping Program and Data Records...", LogType.NORMAL);
+                    Log.Add(tag + ": Stopping Program and Data Records...", LogType.Normal);
                     // The running program and data records are stopped before calibration and
                     // configuration are read or written.
                     Galil.TryStopDataRecord();
@@ -476,7 +476,7 @@ namespace Platforms.Base.X01
                 }
                 else if (Network.NetworkSequence.Step == 6)
                 {
-                    Log.Add(tag + ": Reading Statistics...", LogType.NORMAL);
+                    Log.Add(tag + ": Reading Statistics...", LogType.Normal);
                     ReadStatistics();
                     Network.NetworkSequence.NextMS(10);
                 }
@@ -489,27 +489,27 @@ namespace Platforms.Base.X01
                     {
                         if (ForceCalibration(Settings.GetDouble(SettingsX01.ForceCalibrationInches)))
                         {
-                            Log.Add(tag + ": Calibration Data Forced Successfully ... (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.NORMAL);
+                            Log.Add(tag + ": Calibration Data Forced Successfully ... (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.Normal);
                         }
                         else
                         {
-                            Log.Add(tag + ": Invalid Calibration Data, Using Current Value (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.WARNING);
+                            Log.Add(tag + ": Invalid Calibration Data, Using Current Value (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.Warning);
                         }
                     }                    
                     else if(Configuration.HasFixedCalibration)
                     {
-                        Log.Add(tag + ": Fixed Calibration Enabled, Using Default Value (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.NORMAL);
+                        Log.Add(tag + ": Fixed Calibration Enabled, Using Default Value (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.Normal);
                     }
                     else
                     {
-                        Log.Add(tag + ": Reading Calibration Data...", LogType.NORMAL);
+                        Log.Add(tag + ": Reading Calibration Data...", LogType.Normal);
                         if(ReadCalibration())
                         {
-                            Log.Add(tag + ": Calibration Data Read Successfully... (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.NORMAL);
+                            Log.Add(tag + ": Calibration Data Read Successfully... (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.Normal);
                         }
                         else
                         {
-                            Log.Add(tag + ": Invalid Calibration Data, Using Current Value (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.WARNING);
+                            Log.Add(tag + ": Invalid Calibration Data, Using Current Value (" + Configuration.StrutCalibrationInches.ToString() + " Inches)", LogType.Warning);
                         }                            
                     }
 
@@ -519,28 +519,28 @@ namespace Platforms.Base.X01
                 {
                     if (!Settings.GetBool(SettingsX01.ForceTorqueCalibration))
                     {
-                        Log.Add(tag + ": Reading Torque Offsets...", LogType.NORMAL);
+                        Log.Add(tag + ": Reading Torque Offsets...", LogType.Normal);
                         if (ReadTorqueCalibration())
                         {
-                            Log.Add(tag + ": Torque Offsets Read Successfully... ", LogType.NORMAL);
+                            Log.Add(tag + ": Torque Offsets Read Successfully... ", LogType.Normal);
                         }
                         else
                         {
-                            Log.Add(tag + ": Invalid Torque Offsets, Using Default Values (Recommend Calibrate Strut Torque Offsets)", LogType.WARNING);
+                            Log.Add(tag + ": Invalid Torque Offsets, Using Default Values (Recommend Calibrate Strut Torque Offsets)", LogType.Warning);
                         }
                     }
                     Network.NetworkSequence.NextMS(10);
                 }
                 else if (Network.NetworkSequence.Step == 9)
                 {
-                    Log.Add(tag + ": Writing Configuration Parameters...", LogType.NORMAL);
+                    Log.Add(tag + ": Writing Configuration Parameters...", LogType.Normal);
                     Command.Init();
 
                     Network.NetworkSequence.NextMS(10);
                 }
                 else if (Network.NetworkSequence.Step == 10)
                 {
-                    Log.Add(tag + ": Verifying Program...", LogType.NORMAL);
+                    Log.Add(tag + ": Verifying Program...", LogType.Normal);
                     string currentProgramCode = Command.UploadProgram();
                     string loadProgramCode = Resource.ProgramCode;
 
@@ -551,17 +551,17 @@ namespace Platforms.Base.X01
 
                     if (currentProgramCode.Replace("\t", "").Replace("\r", "").Replace("\n", "").Replace(" ", "").Replace("'", "") == pc)
                     {
-                        Log.Add(tag + ": Program Matched...", LogType.NORMAL);
+                        Log.Add(tag + ": Program Matched...", LogType.Normal);
                         Network.NetworkSequence.NextMS(10);
                     }
                     else
                     {
-                        Log.Add(tag + ": Writing Program...", LogType.NORMAL);
+                        Log.Add(tag + ": Writing Program...", LogType.Normal);
                         // A differing program is downloaded and then burned, so it is kept on the
                         // controller. A matching program skips this write.
                         Command.DownloadProgram(loadProgramCode);
 
-                        Log.Add(tag + ": Burning Program...", LogType.NORMAL);
+                        Log.Add(tag + ": Burning Program...", LogType.Normal);
                         Command.BurnProgram();
 
                         Network.NetworkSequence.NextMS(10);
@@ -571,14 +571,14 @@ namespace Platforms.Base.X01
                 {
                     if (Configuration.UseInstance)
                     {
-                        Log.Add(tag + ": Setting Instance Flag...", LogType.NORMAL);
+                        Log.Add(tag + ": Setting Instance Flag...", LogType.Normal);
                         Command.SetInstance(true);
                     }
                     Network.NetworkSequence.NextMS(10);
                 }
                 else if (Network.NetworkSequence.Step == 12)
                 {
-                    Log.Add(tag + ": Starting Data Records...", LogType.NORMAL);
+                    Log.Add(tag + ": Starting Data Records...", LogType.Normal);
                     // After records start there is a 200 ms wait, which allows data to arrive
                     // before the first read in step 13.
                     Galil.StartDataRecord(Configuration.DataRecord_ms, true);
@@ -594,7 +594,7 @@ namespace Platforms.Base.X01
                 {
                     if (Configuration.UseWatchdog)
                     {
-                        Log.Add(tag + ": Running Program...", LogType.NORMAL);
+                        Log.Add(tag + ": Running Program...", LogType.Normal);
                         Command.RunProgram("WTCHDOG", 1);
                     }
                     Network.NetworkSequence.NextMS(10);
@@ -614,14 +614,14 @@ namespace Platforms.Base.X01
                     if(Configuration.HasTether)
                     {
                         Parameter.RotationCalibrated = false;
-                        Log.Add(tag + ": Rotation Axis Calibration Required", LogType.WARNING);
+                        Log.Add(tag + ": Rotation Axis Calibration Required", LogType.Warning);
                     }
 
-                    Log.Add(tag + ": Complete", LogType.NORMAL);
+                    Log.Add(tag + ": Complete", LogType.Normal);
 
                     Network.NetworkSequence.Complete();
                     Network.NetworkSequence.Stop();
-                    State.SetState(StateType.IDLE, true, false);
+                    State.SetState(StateType.Standby, true, false);
                     Network.OnConnectComplete(ConnectResult.CONNECT_OK);
                 }
             }
@@ -660,10 +660,10 @@ namespace Platforms.Base.X01
                     if (IsConnected)
                     {
                         // The code waits in step 1, retrying, until the main state sequence
-                        // finishes moving to IDLE. Only then does it shut down the hardware.
+                        // finishes moving to Standby. Only then does it shut down the hardware.
                         if (State.Enabled && State.CurrentState != StateType.OFFLINE)
                         {
-                            State.SetState(StateType.IDLE, false, false);
+                            State.SetState(StateType.Standby, false, false);
                         }
 
                         if (!State.MainSequence.IsComplete)
@@ -673,7 +673,7 @@ namespace Platforms.Base.X01
                         }
                         else
                         {
-                            Log.Add(tag + ": Enabling Hardware Interlock...", LogType.NORMAL);
+                            Log.Add(tag + ": Enabling Hardware Interlock...", LogType.Normal);
                             Command.Shutdown();
                         }
                     }
@@ -683,7 +683,7 @@ namespace Platforms.Base.X01
                 {
                     if (IsConnected)
                     {
-                        Log.Add(tag + ": Stopping Data Records...", LogType.NORMAL);                        
+                        Log.Add(tag + ": Stopping Data Records...", LogType.Normal);                        
                         Galil.StopDataRecord();
                     }
                     Network.NetworkSequence.NextMS(10);
@@ -692,17 +692,17 @@ namespace Platforms.Base.X01
                 {
                     if (IsConnected)
                     {
-                        Log.Add(tag + ": Clearing Instance Flag...", LogType.NORMAL);
+                        Log.Add(tag + ": Clearing Instance Flag...", LogType.Normal);
                         Command.SetInstance(false);
                         // IsConnected is cleared before the statistics are written. The
                         // connection-duration timers therefore stop first, and the written totals
                         // include this session.
                         IsConnected = false;
 
-                        Log.Add(tag + ": Writing Statistics...", LogType.NORMAL);
+                        Log.Add(tag + ": Writing Statistics...", LogType.Normal);
                         WriteStatistics();
 
-                        Log.Add(tag + ": Burning Variables...", LogType.NORMAL);
+                        Log.Add(tag + ": Burning Variables...", LogType.Normal);
                         Command.BurnVariables();
                         Command.CloseEthernetHandles();
 
@@ -712,7 +712,7 @@ namespace Platforms.Base.X01
                 else if (Network.NetworkSequence.Step == 4)
                 {
                     IsConnected = false;
-                    Log.Add(tag + ": Closing Connections...", LogType.NORMAL);
+                    Log.Add(tag + ": Closing Connections...", LogType.Normal);
                     Network.NetworkSequence.NextMS(10);
                     
                 }
@@ -731,9 +731,9 @@ namespace Platforms.Base.X01
                 }
                 else if (Network.NetworkSequence.Step == 7)
                 {
-                    Log.Add(tag + ": Complete", LogType.NORMAL);
+                    Log.Add(tag + ": Complete", LogType.Normal);
                     Fault.ClearAllFault();
-                    State.SetState(StateType.DISCONNECTED, false, true);
+                    State.SetState(StateType.OFFLINE, false, true);
                     Network.NetworkSequence.Complete();
                     Network.NetworkSequence.Stop();
                     Network.OnDisconnectComplete();
@@ -906,10 +906,10 @@ namespace Platforms.Base.X01
             Fault.SetFault(FaultsX01.DataRecord, !Galil.IsRecordUpdating(), null, false); //dynamic
             bool attractMode = ModuleManager.IsAttract;
             // Jam faults are suppressed while jogging. Error faults are suppressed while a program
-            // is running or has just finished running. Sync faults count only during PLAY.
+            // is running or has just finished running. Sync faults count only while Active.
             Fault.SetFault(FaultsX01.Jam, Servo.IsAnyJammed(attractMode) && !State.IsState(StateType.JOGGING), new FaultItemExtraData(Servo.GetAllJammedNames), false); //dynamic
             Fault.SetFault(FaultsX01.Error, Servo.IsAnyErrored(attractMode) && !State.IsState(StateType.RUNNING_PROGRAM) && !State.LastState.Equals(StateType.RUNNING_PROGRAM), new FaultItemExtraData(Servo.GetAllErroredNames), false); //dynamic
-            Fault.SetFault(FaultsX01.Sync, Servo.IsAnyUnsynced() && State.IsState(StateType.PLAY), new FaultItemExtraData(Servo.GetAllUnsyncedNames), false); //dynamic
+            Fault.SetFault(FaultsX01.Sync, Servo.IsAnyUnsynced() && State.IsState(StateType.Active), new FaultItemExtraData(Servo.GetAllUnsyncedNames), false); //dynamic
 
             // A critical fault locks the state machine with the fault text, and the lock is lifted
             // on the first poll with no critical faults.
@@ -926,11 +926,11 @@ namespace Platforms.Base.X01
         {
             if (faultEventItem.ExtraData != null)
             {
-                Log.Add("Fault Event Added: " + faultEventItem.Key + " ExtraData: " + string.Join(",", faultEventItem.ExtraData), LogType.WARNING);
+                Log.Add("Fault Event Added: " + faultEventItem.Key + " ExtraData: " + string.Join(",", faultEventItem.ExtraData), LogType.Warning);
             }
             else
             {
-                Log.Add("Fault Event Added: " + faultEventItem.Key, LogType.WARNING);
+                Log.Add("Fault Event Added: " + faultEventItem.Key, LogType.Warning);
             }
         }
         #endregion

@@ -91,7 +91,7 @@ namespace Platforms.Base.X01
                     item.Configuration.DecelActive = (long)(Profile.GetValue(ProfileCommon.Profile_01.Max_Acceleration, false) * item.Configuration.CountsPerInch * 0.1);
                     item.Configuration.SpeedActive = (long)(Profile.GetValue(ProfileCommon.Profile_01.Max_Velocity, false) * item.Configuration.CountsPerInch);
                 }
-                else if (item.IsType(ServoType.Rotary))
+                else if (item.IsType(ServoType.Rotation))
                 {
                     item.Configuration.AccelActive = (long)(Profile.GetValue(ProfileCommon.Profile_01.Max_YawAccel, false) * item.Configuration.CountsPerDegree * 0.1);
                     item.Configuration.DecelActive = (long)(Profile.GetValue(ProfileCommon.Profile_01.Max_YawAccel, false) * item.Configuration.CountsPerDegree * 0.1);
@@ -371,7 +371,7 @@ namespace Platforms.Base.X01
 
             // A lock during an unfinished parking sequence is remembered so it can be handled
             // later.
-            if(e.CurrentState.Equals(StateType.Parking) && !State.StateSequence.IsComplete)
+            if(e.CurrentState.Equals(StateType.Park) && !State.StateSequence.IsComplete)
             {
                 State.Parameters.LockedWhileParking = true;
             }
@@ -394,7 +394,7 @@ namespace Platforms.Base.X01
       
         public void State_ChangeReset(StateEventArgs e)
         {
-            Log.Add("State Reset to " + StateType.Idle.ToString(), LogType.Information);
+            Log.Add("State Reset to " + StateType.Standby.ToString(), LogType.Information);
         }
 
         public void State_RequestValid(StateEventArgs e)
@@ -439,7 +439,7 @@ namespace Platforms.Base.X01
                 // whenever enabled.
                 if (State.Enabled)
                 {
-                    if (State.IsState(StateType.MotionActive))
+                    if (State.IsState(StateType.Active))
                     {
                         highAxisCmdEncErr.Update(Math.Abs(servo.Output.CommandEncError));
                         highAxisCmdRefErr.Update(Math.Abs(servo.Output.CommandRefError));
@@ -464,7 +464,7 @@ namespace Platforms.Base.X01
 
             statTotalDistance.Update(totalServoDistance);
 
-            if (State.IsState(StateType.MotionActive))
+            if (State.IsState(StateType.Active))
             {
                 statActiveDistance.Update(totalServoDistance);
                 statActiveTemper.Update(Servo.GetAllTemperatureMax());

@@ -297,9 +297,9 @@ namespace Platforms.Base.X01
                 // Both sample rates come from the poll period, so cueing history stays aligned
                 // with the main loop timing.
                 Cueing.SetGeometrySampleRate(Configuration.Period_ms);
-                Cueing.StrutPosition = new double[Servo.GetCountByType(ServoType.Strut)];
-                Cueing.StrutGeometryEncoder = new double[Servo.GetCountByType(ServoType.Strut)];
-                Cueing.StrutGeometryReference = new double[Servo.GetCountByType(ServoType.Strut)];
+                Cueing.StrutPosition = new double[Servo.GetCountByType(ServoType.Linear)];
+                Cueing.StrutGeometryEncoder = new double[Servo.GetCountByType(ServoType.Linear)];
+                Cueing.StrutGeometryReference = new double[Servo.GetCountByType(ServoType.Linear)];
                 Cueing.SetSampleRate(Configuration.Period_ms);
                 Log.Add("Cueing Manager Initialized", LogType.Message);
             }

@@ -270,11 +270,11 @@ namespace Platforms.Base.X01
         }
         public void Action_Park(string args)
         {
-            State.SetState(StateType.Parked, false);
+            State.SetState(StateType.Park, false);
         }
         public void Action_Center(string args)
         {
-            State.SetState(StateType.Centered, false);
+            State.SetState(StateType.Center, false);
         }
         public void Action_Active(string args)
         {
