@@ -47,7 +47,7 @@ namespace Platforms.Base.X01
         }
 
         // Kept from step 3 to step 4 of the rotation calibration.
-        bool originalInputType;
+        bool rotationCenterStateBeforeEnable;
 
         public void LogicCALIBRATEROTATION()
         {
@@ -79,7 +79,7 @@ namespace Platforms.Base.X01
                     case 3:
                         Log.Add(me + ": Determining Rotation Center Input Type...", LogType.Info);
 
-                        originalInputType = Parameter.RotationCenterState;
+                        rotationCenterStateBeforeEnable = Parameter.RotationCenterState;
 
                         Log.Add(me + ": Servos ON", LogType.Info);
 
@@ -91,7 +91,7 @@ namespace Platforms.Base.X01
                     case 4:
                         // The rotation-centre input is classed as Extended IO if its state changed
                         // after the servos and inputs were enabled.
-                        if (originalInputType != Parameter.RotationCenterState)
+                        if (rotationCenterStateBeforeEnable != Parameter.RotationCenterState)
                         {
                             Log.Add(me + ": Rotation Center Input configured as Extended IO", LogType.Info);
                             Configuration.HasExtendedIOCenter = true;

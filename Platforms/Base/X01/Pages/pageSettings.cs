@@ -65,7 +65,7 @@ namespace Platforms.Base.X01.Pages
         private ComboBox comboRotationTuning;
         private ComboBox comboLinearTuning;
         private Label label1;
-        private CheckBox checkBypassCheck;
+        private CheckBox checkEncoderCheck;
         private GroupBox groupBox1;
         private GroupBox groupBox4;
         private RadioButton radioGeometryMode2;
@@ -227,7 +227,7 @@ namespace Platforms.Base.X01.Pages
             comboBoxNetwork.SelectedItem = mConfiguration.GetNetworkRate(mSettings.GetString(SettingsX01.NetworkRateKey2));
             checkThermal.Checked = mSettings.GetBool(SettingsX01.ThermalProtection);
             checkInvert.Checked = mSettings.GetBool(SettingsX01.InvertEStop);
-            checkBypassCheck.Checked = mSettings.GetBool(SettingsX01.EncoderCheck);
+            checkEncoderCheck.Checked = mSettings.GetBool(SettingsX01.EncoderCheck);
             checkAutoResync.Checked = mSettings.GetBool(SettingsX01.AutoResync);
             checkForceCalibration.Checked = mSettings.GetBool(SettingsX01.ForceCalibration);
             textGeometryOutputAddress.Text = mSettings.GetString(SettingsX01.GeometryOutputAddress);
@@ -485,13 +485,13 @@ namespace Platforms.Base.X01.Pages
             mSettings.SetValue(SettingsX01.InvertEStop, checkInvert.Checked, true);
         }
 
-        private void checkBypassCheck_CheckedChanged(object sender, EventArgs e)
+        private void checkEncoderCheck_CheckedChanged(object sender, EventArgs e)
         {
             if (mIgnore)
             {
                 return;
             }
-            mSettings.SetValue(SettingsX01.EncoderCheck, checkBypassCheck.Checked, true);
+            mSettings.SetValue(SettingsX01.EncoderCheck, checkEncoderCheck.Checked, true);
         }
 
         private void checkAutoResync_CheckedChanged(object sender, EventArgs e)
@@ -689,7 +689,7 @@ namespace Platforms.Base.X01.Pages
             textBox1 = new TextBox();
             tabPage6 = new TabPage();
             groupBox6 = new GroupBox();
-            checkBypassCheck = new CheckBox();
+            checkEncoderCheck = new CheckBox();
             checkThermal = new CheckBox();
             checkInvert = new CheckBox();
             tabPage4 = new TabPage();
@@ -1011,7 +1011,7 @@ namespace Platforms.Base.X01.Pages
             tabPage6.UseVisualStyleBackColor = true;
 
             // groupBox6
-            groupBox6.Controls.AddRange(new Control[] { checkBypassCheck, checkThermal, checkInvert });
+            groupBox6.Controls.AddRange(new Control[] { checkEncoderCheck, checkThermal, checkInvert });
             groupBox6.Location = new Point(6, 16);
             groupBox6.Name = "groupBox6";
             groupBox6.Size = new Size(502, 107);
@@ -1019,15 +1019,15 @@ namespace Platforms.Base.X01.Pages
             groupBox6.TabStop = false;
             groupBox6.Text = "Options";
 
-            // checkBypassCheck
-            checkBypassCheck.AutoSize = true;
-            checkBypassCheck.Location = new Point(6, 19);
-            checkBypassCheck.Name = "checkBypassCheck";
-            checkBypassCheck.Size = new Size(151, 17);
-            checkBypassCheck.TabIndex = 38;
-            checkBypassCheck.Text = "Encoder Check on Enable";
-            checkBypassCheck.UseVisualStyleBackColor = true;
-            checkBypassCheck.CheckedChanged += checkBypassCheck_CheckedChanged;
+            // checkEncoderCheck
+            checkEncoderCheck.AutoSize = true;
+            checkEncoderCheck.Location = new Point(6, 19);
+            checkEncoderCheck.Name = "checkEncoderCheck";
+            checkEncoderCheck.Size = new Size(151, 17);
+            checkEncoderCheck.TabIndex = 38;
+            checkEncoderCheck.Text = "Encoder Check on Enable";
+            checkEncoderCheck.UseVisualStyleBackColor = true;
+            checkEncoderCheck.CheckedChanged += checkEncoderCheck_CheckedChanged;
 
             // checkThermal
             checkThermal.AutoSize = true;
