@@ -184,22 +184,22 @@ namespace Platforms.Base.X01
 
                             if (ipaddr3.Equals(myipaddr3))
                             {
-                                object o1 = subKey.GetValue("TCPNoDelay");
-                                if (o1 == null)
+                                object noDelay = subKey.GetValue("TCPNoDelay");
+                                if (noDelay == null)
                                 {
                                     subKey.SetValue("TCPNoDelay", 1, RegistryValueKind.DWord);
                                     modified++;
                                 }
                                 else
                                 {
-                                    if (Convert.ToUInt32(o1) != 1)
+                                    if (Convert.ToUInt32(noDelay) != 1)
                                     {
                                         subKey.SetValue("TCPNoDelay", 1, RegistryValueKind.DWord);
                                         modified++;
                                     }
                                 }
-                                object o2 = subKey.GetValue("TCPackFrequency");
-                                if (o2 == null)
+                                object ackFrequency = subKey.GetValue("TCPackFrequency");
+                                if (ackFrequency == null)
                                 {
                                     // This value is written without an explicit kind, so it gets
                                     // the default kind for an int. The TCPNoDelay writes above
@@ -209,7 +209,7 @@ namespace Platforms.Base.X01
                                 }
                                 else
                                 {
-                                    if (Convert.ToUInt32(o2) != 1)
+                                    if (Convert.ToUInt32(ackFrequency) != 1)
                                     {
                                         subKey.SetValue("TCPackFrequency", 1);
                                         modified++;

@@ -77,19 +77,19 @@ namespace Platforms.Base.X01
                 // their own Min/Max (pitch 17 against 130..200, roll 100 against 600..1200, tether
                 // Kd 7.5 against Min 10), so any range clamping or validation in ProfileManager
                 // decides which value wins.
-                ProfileAttribute pitchlos = Profile.GetAttributes(Profile_01.PitchOffsetSetting);
-                pitchlos.DefaultValue = 17d;
-                pitchlos.Min = 130;
-                pitchlos.Max = 200;
-                pitchlos.OptimalStart = 50;
-                pitchlos.OptimalEnd = 90;
+                ProfileAttribute pitchOffsetSetting = Profile.GetAttributes(Profile_01.PitchOffsetSetting);
+                pitchOffsetSetting.DefaultValue = 17d;
+                pitchOffsetSetting.Min = 130;
+                pitchOffsetSetting.Max = 200;
+                pitchOffsetSetting.OptimalStart = 50;
+                pitchOffsetSetting.OptimalEnd = 90;
 
-                ProfileAttribute rolllos = Profile.GetAttributes(Profile_01.RollOffsetSetting);
-                rolllos.DefaultValue = 100d;
-                rolllos.Min = 600;
-                rolllos.Max = 1200;
-                rolllos.OptimalStart = 10;
-                rolllos.OptimalEnd = 90;
+                ProfileAttribute rollOffsetSetting = Profile.GetAttributes(Profile_01.RollOffsetSetting);
+                rollOffsetSetting.DefaultValue = 100d;
+                rollOffsetSetting.Min = 600;
+                rollOffsetSetting.Max = 1200;
+                rollOffsetSetting.OptimalStart = 10;
+                rollOffsetSetting.OptimalEnd = 90;
 
                 Profile.GetAttributes(Profile_01.VolHighway).DefaultValue = 50d;
                 Profile.GetAttributes(Profile_01.VolCollisionBrakes).DefaultValue = 50d;
@@ -114,13 +114,13 @@ namespace Platforms.Base.X01
                 // keep their generated values.
                 if (Configuration.HasTether)
                 {
-                    ProfileAttribute s0tethermaxstroke = Profile.GetAttributes(Profile_01.TetherMaxStroke);
-                    s0tethermaxstroke.DefaultValue = 180d;
-                    s0tethermaxstroke.Max = 1800;
+                    ProfileAttribute tetherMaxStroke = Profile.GetAttributes(Profile_01.TetherMaxStroke);
+                    tetherMaxStroke.DefaultValue = 180d;
+                    tetherMaxStroke.Max = 1800;
 
-                    ProfileAttribute s0tethercfgkdr = Profile.GetAttributes(Profile_01.TetherConfigKd);
-                    s0tethercfgkdr.DefaultValue = 7.5;
-                    s0tethercfgkdr.Min = 10;
+                    ProfileAttribute tetherConfigKd = Profile.GetAttributes(Profile_01.TetherConfigKd);
+                    tetherConfigKd.DefaultValue = 7.5;
+                    tetherConfigKd.Min = 10;
                 }
 
                 Log.Add("Profile Manager Initialized", LogType.Message);
