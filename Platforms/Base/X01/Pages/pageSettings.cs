@@ -237,7 +237,7 @@ namespace Platforms.Base.X01.Pages
             // for the selection to show.
             comboLinearTuning.SelectedItem = mServo.GetTuningFromKey(mSettings.GetString(SettingsX01.LinearServoTuningKey));
             comboRotationTuning.SelectedItem = mServo.GetTuningFromKey(mSettings.GetString(SettingsX01.RotationServoTuningKey));
-            if (mSettings.GetInt(SettingsX01.GeometryOutputMode) == 0)
+            if (mSettings.GetInt(SettingsX01.GeometryOutputMode) == (int)GeometryRelayType.Udp)
             {
                 radioGeometryMode1.Checked = true;
                 radioGeometryMode2.Checked = false;
@@ -251,7 +251,7 @@ namespace Platforms.Base.X01.Pages
             // was already checked. Without this call, the address and port boxes could keep the
             // enabled state from before. Under mIgnore it only toggles Enabled.
             UpdateGeometryMode();
-            if (mSettings.GetInt(SettingsX01.GeometryOutputType) == 0)
+            if (mSettings.GetInt(SettingsX01.GeometryOutputType) == (int)PlatformX01.eFeedbackType.Encoding)
             {
                 radioGeometryType1.Checked = true;
                 radioGeometryType2.Checked = false;
@@ -359,7 +359,7 @@ namespace Platforms.Base.X01.Pages
                 textGeometryOutputPort.Enabled = true;
                 if (!mIgnore)
                 {
-                    mSettings.SetValue(SettingsX01.GeometryOutputMode, 0, true);
+                    mSettings.SetValue(SettingsX01.GeometryOutputMode, (int)GeometryRelayType.Udp, true);
                 }
             }
             if (radioGeometryMode2.Checked)
@@ -368,7 +368,7 @@ namespace Platforms.Base.X01.Pages
                 textGeometryOutputPort.Enabled = false;
                 if (!mIgnore)
                 {
-                    mSettings.SetValue(SettingsX01.GeometryOutputMode, 1, true);
+                    mSettings.SetValue(SettingsX01.GeometryOutputMode, (int)GeometryRelayType.SharedMemory, true);
                 }
             }
         }
@@ -379,11 +379,11 @@ namespace Platforms.Base.X01.Pages
             // during loading has no effect.
             if (radioGeometryType1.Checked && !mIgnore)
             {
-                mSettings.SetValue(SettingsX01.GeometryOutputType, 0, true);
+                mSettings.SetValue(SettingsX01.GeometryOutputType, (int)PlatformX01.eFeedbackType.Encoding, true);
             }
             if (radioGeometryType2.Checked && !mIgnore)
             {
-                mSettings.SetValue(SettingsX01.GeometryOutputType, 1, true);
+                mSettings.SetValue(SettingsX01.GeometryOutputType, (int)PlatformX01.eFeedbackType.Reference, true);
             }
         }
 
