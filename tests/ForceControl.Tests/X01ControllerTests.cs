@@ -93,7 +93,7 @@ namespace ForceControl.Tests
                 Assert.Equal(StateType.Standby, platform.State.CurrentState);
             });
             Assert.Equal("0.0000", link.GCommand("MG INST"));
-            Assert.Equal(StateType.DISCONNECTED, connected.State.CurrentState);
+            Assert.Equal(StateType.OFFLINE, connected.State.CurrentState);
         }
 
         [Fact]
