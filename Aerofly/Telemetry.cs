@@ -147,7 +147,7 @@ namespace Aerofly
 
                     double smooth = Math.Min(1.0, mag * 0.1);
 
-                    double angleV = PlatformCommon.TelemetryUtilities.SubractRadian(-newInfo.Yaw, Math.Atan2(-velNormX, -velNormY));
+                    double angleV = PlatformCommon.TelemetryUtilities.SubtractRadian(-newInfo.Yaw, Math.Atan2(-velNormX, -velNormY));
 
                     if (mag > 1.0 && Math.Abs(angleV) < (Math.PI * 0.5))
                     {

@@ -239,7 +239,7 @@ namespace LFS
 					double velFade = Math.Min(1.0, velMagnitude * 0.1);
 
 					// Compute the angle between the heading and the velocity vector.
-					double slipAngle = TelemetryUtilities.SubractRadian(Math.Atan2(normX, normY), -mInfo.Yaw);
+					double slipAngle = TelemetryUtilities.SubtractRadian(Math.Atan2(normX, normY), -mInfo.Yaw);
 					// Below 1 m/s, or when the slip is 90 degrees or more (such as reversing), the
 					// slip angle is forced to 0.
 					if ((velMagnitude > 1.0) && (Math.Abs(slipAngle) < (Math.PI / 2.0)))

@@ -187,9 +187,9 @@ namespace NoLimits {
                                         // pitch change yields SpinX = 0.5 rad/s. On the first
                                         // frame dt covers time since construction.
                                         double dt = mWatch.Elapsed.TotalSeconds;
-                                        mInfo.SpinX = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Pitch,mPitch) / dt;
-                                        mInfo.SpinY = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Roll,mRoll) / dt;
-                                        mInfo.SpinZ = PlatformCommon.TelemetryUtilities.SubractRadian(mInfo.Yaw,mYaw) / dt;
+                                        mInfo.SpinX = PlatformCommon.TelemetryUtilities.SubtractRadian(mInfo.Pitch,mPitch) / dt;
+                                        mInfo.SpinY = PlatformCommon.TelemetryUtilities.SubtractRadian(mInfo.Roll,mRoll) / dt;
+                                        mInfo.SpinZ = PlatformCommon.TelemetryUtilities.SubtractRadian(mInfo.Yaw,mYaw) / dt;
                                         mPitch = mInfo.Pitch;
                                         mRoll = mInfo.Roll;
                                         mYaw = mInfo.Yaw;

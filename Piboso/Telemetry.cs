@@ -105,9 +105,9 @@ namespace Piboso
 
                     // This must run before the stored angles are overwritten below. The watch
                     // restarts only after both position and spin have used dT.
-                    mInfo.SpinX = TelemetryUtilities.SubractRadian(Info.Pitch, mPitch) / dT;
-                    mInfo.SpinY = TelemetryUtilities.SubractRadian(Info.Roll, mRoll) / dT;
-                    mInfo.SpinZ = TelemetryUtilities.SubractRadian(Info.Yaw, mYaw) / dT;
+                    mInfo.SpinX = TelemetryUtilities.SubtractRadian(Info.Pitch, mPitch) / dT;
+                    mInfo.SpinY = TelemetryUtilities.SubtractRadian(Info.Roll, mRoll) / dT;
+                    mInfo.SpinZ = TelemetryUtilities.SubtractRadian(Info.Yaw, mYaw) / dT;
                     mPitch = mInfo.Pitch;
                     mRoll = mInfo.Roll;
                     mYaw = mInfo.Yaw;
@@ -131,7 +131,7 @@ namespace Piboso
                         // Slip ramps in over the first 10 units of speed, so a speed of 4 scales
                         // it by 0.4.
                         double normelizeSlipFactor = System.Math.Min(1, speed * 0.1);
-                        double angleOffset = TelemetryUtilities.SubractRadian(Math.Atan2(vectorXnorm, vectorZnorm), mInfo.Yaw);
+                        double angleOffset = TelemetryUtilities.SubtractRadian(Math.Atan2(vectorXnorm, vectorZnorm), mInfo.Yaw);
 
                         // Slip is reported only above speed 1 and when travel is within 90 degrees
                         // of heading, so reversing gives 0.

@@ -18,7 +18,7 @@ namespace PlatformCommon
         public static double MToIn(double value) { return value / 0.0254; }
 
         /// <summary>a - b, wrapped into -PI..PI.</summary>
-        public static double SubractRadian(double a, double b)
+        public static double SubtractRadian(double a, double b)
         {
             return Math.IEEERemainder(a - b, 2.0 * Math.PI);
         }

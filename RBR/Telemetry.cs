@@ -119,7 +119,7 @@ namespace RBR
 
                     // Fades slip in linearly up to speed 10. At speed 5 the angle is halved.
                     double multi = Math.Min(1, speed * 0.1);
-                    double deltaRadian = TelemetryUtilities.SubractRadian(Math.Atan2(normVelocityX, normVelocityY), -mInfo.Yaw);
+                    double deltaRadian = TelemetryUtilities.SubtractRadian(Math.Atan2(normVelocityX, normVelocityY), -mInfo.Yaw);
                     // At or below speed 1 the slip is zero. This also covers speed = 0, where the
                     // divisions above give NaN. Angles beyond ±90°, as when reversing, also report
                     // zero.

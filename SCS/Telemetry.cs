@@ -118,7 +118,7 @@ namespace SCS
 					double fSAmod = Math.Min(1.0, fSpeed * 0.1);
 
 					// Difference between the heading (-Yaw) and the direction of travel.
-					double fSA = TelemetryUtilities.SubractRadian(Math.Atan2(-nvx, -nvy), (-mInfo.Yaw));				
+					double fSA = TelemetryUtilities.SubtractRadian(Math.Atan2(-nvx, -nvy), (-mInfo.Yaw));				
 				
 					// Below 1 m/s, including zero, or when the travel direction is more than 90°
 					// off the heading, slip angle is forced to 0.

@@ -211,7 +211,7 @@ namespace SimBin_rFactor
               // Slip is faded in linearly up to speed 10. Example: speed 4 gives scale 0.4.
               double scale = Math.Min(1.0, speed * 0.10);
 
-              double deltaRadian = TelemetryUtilities.SubractRadian(Math.Atan2(normVelocityX, normVelocityY),
+              double deltaRadian = TelemetryUtilities.SubtractRadian(Math.Atan2(normVelocityX, normVelocityY),
                                                                   this.mInfo.Yaw);
 
               // Slip is zeroed when nearly stopped, or when travel is 90° or more off the heading,
@@ -284,7 +284,7 @@ namespace SimBin_rFactor
 
               double scale = Math.Min(1.0, speed * 0.10);
 
-              double deltaRadian = TelemetryUtilities.SubractRadian(Math.Atan2(normVelocityX, normVelocityY),
+              double deltaRadian = TelemetryUtilities.SubtractRadian(Math.Atan2(normVelocityX, normVelocityY),
                                                                   this.mInfo.Yaw);
 
               if (speed > 1.0 && Math.Abs(deltaRadian) < Math.PI / 2)
@@ -359,7 +359,7 @@ namespace SimBin_rFactor
 
               double scale = Math.Min(1.0, speed * 0.10);
 
-              double deltaRadian = TelemetryUtilities.SubractRadian(Math.Atan2(normVelocityX, normVelocityY),
+              double deltaRadian = TelemetryUtilities.SubtractRadian(Math.Atan2(normVelocityX, normVelocityY),
                                                                   this.mInfo.Yaw);
 
               if (speed > 1.0 && Math.Abs(deltaRadian) < Math.PI / 2)

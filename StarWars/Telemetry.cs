@@ -330,7 +330,7 @@ namespace StarWars
                 double tempVelocityZ = newInfo.VelocityZ / tempMagnitude;
 
                 double tempScale = Math.Min(1.0, tempMagnitude * 0.1);
-                double tempSlip = -TelemetryUtilities.SubractRadian(newInfo.Yaw, Math.Atan2(tempVelocityX, tempVelocityZ));
+                double tempSlip = -TelemetryUtilities.SubtractRadian(newInfo.Yaw, Math.Atan2(tempVelocityX, tempVelocityZ));
 
                 if (tempMagnitude > 1.0 && Math.Abs(tempSlip) < 1.5707963267948966)
                   newInfo.SlipAngle = tempSlip * tempScale;

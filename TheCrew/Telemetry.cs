@@ -164,7 +164,7 @@ namespace TheCrew
                     double vz = newInfo.VelocityZ / vLength;
                     double blend = Math.Min(1, vLength * 0.1);
 
-                    var slipAngle = TelemetryUtilities.SubractRadian(-newInfo.Yaw, Math.Atan2(vx, vy));
+                    var slipAngle = TelemetryUtilities.SubtractRadian(-newInfo.Yaw, Math.Atan2(vx, vy));
                     if (vLength > 1.0 && Math.Abs(slipAngle) < (Math.PI / 2))
                         newInfo.SlipAngle = slipAngle * blend;
                     else

@@ -134,7 +134,7 @@ namespace VBS3
 
           var minVelocityMultiplier = Math.Min(1.0, mag * 0.1);
 
-          var slipAngle = TelemetryUtilities.SubractRadian(-mInfo.Yaw, Math.Atan2(x, y));
+          var slipAngle = TelemetryUtilities.SubtractRadian(-mInfo.Yaw, Math.Atan2(x, y));
           if (mag > 1.0 && Math.Abs(slipAngle) < (Math.PI / 2))
           {
             mInfo.SlipAngle = slipAngle * minVelocityMultiplier;

@@ -683,8 +683,8 @@ namespace Platforms.Base.X01
 
             HighestPositionDelta = Math.Max(Math.Abs(current.PositionX - last.PositionX), Math.Max(Math.Abs(current.PositionY - last.PositionY), Math.Abs(current.PositionZ - last.PositionZ)));
 
-            HighestOrientationDelta = Math.Max(Math.Abs(TelemetryUtilities.SubractRadian(current.Pitch, last.Pitch)),
-                Math.Max(Math.Abs(TelemetryUtilities.SubractRadian(current.Roll, last.Roll)), Math.Abs(TelemetryUtilities.SubractRadian(current.Yaw, last.Yaw))));
+            HighestOrientationDelta = Math.Max(Math.Abs(TelemetryUtilities.SubtractRadian(current.Pitch, last.Pitch)),
+                Math.Max(Math.Abs(TelemetryUtilities.SubtractRadian(current.Roll, last.Roll)), Math.Abs(TelemetryUtilities.SubtractRadian(current.Yaw, last.Yaw))));
 
             HighestAccelDelta = Math.Max(Math.Abs(current.Longitudinal - last.Longitudinal), Math.Max(Math.Abs(current.Lateral - last.Lateral), Math.Abs(current.Vertical - last.Vertical)));
         }
