@@ -251,7 +251,7 @@ namespace CityCarDriving
                         newInfo.RPM = ProcessMemory.GetFloat(result - 0x38);
 
                         var speed = ProcessMemory.GetFloat(result - 0x40);
-                        newInfo.Speed = TelemetryUtilities.KMHToMS2(speed);
+                        newInfo.Speed = TelemetryUtilities.KMHToMS(speed);
 
                         
                     }

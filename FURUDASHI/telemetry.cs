@@ -129,7 +129,7 @@ namespace FURUDASHI
                     newInfo.Lateral     = -PlatformCommon.TelemetryUtilities.MS2ToGee(carInfo.acc_latitude);
                     newInfo.Longitudinal = PlatformCommon.TelemetryUtilities.MS2ToGee(carInfo.acc_longitude);
                     newInfo.Vertical    = PlatformCommon.TelemetryUtilities.MS2ToGee(carInfo.acc_vertical);
-                    newInfo.VelocityY   = PlatformCommon.TelemetryUtilities.KMHToMS2(carInfo.speed);
+                    newInfo.VelocityY   = PlatformCommon.TelemetryUtilities.KMHToMS(carInfo.speed);
                     newInfo.RPM         = carInfo.RPM * 10000.0;
                     newInfo.Gear        = carInfo.gear + 1;
                     newInfo.Speed       = carInfo.speed;

@@ -14,7 +14,7 @@ namespace PlatformCommon
         public static double DegToRad(double value) { return value * Math.PI / 180.0; }
         public static double RadToDeg(double value) { return value * 180.0 / Math.PI; }
         /// <summary>km/h to m/s.</summary>
-        public static double KMHToMS2(double value) { return value / 3.6; }
+        public static double KMHToMS(double value) { return value / 3.6; }
         public static double MToIn(double value) { return value / 0.0254; }
 
         /// <summary>a - b, wrapped into -PI..PI.</summary>

@@ -289,7 +289,7 @@ namespace RIDE
                         // stored 0 becomes 1.
                         newInfo.Gear = ProcessMemory.GetInt(enginePointer + 0x28C) + 1;
                         newInfo.RPM = ProcessMemory.GetFloat(enginePointer + 0x27C);
-                        newInfo.Speed = TelemetryUtilities.KMHToMS2(ProcessMemory.GetFloat(enginePointer + 0x284));
+                        newInfo.Speed = TelemetryUtilities.KMHToMS(ProcessMemory.GetFloat(enginePointer + 0x284));
                         // Any non-zero ABS byte becomes its numeric value as a double. It is not
                         // clamped to 0 or 1.
                         newInfo.ABS = Convert.ToDouble(ProcessMemory.GetByte(enginePointer + 0xD68));
