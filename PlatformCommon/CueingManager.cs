@@ -295,7 +295,7 @@ namespace PlatformCommon
         public bool IsPitchLimited, IsRollLimited, IsHeaveLimited, ThermalProtection;
 
         public double PitchInchPerDegree = 1, RollInchPerDegree = 1, HeaveInchPerInch = 1;
-        public double SpeedFadeVelocity, GearPrev, PitchtHeaveRatio = 1, YawRateConstant;
+        public double SpeedFadeVelocity, GearPrev, PitchHeaveRatio = 1, YawRateConstant;
         public double VerticalRateScale = 1, VerticalRateDelta, VerticalRateDeltaLimit = 1, VerticalRateDeltaLimited, VerticalRate, VerticalRatePrev;
         public double LinearVelocityRatio = 1, LinearSpeedAvailable;
         public double ThermalCelsius, ThermalLimitStart = 60, ThermalLimitEnd = 80, ThermalRampDelta = 1;

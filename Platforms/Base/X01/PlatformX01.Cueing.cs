@@ -313,11 +313,11 @@ public abstract partial class PlatformX01 : PlatformCommon.Interface.IPlatform
 			Cueing.Info.SurgeGeometryFiltered = Cueing.GeometrySurgeSmooth.Add(Cueing.Info.SurgeGeometry);
 			Cueing.Info.SwayGeometryFiltered = Cueing.GeometrySwaySmooth.Add(Cueing.Info.SwayGeometry);
 			Cueing.Info.HeaveGeometryFiltered = Cueing.GeometryHeaveSmooth.Add(Cueing.Info.HeaveGeometry);
-			// In this mode the heave is folded into pitch by PitchtHeaveRatio and the heave axis
+			// In this mode the heave is folded into pitch by PitchHeaveRatio and the heave axis
 			// is held at zero.
 			if (Cueing.PitchAsHeave)
 			{
-				Cueing.Info.PitchGeometryFiltered -= Cueing.Info.HeaveGeometryFiltered * Cueing.PitchtHeaveRatio;
+				Cueing.Info.PitchGeometryFiltered -= Cueing.Info.HeaveGeometryFiltered * Cueing.PitchHeaveRatio;
 				Cueing.Info.HeaveGeometryFiltered = 0.0;
 			}
 			PollCueingGeometry();
