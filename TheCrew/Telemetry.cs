@@ -101,9 +101,7 @@ namespace TheCrew
                     size = Marshal.SizeOf(carInfo);
                     IntPtr ptr;
 
-                    byte[] data = new byte[size];
-
-                    data = udpClient.Receive(ref endPoint);
+                    byte[] data = udpClient.Receive(ref endPoint);
 
                     if (data == null || data.Length < size)
                         return;
